@@ -1,0 +1,9 @@
+namespace PrileTia.Nornelia.AI
+{
+    public enum AiNodeStatus
+    {
+        Fail,
+        Success,
+        OnGoing
+    }
+}

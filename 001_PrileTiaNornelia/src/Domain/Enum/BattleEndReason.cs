@@ -1,0 +1,10 @@
+namespace PrileTia.Nornelia.Domain.Enum
+{
+    public enum BattleEndReason : byte
+    {
+        Normal,
+        PlayerQuit,
+        OpponentQuit,
+        OpponentDisconnected,
+    }
+}

@@ -1,0 +1,10 @@
+namespace PrileTia.Nornelia.Domain.Enum
+{
+    public enum BattleObjectType : byte
+    {
+        Hero,
+        Projectile,
+        Other,
+        Trap
+    }
+}

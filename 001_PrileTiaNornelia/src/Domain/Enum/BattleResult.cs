@@ -1,0 +1,14 @@
+namespace PrileTia.Nornelia.Domain.Enum
+{
+    public enum BattleResult : byte
+    {
+        Win,
+        Lose,
+        Draw,
+        QuitLocal,
+        QuitRemote,
+        Invalid,
+        Cancel,
+        Reject
+    }
+}

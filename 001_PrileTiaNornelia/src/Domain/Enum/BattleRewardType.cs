@@ -1,0 +1,11 @@
+namespace PrileTia.Nornelia.Domain.Enum
+{
+    public enum BattleRewardType : byte
+    {
+        None,
+        Gold,
+        Gem,
+        Hero,
+        Skin
+    }
+}

@@ -1,0 +1,15 @@
+namespace PrileTia.Nornelia.Domain.Enum
+{
+    public enum BattleTargetFilter
+    {
+        /// <summary>
+        /// Numbered from zero by position, so new filters belong at the end.
+        /// </summary>
+        All,
+        Enemy,
+        Ally,
+        Self,
+        Team,
+        AllExceptSelf
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace PrileTia.Nornelia.Domain.Enum
+{
+    public enum TeamMode
+    {
+        /// <summary>
+        /// Public is zero and is the default value.
+        /// </summary>
+        Public,
+        Private,
+        Protected
+    }
+}

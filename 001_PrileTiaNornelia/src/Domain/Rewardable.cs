@@ -1,0 +1,9 @@
+namespace PrileTia.Nornelia.Domain
+{
+    public enum Rewardable
+    {
+        None,
+        NoRewarded,
+        Rewarded,
+    }
+}

@@ -1,0 +1,9 @@
+namespace PrileTia.Nornelia.Domain
+{
+	public enum UserStatus
+	{
+		NONE = 0,
+		OFFLINE = 1,
+		ONLINE = 2
+	}
+}

@@ -1,0 +1,12 @@
+namespace PrileTia.Nornelia.Net.Web.Enum
+{
+	public enum ExternalProvider
+	{
+		/// <summary>
+		/// Facebook is zero and is the default value.
+		/// </summary>
+		Facebook,
+		GToken,
+		GooglePlay
+	}
+}

@@ -1,0 +1,9 @@
+namespace PrileTia.Nornelia
+{
+    public enum RoomAIMode
+    {
+        None,
+        Normal,
+        BossFight
+    }
+}

@@ -1,0 +1,37 @@
+using PrileTia.Nornelia.Net.Photon.Dto;
+using PrileTia.Nornelia.Net.Result;
+
+namespace PrileTia.Nornelia.Net.Operation
+{
+    /// <summary>
+    /// Asks whether global chat is available to this player.
+    /// </summary>
+    public class GetGlobalChatStatusOperation : BaseOperation
+    {
+        public GetGlobalChatStatusOperation(ServerManager server)
+            :base(server)
+        {
+        }
+
+        public override void Request()
+        {
+            var req = new CanChatGlobalRequest();
+            Manager.PhotonClient.OnResponseCallback += GetGlobalChatStatusResult;
+            Manager.PhotonClient.QueueRequest<CanChatGlobalRequest, CanChatGlobalResponse>(
+                Photon.Enum.ClientRequestCode.GlobalChatGetStatus, req, Manager.Token);
+
+        }
+
+        private void GetGlobalChatStatusResult(ServerResult result, object param)
+        {
+            // Detaches before checking the code, so a response with any other code is dropped and
+            // this operation never reports.
+            Manager.PhotonClient.OnResponseCallback -= GetGlobalChatStatusResult;
+            var phtonResponse = param as PhotonResponse;
+            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GlobalChatGetStatus)
+            {
+                Response(result, phtonResponse.Payload);
+            }
+        }
+    }
+}
