@@ -1,5 +1,4 @@
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Domain.BattleMechanics;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Util;
 using System;

@@ -1,5 +1,4 @@
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Domain.Abilities;
 using PrileTia.Nornelia.Util;
 
 namespace PrileTia.Nornelia.BattleLogic

@@ -637,7 +637,7 @@ namespace PrileTia.Nornelia.BattleLogic
         /// set, the class is found by name in the Heroes namespace, and it must have a constructor
         /// that takes HeroStats. playerIndex -1 gives team -1.
         /// </summary>
-        public IHero SpawnHeroById(int playerIndex, int heroId, int laneIndex, bool isCombo = false, int comboId = 0, Domain.Vector3D pos = default(Domain.Vector3D), IHero owner = null, bool spawnedByPlayer = false, bool isClone = false)
+        public IHero SpawnHeroById(int playerIndex, int heroId, int laneIndex, bool isCombo = false, int comboId = 0, Domain.Vector3D position = default(Domain.Vector3D), IHero owner = null, bool spawnedByPlayer = false, bool isClone = false)
         {
             HeroStats stats = _heroesDict[heroId];
 
@@ -667,17 +667,17 @@ namespace PrileTia.Nornelia.BattleLogic
             // Combos use the position only when their info asks for it. Other spawns use it
             // whenever it is not the default, so a hero cannot be placed exactly at the origin
             // this way. A combo's comboId must exist in the combos dictionary.
-            if ((isCombo && _combosDict[comboId].UseWorldPos) || (!isCombo && pos != default(Domain.Vector3D)))
+            if ((isCombo && _combosDict[comboId].UseWorldPos) || (!isCombo && position != default(Domain.Vector3D)))
             {
                 if (hero.CurrentPath != null)
                 {
                     // Heroes on a path are snapped to the nearest point on their lane instead of
                     // taking the raw world position.
-                    hero.SetPosition(hero.CurrentPath.GetPercentageWithPosition(pos, 0.01f));
+                    hero.SetPosition(hero.CurrentPath.GetPercentageWithPosition(position, 0.01f));
                 }
                 else
                 {
-                    hero.WorldPosition = pos;
+                    hero.WorldPosition = position;
                 }
             }
 
@@ -1381,6 +1381,12 @@ namespace PrileTia.Nornelia.BattleLogic
                     Direction = direction,
                     Flags = flags,
                 });
+        }
+
+        public void RaiseProjectileHitEvent(uint uniqueId, ProjectileStats stats)
+        {
+            IProjectile projectile = ActiveProjectiles.Find(p => p.UniqueId == uniqueId);
+            RaiseProjectileHitEvent(uniqueId, stats, projectile != null ? projectile.PlayerIndex : 0);
         }
 
         public void RaiseProjectileHitEvent(uint uniqueId, ProjectileStats stats, int playerIndex)

@@ -59,7 +59,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
         void Simulate(float deltaTime);
         void ChangeState(HeroStatus nextState);
         void GotoNextState();
-        void PreHit(IHero attacker, byte attackIndex, HeroSkillStats stats, float eta);
+        void PreHit(IHero attacker, byte attackIndex, HeroSkillStats stats, float eta = 0f);
         bool OnHit(IHero attacker, byte attackIndex, HeroSkillStats stats);
         ISkillEffect ApplySkillEffect(IHero attacker, byte attackIndex, ushort effectIndex, SkillEffectStats effectStats);
         /// <summary>

@@ -256,7 +256,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
             // configured.
             _deathState = deathState != null ? (IState) Activator.CreateInstance(deathState) : new Death();
 
-            _stunState = new Stun();
+            _stunState = new States.Stun();
             _stunState.Setup(this);
 
             if (_moveState != null) _moveState.Setup(this);

@@ -283,7 +283,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
 
             _deathState = deathType != null ? (IState) Activator.CreateInstance(deathType) : new Death();
 
-            _stunState = new Stun();
+            _stunState = new States.Stun();
             _stunState.Setup(this);
 
             if (_moveState != null)

@@ -273,7 +273,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
             // Death always gets a state object, falling back to the default Death.
             _deathState = deathType != null ? (IState)Activator.CreateInstance(deathType) : new Death();
 
-            _stunState = new Stun();
+            _stunState = new States.Stun();
             _stunState.Setup(this);
 
             if (_moveState != null) _moveState.Setup(this);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PrileTia.Nornelia.BattleLogic.Heroes;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.BattleLogic;
-using PrileTia.Nornelia.Domain.Event;
 using PrileTia.Nornelia.Domain.Battle;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain.HeroInfo;

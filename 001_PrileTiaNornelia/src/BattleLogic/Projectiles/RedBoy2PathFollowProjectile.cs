@@ -172,8 +172,8 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
         bool isLaneType = this._skillStats.LaneFilterType == BattleTargetLaneFilter.All
           || (hero.LaneIndex == this._laneIndex && this._skillStats.LaneFilterType == BattleTargetLaneFilter.Same)
           || (hero.LaneIndex != this._laneIndex && this._skillStats.LaneFilterType == BattleTargetLaneFilter.Different);
-        bool matchesInvisibilityFilter = hero.CurrentInvisibility == BattleSkillEffectType.None
-          || (hero.CurrentInvisibility != BattleSkillEffectType.None && (hero.CurrentInvisibility & this._skillStats.Type) != this._skillStats.Type);
+        bool matchesInvisibilityFilter = hero.CurrentInvisibility == BattleAttackType.None
+          || (hero.CurrentInvisibility != BattleAttackType.None && (hero.CurrentInvisibility & this._skillStats.Type) != this._skillStats.Type);
 
         // Heroes already hit are kept in the ignore list, so each hero is struck at most once by
         // this projectile.

@@ -2,7 +2,6 @@ using PrileTia.Nornelia.BattleLogic.Heroes;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain.HeroInfo;
-using PrileTia.Nornelia.Domain.Skills;
 using PrileTia.Nornelia.Log;
 
 namespace PrileTia.Nornelia.BattleLogic.Skills

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PrileTia.Nornelia.BattleLogic.Heroes;
-using PrileTia.Nornelia.BattleLogic.Serialization;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Log;
 using System;

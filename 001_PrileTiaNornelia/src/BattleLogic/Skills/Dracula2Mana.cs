@@ -1,6 +1,5 @@
 using System;
 using PrileTia.Nornelia.BattleLogic.Heroes;
-using PrileTia.Nornelia.BattleLogic.Map;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain.HeroInfo;

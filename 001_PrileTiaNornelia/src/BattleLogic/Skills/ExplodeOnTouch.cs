@@ -5,7 +5,6 @@ using PrileTia.Nornelia.BattleLogic.Heroes;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain.HeroInfo;
-using PrileTia.Nornelia.Domain.HeroInfo.Projectiles;
 
 namespace PrileTia.Nornelia.BattleLogic.Skills
 {

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
-using PrileTia.Nornelia.BattleLogic.Helpers;
 using PrileTia.Nornelia.BattleLogic.Heroes;
-using PrileTia.Nornelia.BattleLogic.Serialization;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain.HeroInfo;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PrileTia.Nornelia.BattleLogic.Heroes;
-using PrileTia.Nornelia.Domain.HeroInfo.GodBoosters;
 
 namespace PrileTia.Nornelia.BattleLogic.Skills
 {

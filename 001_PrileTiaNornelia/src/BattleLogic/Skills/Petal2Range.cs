@@ -5,6 +5,7 @@ using PrileTia.Nornelia.BattleLogic.Projectiles;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Battle;
 using PrileTia.Nornelia.Domain.Enum;
+using PrileTia.Nornelia.Domain.HeroInfo;
 
 using UnityEngine;
 
@@ -40,8 +41,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         // Unblockable attacks ignore invisibility; Artifact attacks cannot hit a hero with no
         // invisibility at all.
         bool matchesInvisibilityFilter = this.Stats.Type == BattleAttackType.Unblockable ||
-          (hero.CurrentInvisibility == BattleSkillEffectType.None && this.Stats.Type != BattleAttackType.Artifact) ||
-          (hero.CurrentInvisibility != BattleSkillEffectType.None && (hero.CurrentInvisibility & this.Stats.Type) != this.Stats.Type);
+          (hero.CurrentInvisibility == BattleAttackType.None && this.Stats.Type != BattleAttackType.Artifact) ||
+          (hero.CurrentInvisibility != BattleAttackType.None && (hero.CurrentInvisibility & this.Stats.Type) != this.Stats.Type);
 
         // Check to see if the target happens to be in some shape.
         bool inShapeOfTarget = false;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PrileTia.Nornelia.BattleLogic.Heroes;
 using PrileTia.Nornelia.BattleLogic.Skills;
-using PrileTia.Nornelia.BattleLogic.EventSystem;
 using PrileTia.Nornelia.BattleLogic.States;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;

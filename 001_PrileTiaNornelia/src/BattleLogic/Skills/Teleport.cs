@@ -4,7 +4,6 @@ using PrileTia.Nornelia.Domain.Battle;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain.HeroInfo;
 using System.Collections.Generic;
-using PrileTia.Nornelia.Domain.Skills;
 using PrileTia.Nornelia.Log;
 
 namespace PrileTia.Nornelia.BattleLogic.Skills

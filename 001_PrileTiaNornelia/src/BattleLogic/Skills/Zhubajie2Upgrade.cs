@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PrileTia.Nornelia.BattleLogic.Heroes;
 using PrileTia.Nornelia.Domain.HeroInfo;
-using PrileTia.Nornelia.Domain.Skills;
 
 namespace PrileTia.Nornelia.BattleLogic.Skills
 {

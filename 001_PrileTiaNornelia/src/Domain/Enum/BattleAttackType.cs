@@ -18,6 +18,9 @@ namespace PrileTia.Nornelia.Domain.Enum
         ImmunityHeal = 64u,
         Artifact = 1u << 30,
         Unblockable = (1u << 30) - 1,
-        Undetectable = (1u << 31) - 1
+        Undetectable = (1u << 31) - 1,
+        None = 0,
+        Default = 0,
+        AttackAll = 0
     }
 }

@@ -32,6 +32,8 @@ namespace PrileTia.Nornelia.Domain.Enum
         Perseus2SpeedAttack = 2097152U,
         Whimsy = 4194304U,
         Troll2MinionDOT = 8388608U,
-        All = 2147483647U
+        All = 2147483647U,
+        Positive = Buff | SmuffieHeal | UrielImmunity | Ares2Buff | Perseus2SpeedAttack,
+        Negative = All & ~Positive
     }
 }

@@ -10,6 +10,10 @@ namespace PrileTia.Nornelia.Domain.Enum
         Ally,
         Self,
         Team,
-        AllExceptSelf
+        AllExceptSelf,
+        Any = All,
+        Both = All,
+        None = All,
+        SelfTeam = All
     }
 }

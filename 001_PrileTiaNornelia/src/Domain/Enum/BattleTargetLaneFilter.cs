@@ -7,6 +7,9 @@ namespace PrileTia.Nornelia.Domain.Enum
 		/// </summary>
 		All,
 		Same,
-		Different
+		Different,
+		Any = All,
+		None = All,
+		AllEnemies = All
 	}
 }
