@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Net.Leaderboard.Serialization;
 
 namespace PrileTia.Nornelia.Net.Leaderboard.Dto
 {

@@ -1,4 +1,3 @@
-using PrileTia.Nornelia.Net.Leaderboard.Serialization;
 
 namespace PrileTia.Nornelia.Net.Leaderboard.Dto
 {

@@ -1,8 +1,4 @@
-using PrileTia.Nornelia.BattleLogic.Heroes;
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Domain.Heroes;
-using PrileTia.Nornelia.Domain.Net;
-using PrileTia.Nornelia.Net.Photon.Serialization;
 using PrileTia.Nornelia.Util;
 
 namespace PrileTia.Nornelia.Net.Photon.Dto
