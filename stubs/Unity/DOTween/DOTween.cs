@@ -43,6 +43,8 @@ namespace DG.Tweening
 		{
 			if (_driver == null)
 			{
+				// A new driver means a fresh engine (first use or after an engine reset): earlier tweens are dropped.
+				Active.Clear();
 				var go = new GameObject("DOTween");
 				UnityEngine.Object.DontDestroyOnLoad(go);
 				_driver = go.AddComponent<DOTweenDriver>();

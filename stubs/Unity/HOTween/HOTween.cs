@@ -36,6 +36,8 @@ namespace Holoville.HOTween
 		{
 			if (_driver == null)
 			{
+				// A new driver means a fresh engine (first use or after an engine reset): earlier tweens are dropped.
+				Running.Clear();
 				var go = new GameObject("HOTween");
 				UnityEngine.Object.DontDestroyOnLoad(go);
 				_driver = go.AddComponent<HOTweenDriver>();

@@ -19,7 +19,7 @@ public class UIGrid : UIWidgetContainer
 		for (int i = 0; i < transform.childCount; i++)
 		{
 			var child = transform.GetChild(i);
-			if (child.gameObject.activeSelf) list.Add(child);
+			if (child.gameObject._activeSelf) list.Add(child);
 		}
 		ResetPosition(list);
 		if (onReposition != null) onReposition();
