@@ -93,7 +93,7 @@ namespace UnityEngine
 		{
 			foreach (string ext in _extensions)
 			{
-				string file = Path.Combine(RootPath, path + ext);
+				string file = Path.Combine(RootPath, path.TrimStart('/') + ext);
 				if (File.Exists(file)) return new TextAsset(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(file));
 			}
 			return null;

@@ -202,7 +202,7 @@ namespace UnityEngine
 			if (obj == null) return;
 			if (obj is GameObject go)
 			{
-				if (go.activeInHierarchy) ActivationChanged(go, false);
+				if (go.activeInHierarchy) { go._activeSelf = false; ActivationChanged(go, false); }
 				List<GameObject> tree = new List<GameObject>();
 				Gather(go, tree);
 				foreach (GameObject g in tree)
