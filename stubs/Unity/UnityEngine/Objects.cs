@@ -137,7 +137,7 @@ namespace UnityEngine
 		// Calls the named method on every script of this object, as the engine's SendMessage does.
 		public void SendMessage(string methodName, object value = null)
 		{
-			foreach (Component c in _components.ToArray()) if (c is MonoBehaviour mb) Engine.Send(mb, methodName, value);
+			foreach (Component c in _components.ToArray()) if (c is MonoBehaviour mb) Engine.Send(mb, methodName, value, true);
 		}
 
 		// Finds an active object by name, or by a path of names separated by '/'.
@@ -290,12 +290,15 @@ namespace UnityEngine
 		internal bool _awoken, _started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null, false); }
+		public Coroutine StartCoroutine(string methodName, object value) { return StartCoroutine(methodName, value, true); }
 
 		// Runs a coroutine method (private ones too) found by name, with one argument or none.
-		public Coroutine StartCoroutine(string methodName, object value)
+		Coroutine StartCoroutine(string methodName, object value, bool withValue)
 		{
-			MethodInfo m = Engine.FindMethod(GetType(), methodName);
+			Type type = GetType();
+			MethodInfo m = withValue ? Engine.FindMethod(type, methodName, 1) ?? Engine.FindMethod(type, methodName, 0)
+				: Engine.FindMethod(type, methodName, 0) ?? Engine.FindMethod(type, methodName, 1);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
 			object[] args = m.GetParameters().Length == 1 ? new object[] { value } : null;
 			IEnumerator routine;

@@ -16,7 +16,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> _routines = new List<Coroutine>();
 		static readonly List<(MonoBehaviour mb, string method, float at)> _invokes = new List<(MonoBehaviour, string, float)>();
 		static readonly List<(Object obj, float at)> _destroys = new List<(Object, float)>();
-		static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
+		static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static string _pendingScene;
 		static AsyncOperation _pendingLoad;
 		static bool _quitRequested;
@@ -76,7 +76,7 @@ namespace UnityEngine
 		// Sends a message (e.g. "OnApplicationPause", true) to every script of every active object.
 		public static void SendToAll(string methodName, object value = null)
 		{
-			foreach (MonoBehaviour mb in Behaviours()) if (!mb._destroyed) Send(mb, methodName, value);
+			foreach (MonoBehaviour mb in Behaviours()) if (!mb._destroyed) Send(mb, methodName, value, true);
 		}
 
 		// Sends OnApplicationQuit to every script once and marks the application as quit.
@@ -145,18 +145,20 @@ namespace UnityEngine
 
 		// ---- script messages ----
 
-		internal static MethodInfo FindMethod(Type type, string name)
+		// The script's instance method (private ones and those of base classes too) with the name and number of parameters.
+		internal static MethodInfo FindMethod(Type type, string name, int parameters)
 		{
-			if (_methods.TryGetValue((type, name), out MethodInfo found)) return found;
+			if (_methods.TryGetValue((type, name, parameters), out MethodInfo found)) return found;
 			for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition) { found = m; break; }
-			return _methods[(type, name)] = found;
+					if (m.Name == name && m.GetParameters().Length == parameters && !m.IsGenericMethodDefinition) { found = m; break; }
+			return _methods[(type, name, parameters)] = found;
 		}
 
-		internal static void Send(MonoBehaviour mb, string name, object value = null)
+		// Calls a message by name: without a value only a method without parameters; with one, preferably a method taking it.
+		internal static void Send(MonoBehaviour mb, string name, object value = null, bool withValue = false)
 		{
-			MethodInfo m = FindMethod(mb.GetType(), name);
+			MethodInfo m = (withValue ? FindMethod(mb.GetType(), name, 1) : null) ?? FindMethod(mb.GetType(), name, 0);
 			if (m == null) return;
 			object result;
 			try { result = m.Invoke(mb, m.GetParameters().Length == 1 ? new object[] { value } : null); }
@@ -290,33 +292,32 @@ namespace UnityEngine
 			return go;
 		}
 
-		// Copies every field of the script; fields the engine would serialize get references into the copied hierarchy remapped
-		// and their lists and arrays copied, the others are copied as they are.
+		// Copies every field of the script, lists and arrays as new ones; in the fields the engine would serialize, references
+		// to objects of the copied hierarchy are remapped to their copies.
 		static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
 		{
 			if (from is Behaviour b) ((Behaviour)to)._enabled = b._enabled;
 			for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					object v = f.GetValue(from);
-					if ((f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField), false)) v = Remap(v, map);
-					f.SetValue(to, v);
+					bool serialized = (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField), false);
+					f.SetValue(to, Copy(f.GetValue(from), serialized ? map : null));
 				}
 		}
 
-		static object Remap(object v, Dictionary<Object, Object> map)
+		static object Copy(object v, Dictionary<Object, Object> map)
 		{
-			if (v is Object o) return map.TryGetValue(o, out Object n) ? n : v;
+			if (v is Object o) return map != null && map.TryGetValue(o, out Object n) ? n : v;
 			if (v is Array a)
 			{
 				Array copy = (Array)a.Clone();
-				for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
+				if (map != null && a.Rank == 1) for (int i = 0; i < copy.Length; i++) copy.SetValue(Copy(copy.GetValue(i), map), i);
 				return copy;
 			}
 			if (v is IList list && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
 			{
 				IList copy = (IList)Activator.CreateInstance(v.GetType());
-				foreach (object e in list) copy.Add(Remap(e, map));
+				foreach (object e in list) copy.Add(map != null ? Copy(e, map) : e);
 				return copy;
 			}
 			return v;
