@@ -89,14 +89,34 @@ namespace UnityEngine
 		public static string RootPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		// Loads "a/b" from the file a/b, a/b.txt, .json, .xml, .bytes or .config under RootPath as a TextAsset; null when there is none.
+		// A blank placeholder prefab a/b.prefab lists the names of its components, one a line.
 		public static Object Load(string path)
 		{
+			string prefab = Path.Combine(RootPath, path.TrimStart('/') + ".prefab");
+			if (File.Exists(prefab)) return LoadPrefab(Path.GetFileName(path), File.ReadAllLines(prefab));
 			foreach (string ext in _extensions)
 			{
 				string file = Path.Combine(RootPath, path.TrimStart('/') + ext);
 				if (File.Exists(file)) return new TextAsset(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(file));
 			}
 			return null;
+		}
+
+		// The prefab stays out of the scene: its scripts wake only in the copies that Instantiate makes.
+		static GameObject LoadPrefab(string name, string[] components)
+		{
+			GameObject go = new GameObject(name) { _activeSelf = false };
+			Engine._objects.Remove(go);
+			foreach (string line in components)
+			{
+				string typeName = line.Trim();
+				if (typeName.Length == 0) continue;
+				Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
+				if (type == null) throw new TypeLoadException("prefab " + name + ": no component " + typeName);
+				go.AddComponent(type);
+			}
+			go._activeSelf = true;
+			return go;
 		}
 
 		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { asset = Load(path), isDone = true }; }
