@@ -4,7 +4,6 @@ using UnityEngine;
 using PrileTia.Nornelia.AI;
 using PrileTia.Nornelia.BattleLogic;
 using PrileTia.Nornelia.Domain.Enum;
-using PrileTia.Nornelia.Repository;
 
 using Object = UnityEngine.Object;
 

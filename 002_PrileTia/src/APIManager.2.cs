@@ -6,7 +6,6 @@ using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Net;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.UserType;
-using PrileTia.Nornelia.Utils.Logger;
 using UnityEngine;
 
 public partial class APIManager : MonoBehaviour

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using PrileTia.Nornelia.Net;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.Net.Queue;
 using System.Collections.Generic;
 using System;
 using PrileTia.Nornelia.Domain;
@@ -279,7 +278,7 @@ public partial class APIManager : MonoBehaviour {
 									if(data[0].ContainsKey("bundle")) callbackInfo.Add("bundle", data[0]["bundle"]);
 									// Hero and skin cases add no "message" earlier, so this Add
 									// does not collide with an existing key.
-									if(data[0].ContainsKey("name")) callbackInfo.Add("message", LanguageManager.ExtractFromLanguage ( (List<DATASET>) data[0].GetTableList("name") ));
+									if(data[0].ContainsKey("name")) callbackInfo.Add("message", LanguageManager.ExtractFromLanguage ( data[0].GetTableList("name") ));
 								}
 							}						
 						} else {
@@ -734,7 +733,7 @@ public partial class APIManager : MonoBehaviour {
 			
 		string bossname = string.Empty;
 		if(repoData.Count > 0 && repoData[0].ContainsKey("bossname")){
-			bossname = LanguageManager.ExtractFromLanguage((List<DATASET>) repoData[0].GetTableList("bossname"));
+			bossname = LanguageManager.ExtractFromLanguage(repoData[0].GetTableList("bossname"));
 		}				
 		bossInfoDataset["name"] = bossname;
 	}

@@ -4,9 +4,6 @@ using PrileTia.Nornelia.Net;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.UserType;
-using PrileTia.Nornelia.GameLogic;
-using PrileTia.Nornelia.Unity3DNet;
-using PrileTia.Nornelia.AppResources;
 
 public partial class APIManager : MonoBehaviour {
 	#region Team API

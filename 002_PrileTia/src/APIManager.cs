@@ -5,17 +5,11 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 
-using PrileTia.Nornelia.LeaderBoard;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.Common;
 using PrileTia.Nornelia.Net;
-using PrileTia.Nornelia.Data;
 using Newtonsoft.Json;
-using PrileTia.Nornelia.Scheduler;
-using GoPlaySDK.API;
 using GoPlaySDK;
-using Photon;
 using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
 
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using System.Collections;
-using PrileTia.Nornelia.GameServer.Utility;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.IAP;

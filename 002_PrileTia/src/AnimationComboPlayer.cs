@@ -9,7 +9,7 @@ public class AnimNamePair
     public int AttackIndex;
     public string AnimName;
 }
-public struct FinalHitData
+public class FinalHitData
 {
     public Vector3 AttackerPosition { get; set; }
     public HitForce HitForce { get; set; }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Spark.IO;
 using PrileTia.Nornelia;
-using PrileTia.Nornelia.Networking;
 using UnityEngine;
 
 /// <summary>

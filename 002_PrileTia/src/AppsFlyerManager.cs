@@ -175,7 +175,7 @@ public class AppsFlyerManager : MonoBehaviour {
 		AppsFlyer.trackRichEvent ("SPENT_CREDITS", valueList);
 		
 	}
-	public void OnBattleStart(GAMETYPE gametype, GAMEFACTION faction, Deck deck, int id)
+	public void OnBattleStart(GAMETYPE gametype, GAMEFACTION faction, Deck deck, string id)
 	{
 		Debug.Log("appsflyer " + "OnBattleStart");
 
@@ -201,7 +201,7 @@ public class AppsFlyerManager : MonoBehaviour {
 		}
 	}
 	
-	public void OnBattleEnd(bool isCompleted, GAMETYPE gametype, GAMEFACTION faction, float matchduration, int id)
+	public void OnBattleEnd(bool isCompleted, GAMETYPE gametype, GAMEFACTION faction, float matchduration, string id)
 	{
 		Debug.Log("appsflyer " + "OnBattleEnd");
 
@@ -215,7 +215,7 @@ public class AppsFlyerManager : MonoBehaviour {
 		
 		AppsFlyer.trackRichEvent (gametype.ToString(), valueList);
 	}
-	public void OnInAppPurchase(float amount, IAPType iaptype)
+	public void OnInAppPurchase(float amount, IAPType iaptype, string name, string sku, string orderId, PrileTia.Nornelia.IAP.IAPPlatforms iapPlatform)
 	{
 		Debug.Log("appsflyer " + "OnInAppPurchase");
 

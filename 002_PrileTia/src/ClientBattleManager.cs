@@ -11,9 +11,7 @@ using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain.HeroInfo;
 using PrileTia.Nornelia.Net;
 using PrileTia.Nornelia.UserType;
-using PrileTia.Nornelia.Levels;
 using Assets.Scripts.ClientBattleTest;
-using PrileTia.Nornelia.BattleLogic.Exception;
 using System.Collections.Generic;
 
 public class ClientBattleManager : MonoBehaviour

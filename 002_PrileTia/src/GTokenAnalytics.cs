@@ -1,4 +1,3 @@
-using HighroadMafia;
 using UnityEngine;
 using System;
 using GoPlaySDK;

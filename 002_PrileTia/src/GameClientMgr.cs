@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using PrileTia.Nornelia;
-using PrileTia.Nornelia.Util.MessagePack;
 using UnityEngine;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain;
+using HeroInfo = PrileTia.Nornelia.Domain.HeroInfo;
 using PrileTia.Nornelia.UserType;
-using PrileTia.Nornelia.Loot;
 using GoPlaySDK;
 using Gender = GoPlaySDK.Gender;
 
@@ -2578,7 +2577,7 @@ public static class GameClientMgr
         serverMgr.ReceiveGiftById(_giftId);
     }
 
-    public static void GetFbFriends(string[] fbFriends, bool autoAdd, GameClientMgrCallback _callback, object _callbackParm = null)
+    public static void GetFbFriends(string[] fbFriends, bool autoAdd = true, GameClientMgrCallback _callback = null, object _callbackParm = null)
     {
         AddToRemoveOnCallbackDictionary(CallbackType.CBT_FRIEND_FBADD, _callback, _callbackParm);
         serverMgr.GetFbFriendsOperation(fbFriends, autoAdd);
@@ -2666,7 +2665,7 @@ public static class GameClientMgr
         serverMgr.FriendPvpCancel(userId);
     }
 
-    public static void FriendPvpAccept(long userId, int roomTypeId, GameClientMgrCallback _callback, object _callbackParm = null)
+    public static void FriendPvpAccept(long userId, int roomTypeId, GameClientMgrCallback _callback = null, object _callbackParm = null)
     {
         AddToRemoveOnCallbackDictionary(CallbackType.CBT_FRIENDPVP_ACCEPT, _callback, _callbackParm);
         serverMgr.FriendPvpAccept(userId, roomTypeId);
@@ -2736,13 +2735,13 @@ public static class GameClientMgr
         serverMgr.ExitRoom(_roomName);
     }
 
-    public static void CompletePVELevel(Faction faction, int stageId, int starRating, GameClientMgrCallback _callback, object _callbackParm = null)
+    public static void CompletePVELevel(Faction faction, int stageId, int starRating, GameClientMgrCallback _callback = null, object _callbackParm = null)
     {
         AddToRemoveOnCallbackDictionary(CallbackType.CBT_SAVE_PVEPROGRESS, _callback, _callbackParm);
         serverMgr.CompletePVELevel(faction, stageId, starRating);
     }
 
-    public static void LogPVE(BattleResult result, int stageId, int duration, GameClientMgrCallback _callback, object _callbackParm = null)
+    public static void LogPVE(BattleResult result, int stageId, int duration, GameClientMgrCallback _callback = null, object _callbackParm = null)
     {
         AddToRemoveOnCallbackDictionary(CallbackType.CBT_LOG_PVE, _callback, _callbackParm);
         serverMgr.LogPVE(result, stageId, duration);

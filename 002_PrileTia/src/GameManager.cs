@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 
 using PrileTia.Nornelia;
 using PrileTia.Nornelia.BattleLogic;
-using PrileTia.Nornelia.BattleLogic.Constant;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Net;
@@ -408,7 +407,7 @@ public class GameManager:MonoBehaviour{
 		ClientBattleManager.Instance.Quit ();
 	}
 	
-	public static void SetTimeScale(float targetScale, float timeToReach){		
+	public static void SetTimeScale(float targetScale, float timeToReach = 0){		
 		if (Instance.TimeScale == targetScale)
 			return;
 		

@@ -1,4 +1,5 @@
 using PrileTia.Nornelia;
+using IAP = PrileTia.Nornelia.IAP;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using System.Collections.Generic;

@@ -22,6 +22,10 @@ public static class Helper {
         }
     }
 
+    public static bool IsAndroid { get { return Application.platform == RuntimePlatform.Android; } }
+    public static bool IsIOS { get { return Application.platform == RuntimePlatform.IPhonePlayer; } }
+    public static bool IsMobile { get { return IsAndroid || IsIOS; } }
+
     /// <summary>
     /// Whole seconds since the Unix epoch in UTC, from milliseconds divided by 1000.
     /// </summary>
@@ -297,7 +301,7 @@ public static class Helper {
     	return path;
     }
 
-    public static Color FromColor3(Color3 color)
+    public static Color FromColor3(this Color3 color)
 	{
 		return new Color(color.r/255f, color.g/255f, color.b/255f, 1f);
 	}

@@ -1,5 +1,4 @@
 using GoPlaySDK;
-using PrileTia.DB;
 using UnityEngine;
 
 /// <summary>

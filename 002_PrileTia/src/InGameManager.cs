@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Domain.DbTables;
 using PrileTia.Nornelia.Domain.Battle;
 using PrileTia.Nornelia.Domain.HeroInfo;
-using PrileTia.Nornelia.Domain.MetaQuestInfo;
 using PrileTia.Nornelia.BattleLogic;
 
 using Holoville.HOTween;

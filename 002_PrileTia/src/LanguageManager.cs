@@ -58,6 +58,11 @@ public static class LanguageManager
         return temp;
     }
 
+    public static string GetString( Int32 id, char replaceChar, List<string> values )
+    {
+        return GetString(id, new object[] { replaceChar, values });
+    }
+
     public static string ExtractFromLanguage(List<DATATABLE> dataTable)
     {
         string temp = String.Empty;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Domain.Request;
-using PrileTia.Nornelia.Domain.Response;
 using UnityEngine;
 
 public static class LeaderboardManager {

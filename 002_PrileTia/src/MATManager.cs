@@ -1,4 +1,5 @@
 using PrileTia.Nornelia;
+using IAP = PrileTia.Nornelia.IAP;
 using UnityEngine;
 
 /// <summary>

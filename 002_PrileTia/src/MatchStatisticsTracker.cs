@@ -147,6 +147,10 @@ public class MatchStatisticsTracker
                     break;
                 case HeroStatus.CastTeleport:
                     break;
+                case HeroStatus.Spawn:
+                case HeroStatus.Move:
+                case HeroStatus.Stun:
+                    break;
                 default:
                     // A state not listed throws, so new HeroStatus values must be added here.
                     throw new ArgumentOutOfRangeException();

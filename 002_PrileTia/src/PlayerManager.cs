@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using PrileTia.Nornelia;
 using PrileTia.Nornelia.Domain;
+using HeroInfo = PrileTia.Nornelia.Domain.HeroInfo;
 using PrileTia.Nornelia.Domain.Enum;
 using UserType = PrileTia.Nornelia.UserType;
 

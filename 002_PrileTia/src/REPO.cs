@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Maps a dataset key to its dataset.

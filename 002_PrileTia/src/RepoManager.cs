@@ -78,7 +78,7 @@ public class RepoManager : MonoBehaviour {
 
 	}
 	
-	public static void AddCallback(int id, string path, Action<int, object> loadCallback, Func<int, object, List<DATASET>> getCallback, Func<int, List<DATASET>> getAllCallback, Action<int, object> updateCallback) {
+	public static void AddCallback(int id, string path, Action<int, object> loadCallback, Func<int, object, List<DATASET>> getCallback = null, Func<int, List<DATASET>> getAllCallback = null, Action<int, object> updateCallback = null) {
 		if (!_repoDict.ContainsKey(id)) {
 			RepoInfo repoInfo = new RepoInfo() { ID = id, Path = path, LoadCallback = loadCallback, GetCallback = getCallback, GetAllCallback = getAllCallback, UpdateCallback = updateCallback};
 			_repoDict.Add(id, repoInfo);

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Repository;
 using PrileTia.Nornelia.UserType;
 using PrileTia.Nornelia.Net.Result;
 

@@ -19,7 +19,7 @@ public class Timer
 
     public float TimerVal;
 
-    public Timer(float length, bool repeat, float offset, bool destroyOnDone, Action<Timer> completeCallback, Action<float> updateCallback)
+    public Timer(float length, bool repeat, float offset, bool destroyOnDone, Action<Timer> completeCallback, Action<float> updateCallback = null)
     {
         // Subscribes to the static pause event; only Destroy unsubscribes, so a timer never
         // destroyed stays referenced by that event.

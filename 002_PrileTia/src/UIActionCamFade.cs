@@ -1,6 +1,5 @@
 using UnityEngine;
 using Holoville.HOTween;
-using Holoville.HOTween.Plugins.Core;
 using System.Collections.Generic;
 
 public class UIActionCamFade : UIAction

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Net.Filter;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.GamePlay;
-using PrileTia.Nornelia.Domain.Language;
 using PrileTia.Nornelia.Domain.Enum;
 
 /// <summary>

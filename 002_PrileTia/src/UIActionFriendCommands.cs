@@ -1,6 +1,5 @@
 using System;
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Net.Filter;
 using PrileTia.Nornelia.Net.Result;
 
 /// <summary>

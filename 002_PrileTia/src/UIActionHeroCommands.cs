@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using PrileTia.Nornelia.BattleLogic;
 using PrileTia.Nornelia.UserType;
-using PrileTia.Nornelia.SkillSystem;
 
 /// <summary>
 /// Exposes one ClientHero's events and match data to the UI through OutputParameter and the

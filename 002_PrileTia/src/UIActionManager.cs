@@ -339,7 +339,7 @@ public static class UIActionManager
 			defferedCallback(temp);
 	}
 
-	public static void ShowPopup(int id, object parm, Action<DATASET> defferedCallback)
+	public static void ShowPopup(int id, object parm, Action<DATASET> defferedCallback = null)
     {
 		UIManager.ShowPopup(id, parm, defferedCallback);
     }

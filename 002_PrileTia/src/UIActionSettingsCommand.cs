@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using PrileTia.Nornelia;
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Domain.ScoreInfo;
 using PrileTia.Nornelia.Util;
 
 /// <summary>

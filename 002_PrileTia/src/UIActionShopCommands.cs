@@ -4,11 +4,8 @@ using System.Collections.Generic;
 using PrileTia.Nornelia;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Battle;
-using PrileTia.Nornelia.Domain.UserInfo;
+using UserType = PrileTia.Nornelia.UserType;
 using PrileTia.Nornelia.Domain.HeroInfo;
-using PrileTia.Nornelia.Domain.SkinInfo;
-using PrileTia.Nornelia.Domain.PortraitInfo;
-using PrileTia.Nornelia.Domain.CrystalPackInfo;
 
 /// <summary>
 /// Command handler for the shop menus; results go to OutputParameter and listeners are then

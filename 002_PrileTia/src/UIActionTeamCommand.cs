@@ -1,7 +1,6 @@
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.Utils.Configuration;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

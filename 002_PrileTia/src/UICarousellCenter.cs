@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using DATASET = System.Collections.Generic.Dictionary<string, object>;
 
 /// <summary>
 /// Spreads child items evenly around RotationAxis, then each frame scales, tints and re-depths them

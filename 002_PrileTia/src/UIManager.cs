@@ -183,6 +183,11 @@ public class UIManager : MonoBehaviour
 		UIRaiseEvent.RaiseEventByID(Instance.LoadingStateChangeEventID);
 	}
 	
+	public static void ShowLoading( bool show , bool? isModal , string preferredMessage )
+	{
+		ShowLoading(show , isModal == true , preferredMessage);
+	}
+	
 	public static void LoadSceneAsync( string sceneName , int defaultPageId )
 	{
 		if(string.IsNullOrEmpty(sceneName)) return;
@@ -247,7 +252,7 @@ public class UIManager : MonoBehaviour
 		_loadResource(RepoManager.Instance.PageRepoID , id , pageIndex , _postLoadPopup , parm , onCloseCallback);
 	}
 	
-	public static void ShowPopup( int id , object parm , Action<DATASET> onCloseCallback , Action<DATASET> onConfirmCallback , Action<DATASET> onLoadDoneCallback = null )
+	public static void ShowPopup( int id , object parm , Action<DATASET> onCloseCallback , Action<DATASET> onConfirmCallback = null , Action<DATASET> onLoadDoneCallback = null )
 	{
 		if(!string.IsNullOrEmpty(Instance.AllowMultiplePopupKey))
 		{

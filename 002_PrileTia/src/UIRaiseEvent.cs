@@ -40,7 +40,7 @@ public class UIRaiseEvent : UINode
     /// </summary>
     /// <param name="id"></param>
     /// <param name="owner"></param>
-    public static void RaiseEventByID(int id, GameObject owner)
+    public static void RaiseEventByID(int id, GameObject owner = null)
     {
         if (ActionEvent != null)
         {
@@ -61,7 +61,7 @@ public class UIRaiseEvent : UINode
     /// </summary>
     /// <param name="id"></param>
     /// <param name="owner"></param>
-    public static void RaiseEventByIDParm(int id, object parm, GameObject owner)
+    public static void RaiseEventByIDParm(int id, object parm, GameObject owner = null)
     {
         if (ActionEventWithParm != null)
         {

@@ -67,7 +67,7 @@ public class UIRaiseEventByUID : UIRaiseEvent
         }
     }
 
-    public static void RaiseEventByUID(int id, long uid, GameObject owner)
+    public static void RaiseEventByUID(int id, long uid, GameObject owner = null)
     {
         if (ActionEventByUID != null)
         {
@@ -75,7 +75,7 @@ public class UIRaiseEventByUID : UIRaiseEvent
         }
     }
 
-    public static void RaiseEventByUID(int id, long uid, object parm, GameObject owner)
+    public static void RaiseEventByUID(int id, long uid, object parm, GameObject owner = null)
     {
         if (ActionEventByUIDParm != null)
         {

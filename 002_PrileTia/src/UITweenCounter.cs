@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using Holoville.HOTween.Plugins;
-using DATASET = System.Collections.Generic.Dictionary<string, object>;
 
 /// <summary>
 /// Counts an int field from StartInt to EndInt and writes each value under "counter" in the output

@@ -8,13 +8,9 @@ using PrileTia.Nornelia.Net.External;
 using PrileTia.Nornelia.Net.External.Authen;
 using PrileTia.Nornelia.Net.External.FacebookExternal;
 using PrileTia.Nornelia.Net.External.Social;
-using PrileTia.Nornelia.Net.External.UnibillExternal;
-using PrileTia.Nornelia.Net.Http;
-using PrileTia.Nornelia.Net.Http.Exception;
 using PrileTia.Nornelia.Net.Operation;
 using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.Net.Security;
 using PrileTia.Nornelia.UserType;
 using UnityEngine;
 

@@ -4,6 +4,7 @@ using UnityEngine;
 using PrileTia.Nornelia.Net.Operation;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Domain;
+using HeroInfo = PrileTia.Nornelia.Domain.HeroInfo;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.UserType;
 using PrileTia.Nornelia.Preference;
@@ -286,7 +287,11 @@ namespace PrileTia.Nornelia.Net
         {
             // Started by string name, so the coroutine can also be stopped by that name; renaming
             // _populateUnlockProgress breaks this call without a compile error.
-            StartCoroutine("_populateUnlockProgress");
+            StartCoroutine("StartUnlockNewHeroesCheckRoutine");
+        }
+
+        void GetUnlockProgressResult(ServerResult result, object obj)
+        {
         }
 
         /// <summary>

@@ -3,21 +3,12 @@ using System.Collections.Generic;
 using Facebook;
 using PrileTia.Nornelia;
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Domain.ClanStats;
-using PrileTia.Nornelia.Domain.DTO;
 using PrileTia.Nornelia.Domain.Enum;
-using PrileTia.Nornelia.Domain.Room;
-using PrileTia.Nornelia.Domain.Statistics;
-using PrileTia.Nornelia.Domain.Tournaments;
 using PrileTia.Nornelia.Net;
 using PrileTia.Nornelia.Net.Operation;
 using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.Net.Server.Client;
-using PrileTia.Nornelia.Net.Server.Client.Notification;
-using PrileTia.Nornelia.Sys;
 using PrileTia.Nornelia.UserType;
-using PrileTia.Misc;
 using UnityEngine;
 
 namespace PrileTia.Nornelia.Net

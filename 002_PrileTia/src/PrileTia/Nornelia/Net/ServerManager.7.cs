@@ -5,14 +5,11 @@ using System.Collections.Generic;
 using PrileTia.Nornelia;
 using PrileTia.Nornelia.Net;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.Net.Resquest;
-using PrileTia.Nornelia.Net.Response;
 using PrileTia.Nornelia.Net.Operation;
 using PrileTia.Nornelia.Net.Util;
 using PrileTia.Nornelia.Domain.Enum;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.HeroInfo;
-using GameDataEditor;
 using PrileTia.Nornelia.UserType;
 
 namespace PrileTia.Nornelia.Net

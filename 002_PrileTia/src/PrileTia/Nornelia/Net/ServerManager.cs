@@ -13,6 +13,7 @@ using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.UserType;
 using PrileTia.Nornelia.Domain;
+using HeroInfo = PrileTia.Nornelia.Domain.HeroInfo;
 
 namespace PrileTia.Nornelia.Net
 {

@@ -1,6 +1,5 @@
 using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Photon.Enum;
-using PrileTia.Nornelia.Net.Data;
 
 namespace PrileTia.Nornelia.Net.Operation
 {

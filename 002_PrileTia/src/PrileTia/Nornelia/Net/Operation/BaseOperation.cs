@@ -2,7 +2,6 @@ using System;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Net;
 using PrileTia.Nornelia.Net.Web;
-using PrileTia.Nornelia.Exceptions;
 using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Photon;
 using PrileTia.Nornelia.Net.Web.Dto;
@@ -57,7 +56,7 @@ namespace PrileTia.Nornelia.Net.Operation
             }
         }
 
-        protected void Response(ServerResult result, object obj)
+        protected void Response(ServerResult result, object obj = null)
         {
             // Goes through the manager's queue instead of calling back directly, so the caller
             // gets results from that queue rather than from the network callback.

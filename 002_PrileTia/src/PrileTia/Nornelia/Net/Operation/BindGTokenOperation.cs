@@ -1,5 +1,4 @@
 using PrileTia.Nornelia.Domain;
-using PrileTia.Nornelia.Net.Exceptions;
 using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Net.Web;

@@ -1,4 +1,3 @@
-using PrileTia.Nornelia.Net.Exceptions;
 using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Photon.Enum;
 using PrileTia.Nornelia.Net.Result;

@@ -4,8 +4,6 @@ using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Net.Web;
 using PrileTia.Nornelia.Net.Web.Dto;
-using PrileTia.Nornelia.UI.Toast;
-using PrileTia.Gods;
 using PrileTia.Nornelia.Net.Photon.Enum;
 
 namespace PrileTia.Nornelia.Net.Operation

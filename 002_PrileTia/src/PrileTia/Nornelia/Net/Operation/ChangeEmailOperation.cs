@@ -2,8 +2,6 @@ using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Net.Web;
 using PrileTia.Nornelia.Net.Web.Dto;
-using PrileTia.Nornelia.UI.Toast;
-using PrileTia.Gods;
 using System;
 
 namespace PrileTia.Nornelia.Net.Operation

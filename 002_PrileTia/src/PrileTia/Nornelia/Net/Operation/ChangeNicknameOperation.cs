@@ -1,13 +1,10 @@
 namespace PrileTia.Nornelia.Net.Operation
 {
-    using PrileTia.Nornelia.Exceptions;
     using PrileTia.Nornelia.Net.Photon;
     using PrileTia.Nornelia.Net.Photon.Dto;
     using PrileTia.Nornelia.Net.Result;
     using PrileTia.Nornelia.Net.Web;
     using PrileTia.Nornelia.Net.Web.Dto;
-    using PrileTia.Nornelia.UI.Toast;
-    using PrileTia.Gods;
     using PrileTia.Nornelia.Net.Photon.Enum;
 
     /// <summary>

@@ -1,12 +1,9 @@
 namespace PrileTia.Nornelia.Net.Operation
 {
     using System;
-    using PrileTia.Nornelia.Exceptions;
     using PrileTia.Nornelia.Net.Result;
     using PrileTia.Nornelia.Net.Web;
     using PrileTia.Nornelia.Net.Web.Dto;
-    using PrileTia.Nornelia.UI.Toast;
-    using PrileTia.Gods;
 
     /// <summary>
     /// 修改密码操作类

@@ -5,7 +5,6 @@ using PrileTia.Nornelia.Net.Web.Dto;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Net.Web;
 using PrileTia.Nornelia.Net.Photon.Dto;
-using PrileTia.Nornelia.Extension;
 using PrileTia.Nornelia.Security.Token;
 using PrileTia.Nornelia.Util;
 using PrileTia.Nornelia.Net.Chat;

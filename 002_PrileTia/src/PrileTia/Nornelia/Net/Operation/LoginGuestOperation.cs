@@ -2,7 +2,6 @@ using UnityEngine;
 using PrileTia.Nornelia.Net.Web.Enum;
 using PrileTia.Nornelia.Net.Web.Dto;
 using PrileTia.Nornelia.Net.Photon.Dto;
-using PrileTia.Nornelia.Extension;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Net.Web;
 using PrileTia.Nornelia.Security.Token;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using PrileTia.Nornelia.Net.Result;
 using PrileTia.Nornelia.Net.Photon.Dto;
-using PrileTia.Nornelia.Compression;
 using PrileTia.Nornelia.Net.Photon.Enum;
 using PrileTia.Nornelia.Util;
 using PrileTia.Nornelia.Domain;

@@ -7,7 +7,6 @@ using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Web.Dto;
 using PrileTia.Nornelia.Security.Token;
 using PrileTia.Nornelia.Util;
-using PrileTia.Nornelia.Extension;
 using PrileTia.Nornelia.Net.External.Authen;
 using PrileTia.Nornelia.Net.External;
 using PrileTia.Nornelia.Net.External.Authen.FaceBookAuthen;

@@ -5,7 +5,6 @@ using PrileTia.Nornelia.Net.Web.Dto;
 using PrileTia.Nornelia.Net.Web;
 using PrileTia.Nornelia.Net.Chat;
 using PrileTia.Nornelia.Util;
-using PrileTia.Nornelia.Extension;
 using PrileTia.Nornelia.Security.Token;
 
 namespace PrileTia.Nornelia.Net.Operation

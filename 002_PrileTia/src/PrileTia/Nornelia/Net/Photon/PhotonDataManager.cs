@@ -6,7 +6,6 @@ namespace PrileTia.Nornelia.Net.Photon {
 	using PrileTia.Nornelia.Net.Operation;
 	using PrileTia.Nornelia.Net.Photon.Dto;
 	using PrileTia.Nornelia.Net.Photon.Enum;
-	using PrileTia.Nornelia.Net.Photon.Dto.Entity;
 	#endregion
 
 	/// <summary>
