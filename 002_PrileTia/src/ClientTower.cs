@@ -37,7 +37,7 @@ public class ClientTower : ClientHero
             if (_playerFaction != value && _playerFaction != (PrileTia.Nornelia.UserType.Faction) (-1) &&
                 FactionChangeEvent != null)
             {
-                FactionChangeEvent(this, value, _teamIndex);
+                FactionChangeEvent(this, new object[] { value, _teamIndex });
             }
             _playerFaction = value;
         }
@@ -59,7 +59,7 @@ public class ClientTower : ClientHero
         {
             // Fired after the coroutine has started but usually before it resolves, so the faction
             // and team passed here may still be -1.
-            TowerSpawnedEvent(this, this._playerFaction, this._teamIndex);
+            TowerSpawnedEvent(this, new object[] { this._playerFaction, this._teamIndex });
         }
     }
 

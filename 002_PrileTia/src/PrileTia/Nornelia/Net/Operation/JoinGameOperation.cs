@@ -84,7 +84,7 @@ namespace PrileTia.Nornelia.Net.Operation
 				
 				// The delay doubles with each retry: 1s, 2s, 4s for retries 1, 2 and 3. The
 				// coroutine is started on Manager by name.
-				Manager.StartCoroutine ("RetryServerConnect", (Mathf.Pow (2, SwitchServerRetries - 1)));
+				Manager.StartCoroutine (RetryServerConnect (Mathf.Pow (2, SwitchServerRetries - 1)));
 			} else {
 				Response (result, null);
 			}
