@@ -18,6 +18,8 @@ namespace PrileTia.Nornelia
     public enum CurrencyType
     {
         Gem = 0,
-        Gold = 1
+        Gold = 1,
+        GEMS = Gem,
+        GOLD = Gold
     }
 }

@@ -18,7 +18,8 @@ namespace PrileTia.Nornelia.BattleLogic
     {
         Quit,
         Disconnect,
-        Kicked
+        Kicked,
+        NORMAL = Quit
     }
     
     public interface IMatch

@@ -7,5 +7,10 @@ namespace PrileTia.Nornelia.Domain
         Donating = 1,
         Reached = 2,
         Active = 3,
+        ENABLED = Pending,
+        ACTIVE = Donating,
+        COMPLETED = Reached,
+        REACHED = Active,
+        REWARDED = Active,
     }
 }

@@ -4,6 +4,9 @@ namespace PrileTia.Nornelia.Domain
 	{
 		PvPx2Exp,
 		PvPx2Gold,
-		PvPx2Gem
+		PvPx2Gem,
+		EXP = PvPx2Exp,
+		GOLD = PvPx2Gold,
+		GEMS = PvPx2Gem
 	}
 }

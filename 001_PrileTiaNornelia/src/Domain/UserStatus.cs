@@ -4,6 +4,8 @@ namespace PrileTia.Nornelia.Domain
 	{
 		NONE = 0,
 		OFFLINE = 1,
-		ONLINE = 2
+		ONLINE = 2,
+		Online = ONLINE,
+		Offline = OFFLINE
 	}
 }

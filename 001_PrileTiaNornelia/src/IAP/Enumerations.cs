@@ -9,7 +9,8 @@ namespace PrileTia.Nornelia.IAP
 		INVALID,
 		PENDING,
 		FAILED,
-		PAID
+		PAID,
+		Inprogress = PENDING
 	}
 
 	public enum IAPPlatforms
@@ -19,6 +20,7 @@ namespace PrileTia.Nornelia.IAP
 		PAYPAL,
 		GTOKEN,
 		UNKNOWN,
-		IAPPPAY
+		IAPPPAY,
+		UnityAndroid = GOOGLE_PLAY
 	}
 }

@@ -9,6 +9,8 @@ namespace PrileTia.Nornelia.UserType
         GuestAccount,
         GameMasterAccount,
         AI,
-        Boss
+        Boss,
+        Guest = GuestAccount,
+        GUEST = GuestAccount
     }
 }

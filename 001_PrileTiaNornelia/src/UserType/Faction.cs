@@ -8,6 +8,10 @@ namespace PrileTia.Nornelia.UserType
 		HEAVEN,
 		HELL,
 		NONE = -1,
-		BOTH = 2
+		BOTH = 2,
+		Severe_Winter = 3,
+		Heaven = HEAVEN,
+		Hell = HELL,
+		LightSeeker = HEAVEN
 	}
 }

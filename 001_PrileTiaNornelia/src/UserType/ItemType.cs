@@ -10,6 +10,18 @@ namespace PrileTia.Nornelia.UserType
         PORTRAIT,
         GEM,
         GOLD,
-        FRAME
+        FRAME,
+        Hero = HERO,
+        IT_HERO = HERO,
+        Skin = SKIN,
+        HeroSkin = SKIN,
+        IT_SKIN = SKIN,
+        IT_ITEM = SKIN,
+        Portrait = PORTRAIT,
+        IT_PORTRAIT = PORTRAIT,
+        ITEM_PORTRAIT = PORTRAIT,
+        Crystals = GEM,
+        CRYSTALS = GEM,
+        Gold = GOLD
     }
 }

@@ -17,6 +17,13 @@ namespace PrileTia.Nornelia.UserType
         TEAMMEMBERINFO = 32,
         CLANMEMBERINFO = 64,
         CLANINFO = 128,
-        ALLINFO = 255
+        ALLINFO = 255,
+        AccountInfo = USERINFO,
+        ProfileInfo = PROFILEINFO,
+        PlayerInfo = PLAYERINFO,
+        GameInfo = GAMEINFO,
+        HistoryRecord = HISTORYRECORDINFO,
+        TeamMemberInfo = TEAMMEMBERINFO,
+        ClanMemberInfo = CLANMEMBERINFO
     }
 }

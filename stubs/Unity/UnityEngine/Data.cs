@@ -169,6 +169,7 @@ namespace UnityEngine
 		public Object LoadAsset(string name, Type type = null) { return null; }
 		public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest { isDone = true }; }
 		public void Unload(bool unloadAllLoadedObjects) { }
+		public bool Contains(string name) { return false; }
 	}
 
 	public sealed class AssetBundleRequest : AsyncOperation

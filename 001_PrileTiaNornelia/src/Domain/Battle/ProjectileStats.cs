@@ -16,5 +16,7 @@ namespace PrileTia.Nornelia.Domain.Battle
         public float MaxTravelDist;
         public BattleSpawnType SpawnType;
         public int SpawnId;
+        public string OnHitSound;
+        public string OnEndFx;
     }
 }

@@ -14,6 +14,7 @@ namespace PrileTia.Nornelia.Domain.Battle
         public float SpawnOffsetFromOwner;
         public bool UseWorldOffset;
         public Vector3D WorldOffset;
+        public bool Invisible;
         public object Extra;
     }
 }

@@ -21,6 +21,8 @@ namespace PrileTia.Nornelia.Domain.Enum
         Undetectable = (1u << 31) - 1,
         None = 0,
         Default = 0,
-        AttackAll = 0
+        AttackAll = 0,
+        HealthDamage = 128u,
+        AttackerSelfHeal = 256u
     }
 }

@@ -5,6 +5,9 @@ namespace PrileTia.Nornelia.Domain.Enum
         Hero,
         Projectile,
         Other,
-        Trap
+        Trap,
+        HERO = Hero,
+        PROJECTILE = Projectile,
+        TRAP = Trap
     }
 }

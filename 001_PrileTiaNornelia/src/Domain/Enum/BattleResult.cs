@@ -9,6 +9,13 @@ namespace PrileTia.Nornelia.Domain.Enum
         QuitRemote,
         Invalid,
         Cancel,
-        Reject
+        Reject,
+        TIMEOUT,
+        ReplayEnded,
+        VICTORY = Win,
+        PLAYER_ONE_WIN = Win,
+        DEFEAT = Lose,
+        PLAYER_TWO_WIN = Lose,
+        DRAW = Draw
     }
 }

@@ -6,6 +6,11 @@ namespace PrileTia.Nornelia.Domain.Enum
         Gold,
         Gem,
         Hero,
-        Skin
+        Skin,
+        GOLD = Gold,
+        GEM = Gem,
+        CRYSTAL = Gem,
+        HERO = Hero,
+        SKIN = Skin
     }
 }

@@ -34,6 +34,16 @@ namespace PrileTia.Nornelia.Domain.Enum
         Troll2MinionDOT = 8388608U,
         All = 2147483647U,
         Positive = Buff | SmuffieHeal | UrielImmunity | Ares2Buff | Perseus2SpeedAttack,
-        Negative = All & ~Positive
+        Negative = All & ~Positive,
+        CloneMedusa = 16777216U,
+        Silence = 33554432U,
+        LockHPBar = 67108864U,
+        MedusaPetrify = Petrify,
+        PullBackOnHit = Pull,
+        PushBackByDistance = Knockback,
+        FreezeTimeByDuration = SpinStun,
+        Conversion = Possess,
+        AidagaInvincibility = WraithHideMesh,
+        SpeedChange = AraxxiaSlow
     }
 }

@@ -8,6 +8,9 @@ namespace PrileTia.Nornelia.Domain.Enum
         /// </summary>
         Projectile,
         Trap,
-        Hero
+        Hero,
+        ARTIFACT,
+        PROJECTILE = Projectile,
+        TRAP = Trap
     }
 }

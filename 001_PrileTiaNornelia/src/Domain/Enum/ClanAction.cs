@@ -18,6 +18,11 @@ namespace PrileTia.Nornelia.Domain.Enum
         Leave,
         Promote,
         Demote,
-        Transfer
+        Transfer,
+        JoinRequest = Apply,
+        JoinAccept = Accept,
+        JoinReject = Reject,
+        PromoteLeader = Transfer,
+        Clan_Invite = Invite
     }
 }

@@ -10,6 +10,7 @@ namespace PrileTia.Nornelia.Domain.Enum
         Leader,
         Officer,
         Member,
-        None
+        None,
+        CoLeader = Officer
     }
 }

@@ -12,6 +12,11 @@ namespace PrileTia.Nornelia.Domain.Enum
         RequestRejected,
         Active,
         Left = -1,
-        Kicked = -2
+        Kicked = -2,
+        Joined = Active,
+        ACTIVE = Active,
+        NOT_MEMBER = None,
+        UNKNOWN = None,
+        DELETED = Left
     }
 }

@@ -14,6 +14,9 @@ namespace PrileTia.Nornelia.Domain.Enum
         Slogan = 8,
         Description = 16,
         ClanLevelUp = 32,
-        AllSettings = 63
+        AllSettings = 63,
+        Logo = ClanLogo,
+        Message = Slogan,
+        JoinMode = ClanMode
     }
 }

@@ -11,6 +11,18 @@ namespace PrileTia.Nornelia.Domain.Enum
         Dead,
         Idle,
         None,
-        Stun
+        Stun,
+        Casting,
+        CastAfterBombed,
+        CastTeleport,
+        Spawning = Spawn,
+        Init = Spawn,
+        Moving = Move,
+        Launching = Attacking,
+        Fighting = Attacking,
+        Dying = Dead,
+        Death = Dead,
+        Die = Dead,
+        Stunned = Stun
     }
 }

@@ -7,6 +7,7 @@ namespace PrileTia.Nornelia.Domain.Enum
         /// </summary>
         GOLD,
         GEM,
-        BUNDLE
+        BUNDLE,
+        COMMANDER
     }
 }

@@ -8,6 +8,10 @@ namespace PrileTia.Nornelia.Domain.Enum
         Create,
         Ready,
         Started,
-        Ended
+        Ended,
+        Unknown,
+        STARTED = Started,
+        ENDED = Ended,
+        Completed = Ended
     }
 }

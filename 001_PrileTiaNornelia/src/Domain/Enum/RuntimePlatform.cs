@@ -8,6 +8,8 @@ namespace PrileTia.Nornelia.Domain.Enum
         WindowsPlayer = 2,
         WindowsEditor = 7,
         IPhonePlayer,
-        Android = 11
+        Android = 11,
+        WP8,
+        WIN8Store
     }
 }

@@ -13,6 +13,12 @@ namespace PrileTia.Nornelia.Domain.Enum
         Block,
         Kick,
         Leave,
-        Transfer
+        Transfer,
+        JOIN_REQUEST = Apply,
+        SendInvitation = Invite,
+        SendRequest = Apply,
+        ApproveRequest = Accept,
+        RejectRequest = Reject,
+        PromotedAsLeader = Transfer
     }
 }

@@ -11,6 +11,12 @@ namespace PrileTia.Nornelia.Domain.Enum
         Kicked,
         RequestPending,
         InvitePending,
-        RequestRejected
+        RequestRejected,
+        Approved = Active,
+        ACTIVE = Active,
+        INACTIVE = Left,
+        DISBAND = Kicked,
+        INVITED = InvitePending,
+        REQUEST = RequestPending
     }
 }

@@ -9,6 +9,8 @@ namespace PrileTia.Nornelia.Domain.Enum
         /// </summary>
         Public,
         Private,
-        Protected
+        Protected,
+        OPEN = Public,
+        TEAM_NOT_LOCKED = Public
     }
 }

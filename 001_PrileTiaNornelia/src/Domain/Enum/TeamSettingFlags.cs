@@ -9,6 +9,8 @@ namespace PrileTia.Nornelia.Domain.Enum
         None = 0,
         TeamMode = 1,
         TeamLogo = 2,
-        AllSettings = 3
+        AllSettings = 3,
+        Logo = TeamLogo,
+        Mode = TeamMode
     }
 }

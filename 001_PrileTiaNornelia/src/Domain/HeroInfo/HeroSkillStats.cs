@@ -10,6 +10,10 @@ namespace PrileTia.Nornelia.Domain.HeroInfo
     public class HeroSkillStats
     {
         public string ClassName;
+        public string AnimName;
+        public string OnHitFx;
+        public string OnHitSound;
+        public HitForce Force;
         public BattleAttackType Type;
         public BattleTargetFilter TargetType;
         public BattleTargetLaneFilter LaneFilterType;

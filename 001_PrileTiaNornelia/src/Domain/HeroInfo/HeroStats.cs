@@ -34,6 +34,10 @@ namespace PrileTia.Nornelia.Domain.HeroInfo
         public string AttackClass;
         public string IdleClass;
         public string DeathClass;
+        public string SpawnAnim;
+        public string MoveAnim;
+        public string IdleAnim;
+        public string DeathAnim;
         public bool ResumeAfterStun;
         public bool NoResetPlayerIndexAfterDeath;
         public object Extra;

@@ -20,6 +20,9 @@ namespace PrileTia.Nornelia.Domain.HeroInfo
         public float AttackSpeedMultiplier;
         public bool ChangeLaneToOwner;
         public int SpawnId;
+        public Color3 HeroColor;
+        public string OnHitPrefab;
+        public string OnHitSound;
         public object Extra;
     }
 }

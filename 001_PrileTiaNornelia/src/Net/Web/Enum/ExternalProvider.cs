@@ -7,6 +7,9 @@ namespace PrileTia.Nornelia.Net.Web.Enum
 		/// </summary>
 		Facebook,
 		GToken,
-		GooglePlay
+		GooglePlay,
+		FACEBOOK = Facebook,
+		GPGS = GooglePlay,
+		Google = GooglePlay
 	}
 }
