@@ -32,6 +32,7 @@ public static class GameStart
 
 		string host = Setting("GAMESERVER_HOST", "127.0.0.1");
 		GameObject server = new GameObject("Server");
+		server.SetActive(false);
 		UnityEngine.Object.DontDestroyOnLoad(server);
 		ServerTime time = server.AddComponent<ServerTime>();
 		WebClientJson web = server.AddComponent<WebClientJson>();
@@ -50,6 +51,7 @@ public static class GameStart
 		serverManager.PhotonClient = photon;
 		serverManager.ChatClient = chat;
 		serverManager.ServerTime = time;
+		server.SetActive(true);
 
 		SceneManager.sceneLoaded += OnSceneLoaded;
 		GameObject loader = new GameObject("Loader");

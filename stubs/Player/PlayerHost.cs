@@ -51,6 +51,7 @@ namespace PrileTia.Player
 
 		readonly FrameSynchronizationContext _context = new FrameSynchronizationContext();
 		readonly GameObject _commands = new GameObject("PlayerCommands");
+		readonly Dictionary<Type, UINode> _components = new Dictionary<Type, UINode>();
 		public readonly List<string> Output = new List<string>();
 		public TextWriter Out;
 		public bool AppLoaded { get; private set; }
@@ -90,7 +91,12 @@ namespace PrileTia.Player
 		{
 			_context.RunPosted();
 			Engine.RunFrame(FrameTime);
+			int page = UIPage.GetCurrentPageId();
+			if (page != _page)
+				Write("page " + (_page = page) + " shown");
 		}
+
+		int _page;
 
 		/// <summary>Runs frames until the condition holds or the time (in seconds of real time) is up.</summary>
 		public bool RunUntil(Func<bool> condition, float seconds = 10f)
@@ -127,7 +133,9 @@ namespace PrileTia.Player
 				else
 					input[word.Substring(0, eq)] = value;
 			}
-			Type type = typeof(GameStart).Assembly.GetType(className);
+			UIPopup popup = className == "popup" ? UnityEngine.Object.FindObjectsOfType<UIPopup>().OrderByDescending(p => p.Depth).FirstOrDefault() : null;
+			if (className == "popup" && popup == null) throw new ArgumentException("no popup is shown");
+			Type type = popup != null ? popup.GetType() : typeof(GameStart).Assembly.GetType(className);
 			if (type == null) throw new ArgumentException("no class " + className);
 			MethodInfo method = type.GetMethods().FirstOrDefault(m => m.Name == methodName);
 			if (method == null) throw new ArgumentException("no method " + line);
@@ -137,22 +145,26 @@ namespace PrileTia.Player
 			object result;
 			if (method.IsStatic)
 			{
-				UIActionExec exec = new GameObject(words[0]).AddComponent<UIActionExec>();
-				UnityEngine.Object.DontDestroyOnLoad(exec.gameObject);
-				exec.LoadFromDataset = true;
-				input[exec.ClassNameKey] = className;
-				input[exec.FunctionNameKey] = methodName;
+				GameObject button = new GameObject(words[0]);
+				button.SetActive(false);
+				UnityEngine.Object.DontDestroyOnLoad(button);
+				UIActionExec exec = button.AddComponent<UIActionExec>();
+				exec.ClassName = className;
+				exec.MethodName = methodName;
 				Queue<string> typed = new Queue<string>(values);
 				foreach (ParameterInfo parameter in method.GetParameters())
 					exec.Parameters.Add(parameter.ParameterType == typeof(object) || parameter.ParameterType == typeof(Action<DATASET>) || typed.Count == 0 ? "" : typed.Dequeue());
 				exec.DefferedDelegateList.Add(print);
 				print.Sender = exec;
+				button.SetActive(true);
 				exec.Init(input);
 				result = exec.OutputParameter;
 			}
 			else
 			{
-				UINode commands = (UINode)(_commands.GetComponent(type) ?? _commands.AddComponent(type));
+				UINode commands = popup;
+				if (commands == null && !_components.TryGetValue(type, out commands))
+					_components[type] = commands = (UINode)_commands.AddComponent(type);
 				UICommands list = commands as UICommands;
 				print.Sender = commands;
 				if (list != null && !list.CmdDelegateList.Any(d => d.target is OutputPrinter))
@@ -182,14 +194,21 @@ namespace PrileTia.Player
 		{
 			if (value == null) return "null";
 			if (value is string) return (string)value;
-			try
+			return JsonConvert.SerializeObject(value, new JsonSerializerSettings
 			{
-				return JsonConvert.SerializeObject(value, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Error = (s, e) => e.ErrorContext.Handled = true });
-			}
-			catch (Exception)
-			{
-				return value.ToString();
-			}
+				ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+				Converters = { new UnityObjectName() },
+				Error = (s, e) => e.ErrorContext.Handled = true
+			});
+		}
+
+		/// <summary>Writes an engine object as its name: it is a view, not data.</summary>
+		sealed class UnityObjectName : JsonConverter
+		{
+			public override bool CanConvert(Type objectType) { return typeof(UnityEngine.Object).IsAssignableFrom(objectType) || objectType.IsDefined(typeof(SerializableAttribute), false) && objectType.Namespace == "UnityEngine"; }
+			public override bool CanRead { get { return false; } }
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) { throw new NotSupportedException(); }
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(value is UnityEngine.Object ? ((UnityEngine.Object)value).name : value.ToString()); }
 		}
 	}
 }
