@@ -4,8 +4,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PrileTia.Nornelia.Domain;
+using PrileTia.Nornelia.Domain.Battle;
 using PrileTia.Nornelia.Domain.HeroInfo;
 using PrileTia.Nornelia.Security.Token;
 using PrileTia.Nornelia.UserType;
@@ -27,6 +30,12 @@ namespace GameServer
 		public int ChatPort { get; private set; }
 		/// <summary>Writes one line per request when set (the console program sets Console.WriteLine).</summary>
 		public Action<string> Log { get; set; }
+		/// <summary>PVP matches end at this many seconds (the time limit of the 001 Match); boss fights at the boss's own length if shorter.</summary>
+		public int MatchSeconds { get; set; } = 180;
+		/// <summary>A found match waits this long for a decline before both sides are told it is on.</summary>
+		public double MatchConfirmSeconds { get; set; } = 5;
+		/// <summary>The game server's host as the lobby hands it out (GAMESERVER_HOST).</summary>
+		public string Host { get; set; } = Environment.GetEnvironmentVariable("GAMESERVER_HOST") ?? "127.0.0.1";
 
 		/// <summary>Starts the three servers on 127.0.0.1; a port of 0 picks a free one.</summary>
 		public void Start(int photonPort = 0, int webPort = 0, int chatPort = 0)
@@ -146,17 +155,36 @@ namespace GameServer
 		public readonly Dictionary<int, JObject> Levels = new Dictionary<int, JObject>();
 		public readonly List<RoomEntry> Rooms = new List<RoomEntry>();
 		public readonly List<int> Portraits = new List<int>();
+		public readonly Dictionary<int, JObject> Bosses = new Dictionary<int, JObject>();
+		public Dictionary<int, HeroStats> Heroes = new Dictionary<int, HeroStats>();
+		public Dictionary<int, ComboInfo> Combos = new Dictionary<int, ComboInfo>();
+		public Dictionary<int, ProjectileStats> Projectiles = new Dictionary<int, ProjectileStats>();
+		public Dictionary<int, TrapInfo> Traps = new Dictionary<int, TrapInfo>();
+		public XElement Ai = new XElement("AIRepo");
+		string _dir;
+
+		/// <summary>The battle map of a room path ("Levels/map_1" is Bundle/Src/Map/map_1.json beside DB), read anew for each match.</summary>
+		public MapInfo Map(string path)
+		{
+			return JsonConvert.DeserializeObject<MapInfo>(File.ReadAllText(Path.Combine(_dir, "..", "Bundle", "Src", "Map", path.Substring(path.LastIndexOf('/') + 1) + ".json")));
+		}
 
 		public static Catalog Load()
 		{
 			Catalog c = new Catalog();
-			string dir = Environment.GetEnvironmentVariable("GAMESERVER_DATA") ?? FindDb();
+			string dir = c._dir = Environment.GetEnvironmentVariable("GAMESERVER_DATA") ?? FindDb();
 			foreach (JObject h in Read(dir, "hero.json"))
 				if (h["faction"] != null) c.HeroFaction[(int)h["id"]] = (Faction)(int)h["faction"];
 			foreach (JObject s in Read(dir, "skin.json")) c.SkinHero[(int)s["id"]] = (int)s["heroid"];
 			foreach (JObject p in Read(dir, "portrait.json")) c.Portraits.Add((int)p["id"]);
 			foreach (JObject u in Read(dir, "herounlockconditions.json")) c.UnlockConditions[(int)u["HeroId"]] = u.ToObject<HeroUnlockConditions>();
 			foreach (JObject l in Read(dir, "level.json")) c.Levels[(int)l["id"]] = l;
+			foreach (JObject b in Read(dir, "boss.json")) c.Bosses[(int)b["id"]] = b;
+			foreach (JObject h in Read(dir, "herostats.json")) c.Heroes[(int)h["HeroId"]] = h.ToObject<HeroStats>();
+			foreach (JObject h in Read(dir, "comboinfo.json")) c.Combos[(int)h["ComboId"]] = h.ToObject<ComboInfo>();
+			foreach (JObject h in Read(dir, "projectilestats.json")) c.Projectiles[(int)h["ProjectileId"]] = h.ToObject<ProjectileStats>();
+			foreach (JObject h in Read(dir, "trapinfo.json")) c.Traps[(int)h["TrapId"]] = h.ToObject<TrapInfo>();
+			if (dir != null && File.Exists(Path.Combine(dir, "ai.xml"))) c.Ai = XElement.Load(Path.Combine(dir, "ai.xml"));
 			foreach (JObject r in Read(dir, "pvproom.json"))
 			{
 				int gold = (int)r["cost_gold"], gems = (int)r["cost_gems"];
@@ -167,7 +195,7 @@ namespace GameServer
 					CurrencyType = gems > 0 ? PrileTia.Nornelia.CurrencyType.Gem : PrileTia.Nornelia.CurrencyType.Gold,
 					LevelLimit = new List<int> { (int)r["min_level"], (int)r["max_level"] }, HasChest = (bool)r["spinreward"], SkipHeroCheck = (bool)r["skipherocheck"],
 					OpenTime = DateTime.UtcNow.Date, OpenDuration = 24 * 60, StartDate = DateTime.UtcNow.Date, EndDate = DateTime.UtcNow.Date.AddYears(1),
-					WinnerExp = 50, LoserExp = 10, WinnerReward = 100,
+					WinnerExp = 50, LoserExp = 10, WinnerReward = 100, BossId = (int?)r["bossid"] ?? 0,
 				});
 			}
 			return c;

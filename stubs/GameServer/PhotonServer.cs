@@ -142,6 +142,7 @@ namespace GameServer
 			{
 				lock (_peers) _peers.Remove(peer);
 				peer.Tcp.Close();
+				Gone(peer);
 			}
 		}
 

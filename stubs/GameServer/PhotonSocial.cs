@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: Photon lobby handlers for teams, clans, the world boss, global chat status and the matchmaking placeholders.
+// Stand-in for the game's servers: Photon lobby handlers for teams, clans, the world boss and global chat status.
 using System;
 using System.Collections.Generic;
 using PrileTia.Nornelia.Domain;
@@ -428,23 +428,31 @@ namespace GameServer
 					c.Invalidate(c.Me, UpdateDataType.PLAYERINFO);
 					return ServerResult.SUCCESS;
 				}
-				BossLeaderboardEntry e;
-				if (!BossRecords.TryGetValue(c.Me.UId, out e)) BossRecords[c.Me.UId] = e = new BossLeaderboardEntry { UId = c.Me.UId };
-				e.Name = c.Me.Profile.Nickname;
-				e.PortraitId = c.Me.Profile.Portrait;
-				e.Damaged += Math.Max(0, q.Damage);
-				e.Duration += q.Duration;
-				e.TotalMatch++;
-				if (Boss.IsAlive)
-				{
-					Boss.CurHealth = Math.Max(0, Boss.CurHealth - Math.Max(0, q.Damage));
-					if (Boss.CurHealth == 0) { Boss.IsAlive = false; Boss.Status = BossStatus.Dead; Boss.KilledTime = DateTime.UtcNow; Boss.KillerUid = c.Me.UId; }
-				}
-				AddExp(c.Me, q.Faction, Math.Min(Boss.MaxExpReward, Boss.BaseExpReward + Boss.ExpPerDmgReward * Math.Max(0, q.Damage)));
+				BossEnd(c.Me, q.Damage, q.Duration, q.Faction);
 				c.Invalidate(c.Me, UpdateDataType.HISTORYRECORDINFO);
 				return ServerResult.SUCCESS;
 			});
 			On<CanChatGlobalRequest, CanChatGlobalResponse>(ClientRequestCode.CanChatGlobalRequest, (c, q, r) => { r.TotalViolationsForPermanent = 3; return ServerResult.SUCCESS; });
+		}
+
+		/// <summary>A fight against the world boss ended: the damage goes to the boss and its leaderboard; returns the exp given.</summary>
+		internal int BossEnd(Account a, int damage, int duration, Faction faction)
+		{
+			BossLeaderboardEntry e;
+			if (!BossRecords.TryGetValue(a.UId, out e)) BossRecords[a.UId] = e = new BossLeaderboardEntry { UId = a.UId };
+			e.Name = a.Profile.Nickname;
+			e.PortraitId = a.Profile.Portrait;
+			e.Damaged += Math.Max(0, damage);
+			e.Duration += duration;
+			e.TotalMatch++;
+			if (Boss.IsAlive)
+			{
+				Boss.CurHealth = Math.Max(0, Boss.CurHealth - Math.Max(0, damage));
+				if (Boss.CurHealth == 0) { Boss.IsAlive = false; Boss.Status = BossStatus.Dead; Boss.KilledTime = DateTime.UtcNow; Boss.KillerUid = a.UId; }
+			}
+			int exp = Math.Min(Boss.MaxExpReward, Boss.BaseExpReward + Boss.ExpPerDmgReward * Math.Max(0, damage));
+			AddExp(a, faction, exp);
+			return exp;
 		}
 
 		List<ClanInfo> ClanList(Predicate<ClanInfo> match)
@@ -456,19 +464,6 @@ namespace GameServer
 				if (match(v)) list.Add(v);
 			}
 			return list;
-		}
-
-		/// <summary>Matchmaking and PVP battles (net.md 5.5) are the next step; until then the lobby lists the rooms and refuses to match.</summary>
-		void RegisterMatchHandlers()
-		{
-			On<GetPVPRoomsRequest, GetPVPRoomsResponse>(ClientRequestCode.GetPVPRoomsRequest, (c, q, r) => { r.RoomList = Server.Catalog.Rooms; return ServerResult.SUCCESS; });
-			On<GetMatchListRequest, GetMatchListResponse>(ClientRequestCode.GetMatchListRequest, (c, q, r) => { r.MatchList = new List<MatchInfo>(); return ServerResult.SUCCESS; });
-			On<FindMatchRequest, FindMatchResponse>(ClientRequestCode.FindMatchRequest, (c, q, r) => ServerResult.MATCHMAKING_FAILED);
-			On<FindTargetMatchRequest, FindTargetMatchResponse>(ClientRequestCode.FindTargetMatchRequest, (c, q, r) => ServerResult.MATCHMAKING_FAILED);
-			On<AcceptMatchRequest, AcceptMatchResponse>(ClientRequestCode.AcceptMatchRequest, (c, q, r) => ServerResult.MATCH_NOT_FOUND);
-			On<DeclineMatchRequest, DeclineMatchResponse>(ClientRequestCode.DeclineMatchRequest, (c, q, r) => ServerResult.MATCH_NOT_FOUND);
-			On<ClientGameRegisterRequest, ClientGameRegisterResponse>(ClientRequestCode.ClientGameRegisterRequest, (c, q, r) => ServerResult.MATCH_NOT_FOUND);
-			OnString(ClientRequestCode.LeaveMatchMakingRequest, c => ServerResult.SUCCESS);
 		}
 	}
 }
