@@ -159,7 +159,9 @@ namespace GameServer
 					Send(s, new Packet { Kind = "roster", Items = items });
 					break;
 				case "roster-add":
-					It(s.User, new Jid(p.Jid).User, true).Name = p.Name;
+					Item added = It(s.User, new Jid(p.Jid).User, true);
+					added.Name = p.Name;
+					Send(s, new Packet { Kind = "roster-item", Jid = p.Jid, Name = p.Name, Ask = added.Ask && !added.To });
 					break;
 				case "roster-remove":
 					string contact = new Jid(p.Jid).User;

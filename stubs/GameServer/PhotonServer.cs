@@ -172,7 +172,7 @@ namespace GameServer
 					? new Dictionary<byte, object> { { (byte)PhotonParams.IS_STRING, 1 }, { (byte)PhotonParams.PAYLOAD, result ?? string.Empty } }
 					: new Dictionary<byte, object> { { (byte)PhotonParams.PAYLOAD, JsonConvert.SerializeObject(result) } };
 			}
-			Server.Write(string.Format("photon {0} {1} -> {2} ({3})", peer.App, f.Code, (int)code, code));
+			Server.Write(string.Format("photon {0} {1} -> {2} ({3})", peer.App, f.Code, (int)code, code) + " " + (call.Me == null ? 0 : call.Me.UId));
 			peer.Send(Wire.Response(f.Code, (short)code, null, reply));
 			Flush(call);
 		}

@@ -371,7 +371,7 @@ namespace PrileTia.Nornelia.Net.Photon
             {
                 // An event code missing from EventCodeToTypeMap throws KeyNotFoundException here.
                 // A payload that is not a string reaches the deserializer as null.
-                payload = ConvertEvent(EventCodeToTypeMap[(ClientEventCode)photonEvent.Code], photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] as string);
+                payload = !(photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] is string) ? photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] : ConvertEvent(EventCodeToTypeMap[(ClientEventCode)photonEvent.Code], photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] as string);
             }
 
             if (OnEventCallback != null)
