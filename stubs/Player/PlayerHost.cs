@@ -143,7 +143,15 @@ namespace PrileTia.Player
 			printer.Label = words[0];
 			UIEventDelegate print = new UIEventDelegate { target = printer, methodName = "Print" };
 			object result;
-			if (method.IsStatic)
+			if (method.IsStatic && method.GetParameters().Any(p => p.ParameterType == typeof(DATASET)))
+			{
+				// No prefab can call an API method that takes a DATASET (UIActionExec fills none): it is called as the game's code calls it.
+				Queue<string> typed = new Queue<string>(values);
+				Action<DATASET> callback = printer.Print;
+				result = method.Invoke(null, method.GetParameters().Select(p => p.ParameterType == typeof(DATASET) ? input : p.ParameterType == typeof(Action<DATASET>) ? callback
+					: (object)Convert.ChangeType(typed.Dequeue(), p.ParameterType)).ToArray());
+			}
+			else if (method.IsStatic)
 			{
 				GameObject button = new GameObject(words[0]);
 				button.SetActive(false);
@@ -202,13 +210,13 @@ namespace PrileTia.Player
 			});
 		}
 
-		/// <summary>Writes an engine object as its name: it is a view, not data.</summary>
+		/// <summary>Writes an engine object or a callback as its name: it is a view or code, not data.</summary>
 		sealed class UnityObjectName : JsonConverter
 		{
-			public override bool CanConvert(Type objectType) { return typeof(UnityEngine.Object).IsAssignableFrom(objectType) || objectType.IsDefined(typeof(SerializableAttribute), false) && objectType.Namespace == "UnityEngine"; }
+			public override bool CanConvert(Type objectType) { return typeof(UnityEngine.Object).IsAssignableFrom(objectType) || typeof(Delegate).IsAssignableFrom(objectType) || objectType.IsDefined(typeof(SerializableAttribute), false) && objectType.Namespace == "UnityEngine"; }
 			public override bool CanRead { get { return false; } }
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) { throw new NotSupportedException(); }
-			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(value is UnityEngine.Object ? ((UnityEngine.Object)value).name : value.ToString()); }
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(value is UnityEngine.Object ? ((UnityEngine.Object)value).name : value is Delegate ? ((Delegate)value).Method.Name : value.ToString()); }
 		}
 	}
 }

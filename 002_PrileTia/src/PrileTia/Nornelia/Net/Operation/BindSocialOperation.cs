@@ -47,7 +47,7 @@ namespace PrileTia.Nornelia.Net.Operation
                     UId = Manager.UId,
                     UserId = result.UserId,
                     AccessToken = result.AccessToken,
-                    ExternalProvider = Web.Enum.ExternalProvider.Google
+                    ExternalProvider = result.ProviderType
                 };
                 Manager.WebClient.QueueRequest<BindExternalAccountRequest, BindExternalAccountResponse>("BindExternalAccountRequest", req, new WebResponseCallback(BindSocialResult), new WebErrorCallback(ErrorCallback));
             }
