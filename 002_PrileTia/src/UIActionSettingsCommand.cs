@@ -82,9 +82,8 @@ public class UIActionSettingsCommand : UICommands
         if (parm != null && parm is DATASET)
         {
             DATASET _data = (DATASET)parm;
-            // Checks for the "language" key but parses "id"; a dataset with "language" and no "id"
-            // throws here.
-            if (_data.ContainsKey("language"))
+            // The language id is read from "id", as CheckIsSelected_Language reads it.
+            if (_data.ContainsKey("id"))
             {
                 ConfigManager.SetLanguage(int.Parse(_data["id"].ToString()));
             }

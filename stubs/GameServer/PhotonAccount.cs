@@ -131,7 +131,7 @@ namespace GameServer
 		{
 			switch (t)
 			{
-				case ItemType.HERO: return a.Game.Owns(id);
+				case ItemType.HERO: return a.Game.HeroesOf(Server.Catalog.HeroFaction[id]).ContainsKey(id.ToString());
 				case ItemType.SKIN: return a.Game.HeroSkinCollected.Contains(id);
 				case ItemType.PORTRAIT: return a.Game.PortraitsCollected.Contains(id);
 				default: return false;

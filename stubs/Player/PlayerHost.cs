@@ -62,6 +62,8 @@ namespace PrileTia.Player
 			Engine.Reset();
 			Resources.RootPath = resourcesPath;
 			Application.persistentDataPath = dataPath;
+			string platform = Environment.GetEnvironmentVariable("PRILETIA_PLATFORM");
+			if (!string.IsNullOrEmpty(platform)) Application.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), platform);
 			PlayerHost host = new PlayerHost { Out = output };
 			Current = host;
 			SynchronizationContext.SetSynchronizationContext(host._context);
@@ -122,10 +124,12 @@ namespace PrileTia.Player
 			int dot = words[0].LastIndexOf('.');
 			string className = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
 			DATASET input = new DATASET();
+			List<DATASET> rows = new List<DATASET> { input };
 			List<string> values = new List<string>();
 			foreach (string word in words.Skip(1))
 			{
 				int eq = word.IndexOf('=');
+				if (word == ";") { rows.Add(input = new DATASET()); continue; }
 				if (eq < 0) { values.Add(word); continue; }
 				string value = word.Substring(eq + 1);
 				if (value.StartsWith("[") && value.EndsWith("]"))
@@ -139,17 +143,20 @@ namespace PrileTia.Player
 			if (type == null) throw new ArgumentException("no class " + className);
 			MethodInfo method = type.GetMethods().FirstOrDefault(m => m.Name == methodName);
 			if (method == null) throw new ArgumentException("no method " + line);
+			object parm = rows.Count > 1 ? (object)rows : input;
 			OutputPrinter printer = _commands.AddComponent<OutputPrinter>();
 			printer.Label = words[0];
 			UIEventDelegate print = new UIEventDelegate { target = printer, methodName = "Print" };
 			object result;
-			if (method.IsStatic && method.GetParameters().Any(p => p.ParameterType == typeof(DATASET)))
+			if (method.IsStatic && method.GetParameters().Any(p => p.ParameterType == typeof(DATASET) || p.ParameterType == typeof(GameClientMgrCallback)))
 			{
-				// No prefab can call an API method that takes a DATASET (UIActionExec fills none): it is called as the game's code calls it.
+				// No prefab can call an API method that takes a DATASET (UIActionExec fills none) or a GameClientMgrCallback: it is called as the game's code calls it.
 				Queue<string> typed = new Queue<string>(values);
 				Action<DATASET> callback = printer.Print;
+				GameClientMgrCallback answer = (code, obj, parm) => printer.Print(code + " " + Describe(obj));
 				result = method.Invoke(null, method.GetParameters().Select(p => p.ParameterType == typeof(DATASET) ? input : p.ParameterType == typeof(Action<DATASET>) ? callback
-					: (object)Convert.ChangeType(typed.Dequeue(), p.ParameterType)).ToArray());
+					: p.ParameterType == typeof(GameClientMgrCallback) ? answer : typed.Count == 0 && p.HasDefaultValue ? p.DefaultValue
+					: p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, typed.Dequeue()) : (object)Convert.ChangeType(typed.Dequeue(), p.ParameterType)).ToArray());
 			}
 			else if (method.IsStatic)
 			{
@@ -165,7 +172,7 @@ namespace PrileTia.Player
 				exec.DefferedDelegateList.Add(print);
 				print.Sender = exec;
 				button.SetActive(true);
-				exec.Init(input);
+				exec.Init(parm);
 				result = exec.OutputParameter;
 			}
 			else
@@ -173,6 +180,13 @@ namespace PrileTia.Player
 				UINode commands = popup;
 				if (commands == null && !_components.TryGetValue(type, out commands))
 					_components[type] = commands = (UINode)_commands.AddComponent(type);
+				foreach (string key in input.Keys.ToList())
+				{
+					FieldInfo field = type.GetField(key);
+					if (field == null) continue;
+					field.SetValue(commands, ToFieldValue(input[key], field.FieldType));
+					input.Remove(key);
+				}
 				UICommands list = commands as UICommands;
 				print.Sender = commands;
 				if (list != null && !list.CmdDelegateList.Any(d => d.target is OutputPrinter))
@@ -180,13 +194,26 @@ namespace PrileTia.Player
 				else if (list != null)
 					((OutputPrinter)list.CmdDelegateList.First(d => d.target is OutputPrinter).target).Label = words[0];
 				UINode sender = _commands.GetComponent<UINode>() ?? _commands.AddComponent<UINode>();
-				sender.OutputParameter = values.Count > 0 && input.Count == 0 ? (object)values[0] : input;
+				sender.OutputParameter = values.Count > 0 && input.Count == 0 ? (object)values[0] : parm;
 				UIEventDelegate call = new UIEventDelegate { target = commands, methodName = methodName, Sender = sender };
 				UIEventDelegate.Execute(new List<UIEventDelegate> { call });
 				result = commands.OutputParameter;
 			}
 			Write(words[0] + " = " + Describe(result));
 			return result;
+		}
+
+		/// <summary>A typed key=value for a public field of a commands component sets that field, as the inspector would.</summary>
+		static object ToFieldValue(object value, Type type)
+		{
+			List<string> list = value as List<string>;
+			if (list != null && type.IsGenericType)
+			{
+				System.Collections.IList result = (System.Collections.IList)Activator.CreateInstance(type);
+				foreach (string item in list) result.Add(ToFieldValue(item, type.GetGenericArguments()[0]));
+				return result;
+			}
+			return type.IsEnum ? Enum.Parse(type, (string)value) : Convert.ChangeType(value, type);
 		}
 
 		static string[] Split(string line)
