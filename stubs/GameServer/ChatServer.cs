@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: the chat server over the XMPP stand-in's line codec (accounts, rosters and presence subscriptions, offline messages, MUC rooms, disco items).
+// Stand-in for the game's servers: the chat server over the XMPP stand-in's line codec (accounts, rosters and presence subscriptions, offline messages, MUC rooms, disco items, announcements in the public rooms).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -159,7 +159,9 @@ namespace GameServer
 					Send(s, new Packet { Kind = "roster", Items = items });
 					break;
 				case "roster-add":
-					It(s.User, new Jid(p.Jid).User, true).Name = p.Name;
+					Item added = It(s.User, new Jid(p.Jid).User, true);
+					added.Name = p.Name;
+					Send(s, new Packet { Kind = "roster-item", Jid = p.Jid, Name = p.Name, Ask = added.Ask && !added.To });
 					break;
 				case "roster-remove":
 					string contact = new Jid(p.Jid).User;
@@ -287,6 +289,14 @@ namespace GameServer
 				_offline.Remove(s.User);
 				foreach (Packet m in box) Send(s, m);
 			}
+		}
+
+		/// <summary>The server's announcement (plain text or {"id":context,"params":{...}}) to the occupants of the public rooms.</summary>
+		internal void Announce(string body)
+		{
+			foreach (KeyValuePair<string, Room> r in _rooms)
+				if (_server.Catalog.PublicRooms.Contains(new Jid(r.Key).User))
+					foreach (Session o in r.Value.Occupants.Values) Send(o, new Packet { Kind = "message", Type = "groupchat", From = r.Key + "/server", Body = body });
 		}
 
 		void ExitRoom(Session s, string jid, Room room)

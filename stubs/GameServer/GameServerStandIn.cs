@@ -57,6 +57,9 @@ namespace GameServer
 
 		internal PhotonServer Photon { get { return _photon; } }
 
+		/// <summary>Posts an announcement to the players in the public chat rooms.</summary>
+		public void Announce(string message) { lock (Gate) _chat.Announce(message); }
+
 		/// <summary>Sends the events a request raised, after its answer.</summary>
 		internal void Push(Call call) { _photon.Flush(call); }
 
@@ -146,6 +149,7 @@ namespace GameServer
 		public readonly Dictionary<int, JObject> Levels = new Dictionary<int, JObject>();
 		public readonly List<RoomEntry> Rooms = new List<RoomEntry>();
 		public readonly List<int> Portraits = new List<int>();
+		public readonly List<string> PublicRooms = new List<string>();
 
 		public static Catalog Load()
 		{
@@ -155,6 +159,8 @@ namespace GameServer
 				if (h["faction"] != null) c.HeroFaction[(int)h["id"]] = (Faction)(int)h["faction"];
 			foreach (JObject s in Read(dir, "skin.json")) c.SkinHero[(int)s["id"]] = (int)s["heroid"];
 			foreach (JObject p in Read(dir, "portrait.json")) c.Portraits.Add((int)p["id"]);
+			foreach (JObject m in Read(dir, "message.json"))
+				if ((string)m["id"] == "96") foreach (JToken l in m["language"]) c.PublicRooms.Add((string)l["value"]);
 			foreach (JObject u in Read(dir, "herounlockconditions.json")) c.UnlockConditions[(int)u["HeroId"]] = u.ToObject<HeroUnlockConditions>();
 			foreach (JObject l in Read(dir, "level.json")) c.Levels[(int)l["id"]] = l;
 			foreach (JObject r in Read(dir, "pvproom.json"))

@@ -91,6 +91,7 @@ namespace GameServer
 				if (c.Me.Game.Owns(q.HeroId)) return ServerResult.ITEM_ALREADY_ADDED;
 				if (!q.isForce && !CanUnlock(c.Me, q.HeroId)) return ServerResult.LEVEL_NOT_ALLOWED;
 				c.Me.Game.UnlockedOf(f).Add(q.HeroId);
+				Server.Announce(new JObject { ["id"] = "HERO_UNLOCK", ["params"] = new JObject { ["nickname"] = c.Me.Profile.Nickname, ["heroId"] = q.HeroId } }.ToString(Newtonsoft.Json.Formatting.None));
 				c.Invalidate(c.Me, UpdateDataType.GAMEINFO);
 				return ServerResult.SUCCESS;
 			});

@@ -123,6 +123,7 @@ namespace PrileTia.Player
 			string className = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
 			DATASET input = new DATASET();
 			List<string> values = new List<string>();
+			long number;
 			foreach (string word in words.Skip(1))
 			{
 				int eq = word.IndexOf('=');
@@ -131,7 +132,7 @@ namespace PrileTia.Player
 				if (value.StartsWith("[") && value.EndsWith("]"))
 					input[word.Substring(0, eq)] = value.Substring(1, value.Length - 2).Split(',').Where(v => v.Length > 0).ToList();
 				else
-					input[word.Substring(0, eq)] = value;
+					input[word.Substring(0, eq)] = value.EndsWith("L") && long.TryParse(value.TrimEnd('L'), out number) ? (object)number : value;
 			}
 			UIPopup popup = className == "popup" ? UnityEngine.Object.FindObjectsOfType<UIPopup>().OrderByDescending(p => p.Depth).FirstOrDefault() : null;
 			if (className == "popup" && popup == null) throw new ArgumentException("no popup is shown");

@@ -1,0 +1,163 @@
+using System.Text.RegularExpressions;
+using GameServer;
+using Xunit;
+
+namespace PrileTia.Tests.Client
+{
+	/// <summary>Friends, chat and announcements, each from the Player start against the server stand-in, two players where a job needs two.</summary>
+	public class FriendChatTests : IClassFixture<AccountServer>
+	{
+		const string Done = "-> \\{\"comparebool\":true,\"message\":\"Done\\.\"\\}$", Yes = "\\{\"comparebool\":true\\}$", No = "\\{\"comparebool\":false\\}$";
+		readonly GameServerStandIn _server;
+
+		public FriendChatTests(AccountServer fixture) { _server = fixture.Server; }
+
+		static string Ask(PlayerProcess p, string line, string answer) { return p.Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " " + answer); }
+
+		/// <summary>A new guest, online in chat; gives back its UID, found by the user search.</summary>
+		PlayerProcess Guest(string name, out string uid)
+		{
+			PlayerProcess p = new PlayerProcess(_server);
+			Ask(p, "UIActionManager.RegisterAsGuest input=[" + name + "]", Done);
+			Ask(p, "UIActionManager.LoginToChatServer", "-> " + Yes);
+			uid = Regex.Match(Ask(p, "UIActionManager.SearchForUser input=" + name, "-> .*\"nickname\":\"" + name + "\""), "\"UID\":\"(\\d+)\"").Groups[1].Value;
+			return p;
+		}
+
+		/// <summary>a asks b to be friends; b sees the request and accepts it; a is told.</summary>
+		static void Befriend(PlayerProcess a, string aUid, PlayerProcess b, string bUid)
+		{
+			Ask(a, "UIActionManager.AddFriend UID=" + bUid, Done);
+			b.WaitFor("^popup shown .*Popup_FriendRequest");
+			Ask(b, "popup.Refresh", "= .*\"UID\":" + aUid + ",\"message\":\"Accepted\\.\"");
+			b.Send("UIActionFriendCommands.FriendReqAccept UID=" + aUid);
+			b.WaitFor("^event 21$");
+			a.WaitFor("^event 16 uid " + bUid + "$");
+		}
+
+		[Fact]
+		public void SearchesAddsListsAndDeletesAFriend()
+		{
+			string aUid, bUid;
+			using (PlayerProcess a = Guest("Arwen", out aUid))
+			using (PlayerProcess b = Guest("Boromir", out bUid))
+			{
+				Ask(a, "UIActionManager.SearchForUser input=", "-> \\{\"comparebool\":false,\"message\":\"Please enter a name to search for\\.\"\\}$");
+				Ask(a, "UIActionManager.SearchForUser input=Bo", "-> \\{\"comparebool\":false,\"message\":\"Search for at least 3 characters\\.\"\\}$");
+				Befriend(a, aUid, b, bUid);
+				Ask(a, "popup.Refresh", "= .*\"message\":\"Boromir accepted your friend request\\.\"");
+				Ask(a, "UIActionManager.GetFriends", "= \\[\\{\"UID\":" + bUid + ",\"newmessage\":false,.*\"nickname\":\"Boromir\",.*\"online\":true");
+				Ask(b, "UIActionManager.GetFriends", "= \\[\\{\"UID\":" + aUid + ",.*\"nickname\":\"Arwen\",.*\"online\":true");
+				Ask(a, "UIActionManager.CheckFriendOnline UID=" + bUid, "= " + Yes);
+				Ask(a, "UIActionManager.DeleteFriend UID=" + bUid, Done);
+				b.WaitFor("^event 21$");
+				Ask(b, "UIActionManager.GetFriends", "= \\[\\]$");
+				Ask(a, "UIActionManager.UserIsFriend UID=" + bUid, "= " + No);
+				Ask(a, "UIActionManager.DeleteFriend UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"IsNotFriend\"\\}$");
+			}
+		}
+
+		[Fact]
+		public void RejectsAFriendRequest()
+		{
+			string aUid, bUid;
+			using (PlayerProcess a = Guest("Celeborn", out aUid))
+			using (PlayerProcess b = Guest("Denethor", out bUid))
+			{
+				Ask(a, "UIActionManager.AddFriend UID=" + bUid, Done);
+				b.WaitFor("^popup shown .*Popup_FriendRequest");
+				b.Send("UIActionFriendCommands.FriendReqReject UID=" + aUid);
+				a.WaitFor("^popup shown .*Popup_FriendResponse");
+				Ask(a, "popup.Refresh", "= .*\"message\":\"Denethor declined your friend request\\.\"");
+				Ask(a, "UIActionManager.GetFriends", "= \\[\\]$");
+				Ask(b, "UIActionManager.GetFriends", "= \\[\\]$");
+			}
+		}
+
+		[Fact]
+		public void ChatsWithAFriend()
+		{
+			string aUid, bUid;
+			using (PlayerProcess a = Guest("Eowyn", out aUid))
+			using (PlayerProcess b = Guest("Faramir", out bUid))
+			{
+				Befriend(a, aUid, b, bUid);
+				Ask(a, "UIActionManager.SendChatMessage input=[] UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"Something went wrong\\.\"\\}$");
+				Ask(b, "UIActionManager.CheckNewMsg", "= " + No);
+				Ask(a, "UIActionManager.SendChatMessage input=[Hello] UID=" + bUid, Done);
+				b.WaitFor("^event 15 uid " + aUid + "$");
+				Ask(b, "UIActionManager.CheckNewMsg", "= " + Yes);
+				Ask(b, "UIActionManager.GetChatLog UID=" + aUid, "= \\[\\{.*\"senderid\":\"" + aUid + "\",\"nickname\":\"Eowyn\",\"chatmsg\":\"Hello\",.*\"ismyself\":false\\}\\]$");
+				Ask(a, "UIActionManager.GetChatLog UID=" + bUid, "= \\[\\{.*\"nickname\":\"Me\",\"chatmsg\":\"Hello\",.*\"ismyself\":true\\}\\]$");
+			}
+		}
+
+		[Fact]
+		public void KeepsTheFriendChatHistoryAfterQuitting()
+		{
+			string aUid, bUid, data;
+			using (PlayerProcess a = Guest("Galadriel", out aUid))
+			{
+				using (PlayerProcess b = Guest("Haldir", out bUid))
+				{
+					data = b.DataPath;
+					Befriend(a, aUid, b, bUid);
+					Ask(a, "UIActionFriendChatCommands.AddChatMessage input=[Welcome] UID=" + bUid, "-> .*\"chatmsg\":\"Welcome\",.*\"ismyself\":true\\}$");
+					b.WaitFor("^event 15 uid " + aUid + "$");
+					Ask(b, "UIActionFriendChatCommands.CheckNewMsg", "-> " + Yes);
+					Ask(b, "UIActionFriendChatCommands.GetLastIncomingMessage", "-> .*\"senderid\":\"" + aUid + "\",\"nickname\":\"Galadriel\",\"chatmsg\":\"Welcome\"");
+				}
+				a.WaitFor("^event 16 uid " + bUid + "$");
+				Ask(a, "UIActionManager.CheckFriendOnline UID=" + bUid, "= " + No);
+				Ask(a, "UIActionFriendChatCommands.AddChatMessage input=[Later] UID=" + bUid, "-> .*\"chatmsg\":\"Later\"");
+				using (PlayerProcess b = new PlayerProcess(_server, null, data))
+				{
+					Ask(b, "UIActionManager.AutoLogin", Done);
+					Ask(b, "UIActionManager.AddFriend UID=" + aUid, "-> \\{\"comparebool\":false,\"message\":\"Chat is offline\\.\"\\}$");
+					Ask(b, "UIActionManager.SendChatMessage input=[Hi] UID=" + aUid, "-> \\{\"comparebool\":false,\"message\":\"Chat is offline\\.\"\\}$");
+					b.Send("UIActionManager.LoginToChatServer");
+					b.WaitFor("^event 15 uid " + aUid + "$");
+					b.WaitFor("^UIActionManager.LoginToChatServer -> " + Yes);
+					Ask(b, "UIActionFriendChatCommands.GetChatLog UID=" + aUid + "L", "-> \\{\"list\":\\[\\{.*\"UID\":\"" + aUid + "\",\"senderid\":\"" + aUid + "\",\"nickname\":\"Galadriel\",\"chatmsg\":\"Welcome\",[^}]*\\},\\{.*\"chatmsg\":\"Later\",[^}]*\\}\\]\\}$");
+				}
+			}
+		}
+
+		[Fact]
+		public void ChatsInTheGlobalRoom()
+		{
+			string aUid, bUid;
+			using (PlayerProcess a = Guest("Imrahil", out aUid))
+			using (PlayerProcess b = Guest("Legolas", out bUid))
+			{
+				Ask(a, "UIActionGlobalChatCommands.GetGlobalChatStatus", "-> \\{\"comparebool\":true,\"datetime\":null,\"status\":0\\}$");
+				Ask(a, "UIActionGlobalChatCommands.SendChatMessage input=[]", "-> \\{\"comparebool\":false,\"message\":\"Something went wrong\\.\"\\}$");
+				Ask(a, "UIActionGlobalChatCommands.SendChatMessage input=[Hi]", "-> " + Yes);
+				b.WaitFor("^event 79 uid 0$");
+				Ask(b, "UIActionGlobalChatCommands.CheckNewMessage", "-> " + Yes);
+				Ask(b, "UIActionGlobalChatCommands.GetChatLog", "-> \\{\"list\":\\[.*\\{\"nickname\":\"Imrahil#" + aUid + "\",\"UID\":\"" + aUid + "\",\"chatmsg\":\"Hi\",[^}]*\"ismyself\":false\\}\\]\\}$");
+				Ask(b, "UIActionGlobalChatCommands.CheckNewMessage", "-> " + No);
+			}
+		}
+
+		[Fact]
+		public void ShowsTheServersAnnouncements()
+		{
+			string uid;
+			using (PlayerProcess p = Guest("Meriadoc", out uid))
+			{
+				Ask(p, "UIActionManager.GetAnnouncementMsg", "= \\{\\}$");
+				// The public room was entered before the global room: a message there shows both are joined.
+				Ask(p, "UIActionGlobalChatCommands.SendChatMessage input=[Hi]", "-> " + Yes);
+				p.WaitFor("^event 79 uid 0$");
+				_server.Announce("{\"id\":\"HERO_UNLOCK\",\"params\":{\"nickname\":\"Merry\",\"heroId\":3}}");
+				_server.Announce("Welcome!");
+				p.WaitFor("^event 79 uid 0$");
+				p.WaitFor("^event 79 uid 0$");
+				Ask(p, "UIActionManager.GetAnnouncementMsg", "= \\{\"comparebool\":true,\"context\":\"HERO_UNLOCK\",\"timerlength\":\"10\",\"chatmsg\":\"Merry unlocked Heaven Golem!\"\\}$");
+				Ask(p, "UIActionManager.GetAnnouncementMsg", "= \\{\"comparebool\":true,\"context\":\"GENERAL\",\"chatmsg\":\"Welcome!\",\"timerlength\":10\\}$");
+				Ask(p, "UIActionManager.GetAnnouncementMsg", "= " + No);
+			}
+		}
+	}
+}
