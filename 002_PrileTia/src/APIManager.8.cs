@@ -131,7 +131,7 @@ public partial class APIManager : MonoBehaviour
                             {
                                 data.Add("logobg", resLogoBg[0]["sprite"]);
                             }
-                            var resLogoFg = RepoManager.GetRepoData(RepoManager.Instance.LogoRepoID, list[i].Logo.Background);
+                            var resLogoFg = RepoManager.GetRepoData(RepoManager.Instance.LogoRepoID, list[i].Logo.Foreground);
                             if (resLogoFg.Count > 0 && resLogoFg[0].ContainsKey("sprite"))
                             {
                                 data.Add("logofg", resLogoFg[0]["sprite"]);

@@ -28,7 +28,7 @@ public class UIActionClanCommands : UICommands
         DATASET result = new DATASET();
         // The null check is on the team member info, yet the status is read from the clan member
         // info; the status must not be None, NOT_MEMBER, UNKNOWN or DELETED to count as in a clan.
-        result.Add("inclan", GameClientMgr.GetMyTeamMemberInfo() != null && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.None && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.NOT_MEMBER && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.UNKNOWN && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.DELETED);
+        result.Add("inclan", GameClientMgr.GetMyClanMemberInfo() != null && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.None && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.NOT_MEMBER && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.UNKNOWN && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.DELETED);
         OutputParameter = result;
 
         UIEventDelegate.Execute(CmdDelegateList);

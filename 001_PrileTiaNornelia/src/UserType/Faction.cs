@@ -9,7 +9,7 @@ namespace PrileTia.Nornelia.UserType
 		HELL,
 		NONE = -1,
 		BOTH = 2,
-		Severe_Winter = 3,
+		Severe_Winter = NONE,
 		Heaven = HEAVEN,
 		Hell = HELL,
 		LightSeeker = HEAVEN

@@ -22,6 +22,7 @@ namespace PrileTia.Nornelia.Net.Operation
             Logger.Debug("ExchangeClanMemberPointsOperantion::Request");
             ExchangeClanMemberPointsRequest r = new ExchangeClanMemberPointsRequest();
             r.Amount = this.Amount;
+            r.CurrencyType = (ClanMemberPointExchangeType)this.CurrencyType;
 
             // Subscribe first so the reply cannot arrive before anyone listens.
             Manager.PhotonClient.OnResponseCallback += ExchangeClanMemberPointsResult;
