@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: the chat server over the XMPP stand-in's line codec (accounts, rosters and presence subscriptions, offline messages, MUC rooms, disco items).
+// Stand-in for the game's servers: the chat server over the XMPP stand-in's line codec (accounts, rosters and presence subscriptions, offline messages, MUC rooms, disco items, announcements in the public rooms).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -289,6 +289,14 @@ namespace GameServer
 				_offline.Remove(s.User);
 				foreach (Packet m in box) Send(s, m);
 			}
+		}
+
+		/// <summary>The server's announcement (plain text or {"id":context,"params":{...}}) to the occupants of the public rooms.</summary>
+		internal void Announce(string body)
+		{
+			foreach (KeyValuePair<string, Room> r in _rooms)
+				if (_server.Catalog.PublicRooms.Contains(new Jid(r.Key).User))
+					foreach (Session o in r.Value.Occupants.Values) Send(o, new Packet { Kind = "message", Type = "groupchat", From = r.Key + "/server", Body = body });
 		}
 
 		void ExitRoom(Session s, string jid, Room room)
