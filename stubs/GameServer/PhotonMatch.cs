@@ -11,11 +11,9 @@ using PrileTia.Nornelia.AI;
 using PrileTia.Nornelia.BattleLogic;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Enum;
-using PrileTia.Nornelia.Domain.HeroInfo;
 using PrileTia.Nornelia.Net.Photon.Dto;
 using PrileTia.Nornelia.Net.Photon.Enum;
 using PrileTia.Nornelia.Net.Result;
-using PrileTia.Nornelia.UserType;
 using Frame = ExitGames.Client.Photon.PhotonStandInWire.Frame;
 using Wire = ExitGames.Client.Photon.PhotonStandInWire;
 
