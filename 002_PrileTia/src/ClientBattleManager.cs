@@ -519,7 +519,7 @@ public class ClientBattleManager : MonoBehaviour
     {
         _isBattleReady = true;
 
-        if (EnableRecording && IsRecordingReplay)
+        if (EnableRecording && IsRecordingReplay && _replay.Players.Count == 0)
         {
             _replay.AddPlayer(_match.GetPlayer(0));
             _replay.AddPlayer(_match.GetPlayer(1));

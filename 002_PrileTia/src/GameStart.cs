@@ -53,6 +53,7 @@ public static class GameStart
 		serverManager.ServerTime = time;
 		server.SetActive(true);
 
+		ClientBattleManager.ReplayFolder = System.IO.Path.Combine(Application.persistentDataPath, "Replays");
 		SceneManager.sceneLoaded += OnSceneLoaded;
 		GameObject loader = new GameObject("Loader");
 		UnityEngine.Object.DontDestroyOnLoad(loader);
@@ -66,12 +67,47 @@ public static class GameStart
 			return;
 
 		GameObject battle = new GameObject("InGame");
-		battle.AddComponent<ClientBattleManager>();
+		battle.AddComponent<ClientBattleManager>().EnableRecording = true;
 		battle.AddComponent<AIManager>();
 		InGameManager inGame = battle.AddComponent<InGameManager>();
 		for (int i = 0; i < 2; i++)
+		{
 			new GameObject("Throne" + i).AddComponent<ThroneMarker>().PlayerIndex = i;
+			for (int lane = 0; lane < 3; lane++)
+			{
+				ArtifactMarker artifact = new GameObject("Artifact" + i + lane).AddComponent<ArtifactMarker>();
+				artifact.PlayerIndex = i;
+				artifact.LaneIndex = lane;
+			}
+		}
+		// The health and mana bars of the in-game page.
+		inGame.P1Health = Bar(out inGame.P1HealthValue);
+		inGame.P2Health = Bar(out inGame.P2HealthValue);
+		inGame.P1Mana = Bar(out inGame.P1ManaValue);
+		inGame.P2Mana = Bar(out inGame.P2ManaValue);
+		// The floating damage text template, seen by the game camera.
+		GameObject text = new GameObject("FloatingText");
+		text.SetActive(false);
+		text.AddComponent<MeshFilter>();
+		text.AddComponent<MeshRenderer>();
+		FloatingText floating = text.AddComponent<FloatingText>();
+		floating.MainCam = floating.GuiCam = new GameObject("Camera").AddComponent<Camera>();
+		text.SetActive(true);
+		// The hero buttons of the in-game page, one per hero of the selected deck.
+		foreach (DATASET hero in UIActionManager.GetSelectedHeroList())
+		{
+			UIBase item = new GameObject("Hero" + hero.Key).AddComponent<UIBase>();
+			item.Init(hero);
+			inGame.HeroItems.Add(item);
+		}
 		inGame.Init();
+	}
+
+	static UISlider Bar(out UILabel label)
+	{
+		GameObject bar = new GameObject("Bar");
+		label = bar.AddComponent<UILabel>();
+		return bar.AddComponent<UISlider>();
 	}
 
 	static string Setting(string name, string fallback)

@@ -144,7 +144,7 @@ public class ReplayMatch : IMatch
                 }
                 if (evt is BattleResetEventArgs)
                 {
-                    this.BattleReset.Invoke(this, evt as BattleResetEventArgs);
+                    this.BattleReset?.Invoke(this, evt as BattleResetEventArgs);
                 }
                 if (evt is BattleMatchUpdateEventArgs)
                 {

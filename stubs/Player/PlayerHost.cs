@@ -113,7 +113,9 @@ namespace PrileTia.Player
 
 		/// <summary>
 		/// Fires one typed UI event: "Class.Method [value ...] [key=value ...] [key=[a,b]]". A static method runs through a
-		/// UIActionExec; an instance method of a UINode (a commands component) runs through a UIEventDelegate.
+		/// UIActionExec; an instance method of a UINode (a commands component) or of a script of the scene (InGameManager) runs
+		/// through a UIEventDelegate; key=value pairs that name a public field of that component set the field, as the inspector
+		/// did; words " ; " split the input into a list of DATASETs (a list's output, as a hero list gives).
 		/// Returns what the event gives back at once; deferred answers are written as they come.
 		/// </summary>
 		public object Fire(string line)
@@ -122,10 +124,12 @@ namespace PrileTia.Player
 			int dot = words[0].LastIndexOf('.');
 			string className = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
 			DATASET input = new DATASET();
+			List<DATASET> rows = new List<DATASET> { input };
 			List<string> values = new List<string>();
 			foreach (string word in words.Skip(1))
 			{
 				int eq = word.IndexOf('=');
+				if (word == ";") { rows.Add(input = new DATASET()); continue; }
 				if (eq < 0) { values.Add(word); continue; }
 				string value = word.Substring(eq + 1);
 				if (value.StartsWith("[") && value.EndsWith("]"))
@@ -139,6 +143,7 @@ namespace PrileTia.Player
 			if (type == null) throw new ArgumentException("no class " + className);
 			MethodInfo method = type.GetMethods().FirstOrDefault(m => m.Name == methodName);
 			if (method == null) throw new ArgumentException("no method " + line);
+			object parm = rows.Count > 1 ? (object)rows : input;
 			OutputPrinter printer = _commands.AddComponent<OutputPrinter>();
 			printer.Label = words[0];
 			UIEventDelegate print = new UIEventDelegate { target = printer, methodName = "Print" };
@@ -157,14 +162,25 @@ namespace PrileTia.Player
 				exec.DefferedDelegateList.Add(print);
 				print.Sender = exec;
 				button.SetActive(true);
-				exec.Init(input);
+				exec.Init(parm);
 				result = exec.OutputParameter;
 			}
 			else
 			{
 				UINode commands = popup;
-				if (commands == null && !_components.TryGetValue(type, out commands))
+				MonoBehaviour target = commands;
+				if (target == null && !typeof(UINode).IsAssignableFrom(type))
+					target = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(m => m.GetType() == type) ?? throw new ArgumentException("no " + className + " in the scene");
+				if (target == null && !_components.TryGetValue(type, out commands))
 					_components[type] = commands = (UINode)_commands.AddComponent(type);
+				target = target ?? commands;
+				foreach (string key in input.Keys.ToList())
+				{
+					FieldInfo field = type.GetField(key);
+					if (field == null) continue;
+					field.SetValue(target, ToFieldValue(input[key], field.FieldType));
+					input.Remove(key);
+				}
 				UICommands list = commands as UICommands;
 				print.Sender = commands;
 				if (list != null && !list.CmdDelegateList.Any(d => d.target is OutputPrinter))
@@ -172,13 +188,26 @@ namespace PrileTia.Player
 				else if (list != null)
 					((OutputPrinter)list.CmdDelegateList.First(d => d.target is OutputPrinter).target).Label = words[0];
 				UINode sender = _commands.GetComponent<UINode>() ?? _commands.AddComponent<UINode>();
-				sender.OutputParameter = values.Count > 0 && input.Count == 0 ? (object)values[0] : input;
-				UIEventDelegate call = new UIEventDelegate { target = commands, methodName = methodName, Sender = sender };
+				sender.OutputParameter = values.Count > 0 && input.Count == 0 ? (object)values[0] : parm;
+				UIEventDelegate call = new UIEventDelegate { target = target, methodName = methodName, Sender = sender };
 				UIEventDelegate.Execute(new List<UIEventDelegate> { call });
-				result = commands.OutputParameter;
+				result = (target as UINode)?.OutputParameter;
 			}
 			Write(words[0] + " = " + Describe(result));
 			return result;
+		}
+
+		/// <summary>A typed key=value for a public field of a commands component sets that field, as the inspector would.</summary>
+		static object ToFieldValue(object value, Type type)
+		{
+			List<string> list = value as List<string>;
+			if (list != null && type.IsGenericType)
+			{
+				System.Collections.IList result = (System.Collections.IList)Activator.CreateInstance(type);
+				foreach (string item in list) result.Add(ToFieldValue(item, type.GetGenericArguments()[0]));
+				return result;
+			}
+			return type.IsEnum ? Enum.Parse(type, (string)value) : Convert.ChangeType(value, type);
 		}
 
 		static string[] Split(string line)

@@ -65,8 +65,8 @@ namespace PrileTia.Nornelia.Domain
         /// <summary>
         /// Star rating per completed stage, keyed by stage id as text.
         /// </summary>
-        public Dictionary<string, int> CompletedHeavenStage { get; set; }
-        public Dictionary<string, int> CompletedHellStage { get; set; }
+        public Dictionary<string, int> CompletedHeavenStage { get; set; } = new Dictionary<string, int>();
+        public Dictionary<string, int> CompletedHellStage { get; set; } = new Dictionary<string, int>();
         public int HeavenLevel { get; set; }
         public int HellLevel { get; set; }
         public long HeavenExp { get; set; }

@@ -89,7 +89,8 @@ namespace UnityEngine
 		public static string RootPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		// Loads "a/b" from the file a/b, a/b.txt, .json, .xml, .bytes or .config under RootPath as a TextAsset; null when there is none.
-		// A blank placeholder prefab a/b.prefab lists the names of its components, one a line.
+		// A blank placeholder prefab a/b.prefab lists the names of its components, one a line; a line "Field=Type" adds a child
+		// object with that component and sets the root script's field to it, as the prefab's inspector did.
 		public static Object Load(string path)
 		{
 			string prefab = Path.Combine(RootPath, path.TrimStart('/') + ".prefab");
@@ -109,11 +110,18 @@ namespace UnityEngine
 			Engine._objects.Remove(go);
 			foreach (string line in components)
 			{
-				string typeName = line.Trim();
+				string[] parts = line.Split('=');
+				string typeName = parts[parts.Length - 1].Trim();
 				if (typeName.Length == 0) continue;
 				Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
 				if (type == null) throw new TypeLoadException("prefab " + name + ": no component " + typeName);
-				go.AddComponent(type);
+				if (parts.Length == 1) { go.AddComponent(type); continue; }
+				GameObject child = new GameObject(parts[0].Trim());
+				Engine._objects.Remove(child);
+				child.transform.SetParent(go.transform);
+				Component part = child.AddComponent(type);
+				foreach (Component c in go._components)
+					c.GetType().GetField(child.name)?.SetValue(c, part);
 			}
 			go._activeSelf = true;
 			return go;
