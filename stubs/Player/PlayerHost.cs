@@ -115,7 +115,9 @@ namespace PrileTia.Player
 
 		/// <summary>
 		/// Fires one typed UI event: "Class.Method [value ...] [key=value ...] [key=[a,b]]". A static method runs through a
-		/// UIActionExec; an instance method of a UINode (a commands component) runs through a UIEventDelegate.
+		/// UIActionExec; an instance method of a UINode (a commands component) or of a script of the scene (InGameManager) runs
+		/// through a UIEventDelegate; key=value pairs that name a public field of that component set the field, as the inspector
+		/// did; words " ; " split the input into a list of DATASETs (a list's output, as a hero list gives).
 		/// Returns what the event gives back at once; deferred answers are written as they come.
 		/// </summary>
 		public object Fire(string line)
@@ -179,13 +181,17 @@ namespace PrileTia.Player
 			else
 			{
 				UINode commands = popup;
-				if (commands == null && !_components.TryGetValue(type, out commands))
+				MonoBehaviour target = commands;
+				if (target == null && !typeof(UINode).IsAssignableFrom(type))
+					target = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(m => m.GetType() == type) ?? throw new ArgumentException("no " + className + " in the scene");
+				if (target == null && !_components.TryGetValue(type, out commands))
 					_components[type] = commands = (UINode)_commands.AddComponent(type);
+				target = target ?? commands;
 				foreach (string key in input.Keys.ToList())
 				{
 					FieldInfo field = type.GetField(key);
 					if (field == null) continue;
-					field.SetValue(commands, ToFieldValue(input[key], field.FieldType));
+					field.SetValue(target, ToFieldValue(input[key], field.FieldType));
 					input.Remove(key);
 				}
 				UICommands list = commands as UICommands;
@@ -196,9 +202,9 @@ namespace PrileTia.Player
 					((OutputPrinter)list.CmdDelegateList.First(d => d.target is OutputPrinter).target).Label = words[0];
 				UINode sender = _commands.GetComponent<UINode>() ?? _commands.AddComponent<UINode>();
 				sender.OutputParameter = values.Count > 0 && input.Count == 0 ? (object)values[0] : parm;
-				UIEventDelegate call = new UIEventDelegate { target = commands, methodName = methodName, Sender = sender };
+				UIEventDelegate call = new UIEventDelegate { target = target, methodName = methodName, Sender = sender };
 				UIEventDelegate.Execute(new List<UIEventDelegate> { call });
-				result = commands.OutputParameter;
+				result = (target as UINode)?.OutputParameter;
 			}
 			Write(words[0] + " = " + Describe(result));
 			return result;
