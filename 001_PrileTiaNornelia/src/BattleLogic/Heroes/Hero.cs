@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using PrileTia.Nornelia.BattleLogic.SkillEffects;
 using PrileTia.Nornelia.BattleLogic.States;
 using PrileTia.Nornelia.Domain;
@@ -261,7 +260,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                         PlayerIndex = _originalPlayerIndex;
                         TeamIndex = _originalTeamIndex;
 
-                        PathInfo path = Match.Map.Paths.FirstOrDefault(p => p.PlayerIndex == PlayerIndex && p.LaneIndex == LaneIndex);
+                        PathInfo path = Match.GetMapPath(PlayerIndex, LaneIndex);
                         if (path != null)
                         {
                             CurrentPath = path;
