@@ -3,18 +3,11 @@ using System;
 namespace PrileTia.Nornelia.Log
 {
     /// <summary>
-    /// Hands out the logger the engine writes to. The default writes errors to standard error and
-    /// drops the rest; a host sets its own through CurrentLogger.
+    /// Hands out the logger the engine writes to: it writes errors to standard error and drops the rest.
     /// </summary>
     public static class LoggerManager
     {
-        private static ILogger _current = new ErrorLogger();
-
-        public static ILogger CurrentLogger
-        {
-            get { return _current; }
-            set { _current = value ?? new ErrorLogger(); }
-        }
+        private static readonly ILogger _current = new ErrorLogger();
 
         public static ILogger GetCurrentLogger()
         {
