@@ -124,7 +124,7 @@ namespace GameServer
 				if (!_games.TryGetValue(q.MatchId, out g) || g.Side(c.Me) < 0 || g.Match != null) return ServerResult.MATCH_NOT_FOUND;
 				g.Declined = true;
 				_games.Remove(g.Id);
-				foreach (Account a in g.Players) if (a != null) c.Event(a, (byte)ClientEventCode.PvpRejected, new PvpRejectEvent());
+				foreach (Account a in g.Players) if (a != null) c.Event(a, ClientEventCode.PvpRejected, new PvpRejectEvent());
 				return ServerResult.SUCCESS;
 			});
 
@@ -236,7 +236,7 @@ namespace GameServer
 					e.AvatarId = them.Profile.AvatarId; e.OpponentLevel = Math.Max(them.History.HeavenLevel, them.History.HellLevel); e.OpponentWins = them.Wins; e.OpponentLoses = them.Losses;
 				}
 				else e.BossInfo = Boss;
-				c.Event(me, (byte)ClientEventCode.FindMatchEvent, e);
+				c.Event(me, ClientEventCode.FindMatchEvent, e);
 			}
 		}
 
@@ -259,7 +259,7 @@ namespace GameServer
 			{
 				if (!g.Friend && g.Boss == null)
 					Pay(a, g.Room.CurrencyType == PrileTia.Nornelia.CurrencyType.Gem ? 0 : g.Room.EntranceFee, g.Room.CurrencyType == PrileTia.Nornelia.CurrencyType.Gem ? g.Room.EntranceFee : 0);
-				c.Event(a, (byte)ClientEventCode.PvpAccepted, new PvpAcceptEvent());
+				c.Event(a, ClientEventCode.PvpAccepted, new PvpAcceptEvent());
 			}
 			if (g.Boss != null) StartBossAi(g);
 			Flush(c);
@@ -310,7 +310,7 @@ namespace GameServer
 			}
 		}
 
-		static Frame Json(ClientEventCode code, BaseEventMsg msg)
+		internal static Frame Json(ClientEventCode code, BaseEventMsg msg)
 		{
 			return Wire.Event((byte)code, new Dictionary<byte, object> { { (byte)PhotonParams.PAYLOAD, JsonConvert.SerializeObject(msg) } });
 		}

@@ -41,12 +41,12 @@ namespace GameServer
 		public void Invalidate(Account a, params UpdateDataType[] types)
 		{
 			foreach (UpdateDataType t in types)
-				Event(a, (byte)ClientEventCode.INVALIDATE_USER_DATA, new InvalidateUserDataEvent { UpdateDataType = t });
+				Event(a, ClientEventCode.INVALIDATE_USER_DATA, new InvalidateUserDataEvent { UpdateDataType = t });
 		}
 
-		public void Event(Account a, byte code, BaseEventMsg payload)
+		public void Event(Account a, ClientEventCode code, BaseEventMsg payload)
 		{
-			Events.Add(new KeyValuePair<long, Frame>(a.UId, Wire.Event(code, new Dictionary<byte, object> { { (byte)PhotonParams.PAYLOAD, JsonConvert.SerializeObject(payload) } })));
+			Events.Add(new KeyValuePair<long, Frame>(a.UId, PhotonServer.Json(code, payload)));
 		}
 	}
 
