@@ -136,6 +136,13 @@ namespace GameServer
 		public readonly HashSet<string> Wishlist = new HashSet<string>();
 		public int Tutorial, Wins, Losses;
 		public string Token { get { return new TokenData { UId = UId, TokenPass = TokenPass }.EncodeToken(); } }
+
+		/// <summary>A new nickname; the battle tag follows it (nickname#UId).</summary>
+		public void Rename(string nickname)
+		{
+			Profile.Nickname = nickname;
+			Profile.BattleTag = nickname + "#" + UId;
+		}
 	}
 
 	internal static class GameInfoExtensions

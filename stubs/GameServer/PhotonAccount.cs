@@ -33,8 +33,7 @@ namespace GameServer
 			On<ChangeNickNameRequest, ChangeNickNameResponse>(ClientRequestCode.ChangeNickNameRequest, (c, q, r) =>
 			{
 				if (string.IsNullOrWhiteSpace(q.NickName)) return ServerResult.INVAILD_NICKNAME;
-				c.Me.Profile.Nickname = q.NickName;
-				c.Me.Profile.BattleTag = q.NickName + "#" + c.Me.UId;
+				c.Me.Rename(q.NickName);
 				c.Invalidate(c.Me, UpdateDataType.PROFILEINFO);
 				return ServerResult.SUCCESS;
 			});

@@ -403,8 +403,7 @@ namespace GameServer
 				Account a = ByToken(q.Token);
 				if (a == null) return ServerResult.INVALID_TOKEN;
 				if (string.IsNullOrWhiteSpace(q.NewNickname)) return ServerResult.INVAILD_NICKNAME;
-				a.Profile.Nickname = q.NewNickname;
-				a.Profile.BattleTag = q.NewNickname + "#" + a.UId;
+				a.Rename(q.NewNickname);
 				c.Invalidate(a, UpdateDataType.PROFILEINFO);
 				return ServerResult.SUCCESS;
 			});
