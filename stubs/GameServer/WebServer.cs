@@ -430,7 +430,7 @@ namespace GameServer
 			});
 		}
 
-		/// <summary>Player wins and losses come from PVP, which the next step adds; until then every player stands at zero, ordered by UId.</summary>
+		/// <summary>Every player by PVP net wins (then UId); entries count for both factions.</summary>
 		List<LeaderboardEntry> World(PrileTia.Nornelia.UserType.Faction? faction)
 		{
 			List<LeaderboardEntry> list = new List<LeaderboardEntry>();
