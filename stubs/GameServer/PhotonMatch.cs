@@ -362,8 +362,7 @@ namespace GameServer
 			{
 				bool win = e.Result == BattleResult.Win;
 				e.Exp = win ? g.Room.WinnerExp : g.Room.LoserExp;
-				if (win) { e.RewardType = BattleRewardType.Gold; e.RewardAmount = g.Room.WinnerReward; a.Player.Gold += e.RewardAmount; }
-				if (win) a.Wins++;
+				if (win) { e.RewardType = BattleRewardType.Gold; e.RewardAmount = g.Room.WinnerReward; a.Player.Gold += e.RewardAmount; a.Wins++; }
 				else if (e.Result == BattleResult.Lose) a.Losses++;
 				AddExp(a, g.Decks[e.PlayerIndex].Faction, e.Exp);
 			}
