@@ -403,8 +403,7 @@ namespace GameServer
 				Account a = ByToken(q.Token);
 				if (a == null) return ServerResult.INVALID_TOKEN;
 				if (string.IsNullOrWhiteSpace(q.NewNickname)) return ServerResult.INVAILD_NICKNAME;
-				a.Profile.Nickname = q.NewNickname;
-				a.Profile.BattleTag = q.NewNickname + "#" + a.UId;
+				a.Rename(q.NewNickname);
 				c.Invalidate(a, UpdateDataType.PROFILEINFO);
 				return ServerResult.SUCCESS;
 			});
@@ -431,7 +430,7 @@ namespace GameServer
 			});
 		}
 
-		/// <summary>Player wins and losses come from PVP, which the next step adds; until then every player stands at zero, ordered by UId.</summary>
+		/// <summary>Every player by PVP net wins (then UId); entries count for both factions.</summary>
 		List<LeaderboardEntry> World(PrileTia.Nornelia.UserType.Faction? faction)
 		{
 			List<LeaderboardEntry> list = new List<LeaderboardEntry>();
