@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using GameServer;
 using Xunit;
 
@@ -29,20 +28,14 @@ namespace PrileTia.Tests.Client
 			return new PlayerProcess(_server, settings, data);
 		}
 
-		/// <summary>Types a UI event and waits for its answer ("Class.Method = ..." at once or "Class.Method -> ..." deferred).</summary>
-		static string Ask(PlayerProcess p, string line, string answer)
-		{
-			return p.Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " " + answer);
-		}
-
 		static void Register(PlayerProcess p, string name)
 		{
-			Ask(p, "UIActionManager.Register input=[" + name.ToLowerInvariant() + ",secret1," + name + "," + name + "@mail.test]", Done);
+			p.Expect("UIActionManager.Register input=[" + name.ToLowerInvariant() + ",secret1," + name + "," + name + "@mail.test]", Done);
 		}
 
 		static void Profile(PlayerProcess p, string shows)
 		{
-			Ask(p, "UIActionManager.GetPlayerProfileInfo UID=-1", "-> .*" + shows);
+			p.Expect("UIActionManager.GetPlayerProfileInfo UID=-1", "-> .*" + shows);
 		}
 
 		[Fact]
@@ -50,16 +43,16 @@ namespace PrileTia.Tests.Client
 		{
 			using (PlayerProcess p = Start())
 			{
-				Ask(p, "UIActionManager.RegisterAsGuest input=[Al]", "-> \\{\"comparebool\":false,\"message\":\"The name needs at least 3 characters\\.\"\\}$");
+				p.Expect("UIActionManager.RegisterAsGuest input=[Al]", "-> \\{\"comparebool\":false,\"message\":\"The name needs at least 3 characters\\.\"\\}$");
 				p.Send("UIActionManager.RegisterAsGuest input=[Alice]");
 				p.WaitFor("^event 20$");
 				p.WaitFor("^event 18$");
 				p.WaitFor("^UIActionManager.RegisterAsGuest " + Done);
-				Ask(p, "UIActionManager.CheckLoginState true", Yes);
+				p.Expect("UIActionManager.CheckLoginState true", Yes);
 				Profile(p, "\"nickname\":\"Alice\",\"battletag\":\"Alice#\\d+\"");
-				Ask(p, "UIActionManager.GetPlayerHistoryRec false UID=-1", "-> .*\"heavenlevel\":1,\"helllevel\":1\\}$");
+				p.Expect("UIActionManager.GetPlayerHistoryRec false UID=-1", "-> .*\"heavenlevel\":1,\"helllevel\":1\\}$");
 				// A guest already logged in is logged out and a new guest is registered.
-				Ask(p, "UIActionManager.RegisterAsGuest input=[Alma]", Done);
+				p.Expect("UIActionManager.RegisterAsGuest input=[Alma]", Done);
 				Profile(p, "\"nickname\":\"Alma\"");
 			}
 		}
@@ -70,11 +63,11 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess p = Start())
 			{
 				Register(p, "Nora");
-				Ask(p, "UIActionManager.CheckLoginState false", Yes);
-				Ask(p, "UIActionManager.RegisterAsGuest input=[Gustav]", Done);
-				Ask(p, "UIActionManager.Register input=[gustav,secret2,Gus,gus@mail.test]", Done);
-				Ask(p, "UIActionManager.Logout", Done);
-				Ask(p, "UIActionManager.Login input=[gustav,secret2]", Done);
+				p.Expect("UIActionManager.CheckLoginState false", Yes);
+				p.Expect("UIActionManager.RegisterAsGuest input=[Gustav]", Done);
+				p.Expect("UIActionManager.Register input=[gustav,secret2,Gus,gus@mail.test]", Done);
+				p.Expect("UIActionManager.Logout", Done);
+				p.Expect("UIActionManager.Login input=[gustav,secret2]", Done);
 				Profile(p, "\"nickname\":\"Gustav\"");
 			}
 		}
@@ -85,14 +78,14 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess p = Start())
 			{
 				Register(p, "Olga");
-				Ask(p, "UIActionManager.Logout", Done);
-				Ask(p, "UIActionManager.CheckLoginState true", No);
-				Ask(p, "UIActionManager.HasLoginInfo", No);
-				Ask(p, "UIActionManager.Login input=[olga,wrong]", "-> \\{\"comparebool\":false,\"message\":\"Wrong username or password\\.\"\\}$");
-				Ask(p, "UIActionManager.Login input=[olga,secret1]", Done);
-				Ask(p, "UIActionManager.LogoutWithoutClearing", Done);
-				Ask(p, "UIActionManager.CheckLoginState true", No);
-				Ask(p, "UIActionManager.HasLoginInfo", Yes);
+				p.Expect("UIActionManager.Logout", Done);
+				p.Expect("UIActionManager.CheckLoginState true", No);
+				p.Expect("UIActionManager.HasLoginInfo", No);
+				p.Expect("UIActionManager.Login input=[olga,wrong]", "-> \\{\"comparebool\":false,\"message\":\"Wrong username or password\\.\"\\}$");
+				p.Expect("UIActionManager.Login input=[olga,secret1]", Done);
+				p.Expect("UIActionManager.LogoutWithoutClearing", Done);
+				p.Expect("UIActionManager.CheckLoginState true", No);
+				p.Expect("UIActionManager.HasLoginInfo", Yes);
 			}
 		}
 
@@ -107,8 +100,8 @@ namespace PrileTia.Tests.Client
 			}
 			using (PlayerProcess p = Start(data))
 			{
-				Ask(p, "UIActionManager.HasLoginInfo", Yes);
-				Ask(p, "UIActionManager.AutoLogin", Done);
+				p.Expect("UIActionManager.HasLoginInfo", Yes);
+				p.Expect("UIActionManager.AutoLogin", Done);
 				Profile(p, "\"nickname\":\"Paul\"");
 			}
 		}
@@ -119,18 +112,18 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess p = Start())
 			{
 				Register(p, "Quinn");
-				Ask(p, "APIManager.ChangeNickName newname=Quincy", Done);
-				Ask(p, "APIManager.ChangePortrait id=1", Done);
+				p.Expect("APIManager.ChangeNickName newname=Quincy", Done);
+				p.Expect("APIManager.ChangePortrait id=1", Done);
 				Profile(p, "\"sprite\":\"portrait_demon\",\"nickname\":\"Quincy\",.*\"portraitid\":1\\}$");
-				Ask(p, "UIActionManager.SetAvatar 1", "= null$");
-				Ask(p, "UIActionManager.ConfirmAvatar", "= null$");
-				Ask(p, "APIManager.ChangeNickName newname=Quinny", Done);
-				Ask(p, "UIActionManager.SearchForUser input=Quinny", "-> .*\"nickname\":\"Quinny\".*\"avatarid\":1\\}");
-				Ask(p, "UIActionManager.ChangeEmail input=[secret1,quinny@mail.test]", Done);
-				Ask(p, "UIActionManager.ChangePassword input=[wrong,secret2,secret2]", "-> \\{\"comparebool\":false,\"message\":\"The password is not correct\\.\"\\}$");
-				Ask(p, "UIActionManager.ChangePassword input=[secret1,secret2,secret2]", Done);
-				Ask(p, "UIActionManager.Logout", Done);
-				Ask(p, "UIActionManager.Login input=[quinn,secret2]", Done);
+				p.Expect("UIActionManager.SetAvatar 1", "= null$");
+				p.Expect("UIActionManager.ConfirmAvatar", "= null$");
+				p.Expect("APIManager.ChangeNickName newname=Quinny", Done);
+				p.Expect("UIActionManager.SearchForUser input=Quinny", "-> .*\"nickname\":\"Quinny\".*\"avatarid\":1\\}");
+				p.Expect("UIActionManager.ChangeEmail input=[secret1,quinny@mail.test]", Done);
+				p.Expect("UIActionManager.ChangePassword input=[wrong,secret2,secret2]", "-> \\{\"comparebool\":false,\"message\":\"The password is not correct\\.\"\\}$");
+				p.Expect("UIActionManager.ChangePassword input=[secret1,secret2,secret2]", Done);
+				p.Expect("UIActionManager.Logout", Done);
+				p.Expect("UIActionManager.Login input=[quinn,secret2]", Done);
 			}
 		}
 
@@ -141,19 +134,19 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess p = Start(fb: "fb-rita"))
 			{
 				Register(p, "Rita");
-				Ask(p, "UIActionFBCommand.Bind", Done);
-				Ask(p, "UIActionFBCommand.CheckIsAccBinded", "-> \\{\"comparebool\":true\\}$");
-				Ask(p, "UIActionFBCommand.UnBind", Done);
-				Ask(p, "UIActionFBCommand.CheckIsAccBinded", "-> \\{\"comparebool\":false\\}$");
-				Ask(p, "UIActionManager.Logout", Done);
-				Ask(p, "UIActionFBCommand.Login", Done);
-				Ask(p, "UIActionManager.CheckLoginState false", Yes);
+				p.Expect("UIActionFBCommand.Bind", Done);
+				p.Expect("UIActionFBCommand.CheckIsAccBinded", "-> \\{\"comparebool\":true\\}$");
+				p.Expect("UIActionFBCommand.UnBind", Done);
+				p.Expect("UIActionFBCommand.CheckIsAccBinded", "-> \\{\"comparebool\":false\\}$");
+				p.Expect("UIActionManager.Logout", Done);
+				p.Expect("UIActionFBCommand.Login", Done);
+				p.Expect("UIActionManager.CheckLoginState false", Yes);
 				data = p.DataPath;
 			}
 			using (PlayerProcess p = Start(data, fb: "fb-rita"))
-				Ask(p, "UIActionManager.AutoLogin", Done);
+				p.Expect("UIActionManager.AutoLogin", Done);
 			using (PlayerProcess p = Start())
-				Ask(p, "UIActionFBCommand.Login", "-> \\{\"comparebool\":false,");
+				p.Expect("UIActionFBCommand.Login", "-> \\{\"comparebool\":false,");
 		}
 
 		[Fact]
@@ -161,14 +154,14 @@ namespace PrileTia.Tests.Client
 		{
 			using (PlayerProcess p = Start(gpgs: "g-sam:Sam"))
 			{
-				Ask(p, "UIActionGPGSCommand.Login", Done);
-				Ask(p, "UIActionGPGSCommand.CheckIsBindedToGPGS", "-> \\{\"comparebool\":true\\}$");
+				p.Expect("UIActionGPGSCommand.Login", Done);
+				p.Expect("UIActionGPGSCommand.CheckIsBindedToGPGS", "-> \\{\"comparebool\":true\\}$");
 				Profile(p, "\"nickname\":\"Sam\"");
-				Ask(p, "UIActionGPGSCommand.UnBind_NotCompletedAcc input=[sammy,secret1,other]", "-> \\{\"comparebool\":false,\"message\":\"[^\"]+\"\\}$");
-				Ask(p, "UIActionGPGSCommand.UnBind_NotCompletedAcc input=[sammy,secret1,secret1]", Done);
-				Ask(p, "UIActionGPGSCommand.CheckIsBindedToGPGS", "-> \\{\"comparebool\":false\\}$");
-				Ask(p, "UIActionManager.Logout", Done);
-				Ask(p, "UIActionManager.Login input=[sammy,secret1]", Done);
+				p.Expect("UIActionGPGSCommand.UnBind_NotCompletedAcc input=[sammy,secret1,other]", "-> \\{\"comparebool\":false,\"message\":\"[^\"]+\"\\}$");
+				p.Expect("UIActionGPGSCommand.UnBind_NotCompletedAcc input=[sammy,secret1,secret1]", Done);
+				p.Expect("UIActionGPGSCommand.CheckIsBindedToGPGS", "-> \\{\"comparebool\":false\\}$");
+				p.Expect("UIActionManager.Logout", Done);
+				p.Expect("UIActionManager.Login input=[sammy,secret1]", Done);
 			}
 		}
 	}

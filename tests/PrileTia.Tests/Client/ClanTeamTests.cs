@@ -15,7 +15,7 @@ namespace PrileTia.Tests.Client
 		/// <summary>Types a UI event and waits for its answer, "Class.Method -> ...".</summary>
 		static string Ask(PlayerProcess p, string line, string answer)
 		{
-			return p.Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " -> " + answer);
+			return p.Expect(line, "-> " + answer);
 		}
 
 		static string No(string message) { return "\\{(?=.*\"comparebool\":false)(?=.*\"message\":\"" + message + ").*\\}$"; }

@@ -12,24 +12,22 @@ namespace PrileTia.Tests.Client
 
 		public FriendChatTests(AccountServer fixture) { _server = fixture.Server; }
 
-		static string Ask(PlayerProcess p, string line, string answer) { return p.Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " " + answer); }
-
 		/// <summary>A new guest, online in chat; gives back its UID, found by the user search.</summary>
 		PlayerProcess Guest(string name, out string uid)
 		{
 			PlayerProcess p = new PlayerProcess(_server);
-			Ask(p, "UIActionManager.RegisterAsGuest input=[" + name + "]", Done);
-			Ask(p, "UIActionManager.LoginToChatServer", "-> " + Yes);
-			uid = Regex.Match(Ask(p, "UIActionManager.SearchForUser input=" + name, "-> .*\"nickname\":\"" + name + "\""), "\"UID\":\"(\\d+)\"").Groups[1].Value;
+			p.Expect("UIActionManager.RegisterAsGuest input=[" + name + "]", Done);
+			p.Expect("UIActionManager.LoginToChatServer", "-> " + Yes);
+			uid = Regex.Match(p.Expect("UIActionManager.SearchForUser input=" + name, "-> .*\"nickname\":\"" + name + "\""), "\"UID\":\"(\\d+)\"").Groups[1].Value;
 			return p;
 		}
 
 		/// <summary>a asks b to be friends; b sees the request and accepts it; a is told.</summary>
 		static void Befriend(PlayerProcess a, string aUid, PlayerProcess b, string bUid)
 		{
-			Ask(a, "UIActionManager.AddFriend UID=" + bUid, Done);
+			a.Expect("UIActionManager.AddFriend UID=" + bUid, Done);
 			b.WaitFor("^popup shown .*Popup_FriendRequest");
-			Ask(b, "popup.Refresh", "= .*\"UID\":" + aUid + ",\"message\":\"Accepted\\.\"");
+			b.Expect("popup.Refresh", "= .*\"UID\":" + aUid + ",\"message\":\"Accepted\\.\"");
 			b.Send("UIActionFriendCommands.FriendReqAccept UID=" + aUid);
 			b.WaitFor("^event 21$");
 			a.WaitFor("^event 16 uid " + bUid + "$");
@@ -42,18 +40,18 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess a = Guest("Arwen", out aUid))
 			using (PlayerProcess b = Guest("Boromir", out bUid))
 			{
-				Ask(a, "UIActionManager.SearchForUser input=", "-> \\{\"comparebool\":false,\"message\":\"Please enter a name to search for\\.\"\\}$");
-				Ask(a, "UIActionManager.SearchForUser input=Bo", "-> \\{\"comparebool\":false,\"message\":\"Search for at least 3 characters\\.\"\\}$");
+				a.Expect("UIActionManager.SearchForUser input=", "-> \\{\"comparebool\":false,\"message\":\"Please enter a name to search for\\.\"\\}$");
+				a.Expect("UIActionManager.SearchForUser input=Bo", "-> \\{\"comparebool\":false,\"message\":\"Search for at least 3 characters\\.\"\\}$");
 				Befriend(a, aUid, b, bUid);
-				Ask(a, "popup.Refresh", "= .*\"message\":\"Boromir accepted your friend request\\.\"");
-				Ask(a, "UIActionManager.GetFriends", "= \\[\\{\"UID\":" + bUid + ",\"newmessage\":false,.*\"nickname\":\"Boromir\",.*\"online\":true");
-				Ask(b, "UIActionManager.GetFriends", "= \\[\\{\"UID\":" + aUid + ",.*\"nickname\":\"Arwen\",.*\"online\":true");
-				Ask(a, "UIActionManager.CheckFriendOnline UID=" + bUid, "= " + Yes);
-				Ask(a, "UIActionManager.DeleteFriend UID=" + bUid, Done);
+				a.Expect("popup.Refresh", "= .*\"message\":\"Boromir accepted your friend request\\.\"");
+				a.Expect("UIActionManager.GetFriends", "= \\[\\{\"UID\":" + bUid + ",\"newmessage\":false,.*\"nickname\":\"Boromir\",.*\"online\":true");
+				b.Expect("UIActionManager.GetFriends", "= \\[\\{\"UID\":" + aUid + ",.*\"nickname\":\"Arwen\",.*\"online\":true");
+				a.Expect("UIActionManager.CheckFriendOnline UID=" + bUid, "= " + Yes);
+				a.Expect("UIActionManager.DeleteFriend UID=" + bUid, Done);
 				b.WaitFor("^event 21$");
-				Ask(b, "UIActionManager.GetFriends", "= \\[\\]$");
-				Ask(a, "UIActionManager.UserIsFriend UID=" + bUid, "= " + No);
-				Ask(a, "UIActionManager.DeleteFriend UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"IsNotFriend\"\\}$");
+				b.Expect("UIActionManager.GetFriends", "= \\[\\]$");
+				a.Expect("UIActionManager.UserIsFriend UID=" + bUid, "= " + No);
+				a.Expect("UIActionManager.DeleteFriend UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"IsNotFriend\"\\}$");
 			}
 		}
 
@@ -64,13 +62,13 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess a = Guest("Celeborn", out aUid))
 			using (PlayerProcess b = Guest("Denethor", out bUid))
 			{
-				Ask(a, "UIActionManager.AddFriend UID=" + bUid, Done);
+				a.Expect("UIActionManager.AddFriend UID=" + bUid, Done);
 				b.WaitFor("^popup shown .*Popup_FriendRequest");
 				b.Send("UIActionFriendCommands.FriendReqReject UID=" + aUid);
 				a.WaitFor("^popup shown .*Popup_FriendResponse");
-				Ask(a, "popup.Refresh", "= .*\"message\":\"Denethor declined your friend request\\.\"");
-				Ask(a, "UIActionManager.GetFriends", "= \\[\\]$");
-				Ask(b, "UIActionManager.GetFriends", "= \\[\\]$");
+				a.Expect("popup.Refresh", "= .*\"message\":\"Denethor declined your friend request\\.\"");
+				a.Expect("UIActionManager.GetFriends", "= \\[\\]$");
+				b.Expect("UIActionManager.GetFriends", "= \\[\\]$");
 			}
 		}
 
@@ -82,13 +80,13 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess b = Guest("Faramir", out bUid))
 			{
 				Befriend(a, aUid, b, bUid);
-				Ask(a, "UIActionManager.SendChatMessage input=[] UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"Something went wrong\\.\"\\}$");
-				Ask(b, "UIActionManager.CheckNewMsg", "= " + No);
-				Ask(a, "UIActionManager.SendChatMessage input=[Hello] UID=" + bUid, Done);
+				a.Expect("UIActionManager.SendChatMessage input=[] UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"Something went wrong\\.\"\\}$");
+				b.Expect("UIActionManager.CheckNewMsg", "= " + No);
+				a.Expect("UIActionManager.SendChatMessage input=[Hello] UID=" + bUid, Done);
 				b.WaitFor("^event 15 uid " + aUid + "$");
-				Ask(b, "UIActionManager.CheckNewMsg", "= " + Yes);
-				Ask(b, "UIActionManager.GetChatLog UID=" + aUid, "= \\[\\{.*\"senderid\":\"" + aUid + "\",\"nickname\":\"Eowyn\",\"chatmsg\":\"Hello\",.*\"ismyself\":false\\}\\]$");
-				Ask(a, "UIActionManager.GetChatLog UID=" + bUid, "= \\[\\{.*\"nickname\":\"Me\",\"chatmsg\":\"Hello\",.*\"ismyself\":true\\}\\]$");
+				b.Expect("UIActionManager.CheckNewMsg", "= " + Yes);
+				b.Expect("UIActionManager.GetChatLog UID=" + aUid, "= \\[\\{.*\"senderid\":\"" + aUid + "\",\"nickname\":\"Eowyn\",\"chatmsg\":\"Hello\",.*\"ismyself\":false\\}\\]$");
+				a.Expect("UIActionManager.GetChatLog UID=" + bUid, "= \\[\\{.*\"nickname\":\"Me\",\"chatmsg\":\"Hello\",.*\"ismyself\":true\\}\\]$");
 			}
 		}
 
@@ -102,23 +100,23 @@ namespace PrileTia.Tests.Client
 				{
 					data = b.DataPath;
 					Befriend(a, aUid, b, bUid);
-					Ask(a, "UIActionFriendChatCommands.AddChatMessage input=[Welcome] UID=" + bUid, "-> .*\"chatmsg\":\"Welcome\",.*\"ismyself\":true\\}$");
+					a.Expect("UIActionFriendChatCommands.AddChatMessage input=[Welcome] UID=" + bUid, "-> .*\"chatmsg\":\"Welcome\",.*\"ismyself\":true\\}$");
 					b.WaitFor("^event 15 uid " + aUid + "$");
-					Ask(b, "UIActionFriendChatCommands.CheckNewMsg", "-> " + Yes);
-					Ask(b, "UIActionFriendChatCommands.GetLastIncomingMessage", "-> .*\"senderid\":\"" + aUid + "\",\"nickname\":\"Galadriel\",\"chatmsg\":\"Welcome\"");
+					b.Expect("UIActionFriendChatCommands.CheckNewMsg", "-> " + Yes);
+					b.Expect("UIActionFriendChatCommands.GetLastIncomingMessage", "-> .*\"senderid\":\"" + aUid + "\",\"nickname\":\"Galadriel\",\"chatmsg\":\"Welcome\"");
 				}
 				a.WaitFor("^event 16 uid " + bUid + "$");
-				Ask(a, "UIActionManager.CheckFriendOnline UID=" + bUid, "= " + No);
-				Ask(a, "UIActionFriendChatCommands.AddChatMessage input=[Later] UID=" + bUid, "-> .*\"chatmsg\":\"Later\"");
+				a.Expect("UIActionManager.CheckFriendOnline UID=" + bUid, "= " + No);
+				a.Expect("UIActionFriendChatCommands.AddChatMessage input=[Later] UID=" + bUid, "-> .*\"chatmsg\":\"Later\"");
 				using (PlayerProcess b = new PlayerProcess(_server, null, data))
 				{
-					Ask(b, "UIActionManager.AutoLogin", Done);
-					Ask(b, "UIActionManager.AddFriend UID=" + aUid, "-> \\{\"comparebool\":false,\"message\":\"Chat is offline\\.\"\\}$");
-					Ask(b, "UIActionManager.SendChatMessage input=[Hi] UID=" + aUid, "-> \\{\"comparebool\":false,\"message\":\"Chat is offline\\.\"\\}$");
+					b.Expect("UIActionManager.AutoLogin", Done);
+					b.Expect("UIActionManager.AddFriend UID=" + aUid, "-> \\{\"comparebool\":false,\"message\":\"Chat is offline\\.\"\\}$");
+					b.Expect("UIActionManager.SendChatMessage input=[Hi] UID=" + aUid, "-> \\{\"comparebool\":false,\"message\":\"Chat is offline\\.\"\\}$");
 					b.Send("UIActionManager.LoginToChatServer");
 					b.WaitFor("^event 15 uid " + aUid + "$");
 					b.WaitFor("^UIActionManager.LoginToChatServer -> " + Yes);
-					Ask(b, "UIActionFriendChatCommands.GetChatLog UID=" + aUid + "L", "-> \\{\"list\":\\[\\{.*\"UID\":\"" + aUid + "\",\"senderid\":\"" + aUid + "\",\"nickname\":\"Galadriel\",\"chatmsg\":\"Welcome\",[^}]*\\},\\{.*\"chatmsg\":\"Later\",[^}]*\\}\\]\\}$");
+					b.Expect("UIActionFriendChatCommands.GetChatLog UID=" + aUid + "L", "-> \\{\"list\":\\[\\{.*\"UID\":\"" + aUid + "\",\"senderid\":\"" + aUid + "\",\"nickname\":\"Galadriel\",\"chatmsg\":\"Welcome\",[^}]*\\},\\{.*\"chatmsg\":\"Later\",[^}]*\\}\\]\\}$");
 				}
 			}
 		}
@@ -130,13 +128,13 @@ namespace PrileTia.Tests.Client
 			using (PlayerProcess a = Guest("Imrahil", out aUid))
 			using (PlayerProcess b = Guest("Legolas", out bUid))
 			{
-				Ask(a, "UIActionGlobalChatCommands.GetGlobalChatStatus", "-> \\{\"comparebool\":true,\"datetime\":null,\"status\":0\\}$");
-				Ask(a, "UIActionGlobalChatCommands.SendChatMessage input=[]", "-> \\{\"comparebool\":false,\"message\":\"Something went wrong\\.\"\\}$");
-				Ask(a, "UIActionGlobalChatCommands.SendChatMessage input=[Hi]", "-> " + Yes);
+				a.Expect("UIActionGlobalChatCommands.GetGlobalChatStatus", "-> \\{\"comparebool\":true,\"datetime\":null,\"status\":0\\}$");
+				a.Expect("UIActionGlobalChatCommands.SendChatMessage input=[]", "-> \\{\"comparebool\":false,\"message\":\"Something went wrong\\.\"\\}$");
+				a.Expect("UIActionGlobalChatCommands.SendChatMessage input=[Hi]", "-> " + Yes);
 				b.WaitFor("^event 79 uid 0$");
-				Ask(b, "UIActionGlobalChatCommands.CheckNewMessage", "-> " + Yes);
-				Ask(b, "UIActionGlobalChatCommands.GetChatLog", "-> \\{\"list\":\\[.*\\{\"nickname\":\"Imrahil#" + aUid + "\",\"UID\":\"" + aUid + "\",\"chatmsg\":\"Hi\",[^}]*\"ismyself\":false\\}\\]\\}$");
-				Ask(b, "UIActionGlobalChatCommands.CheckNewMessage", "-> " + No);
+				b.Expect("UIActionGlobalChatCommands.CheckNewMessage", "-> " + Yes);
+				b.Expect("UIActionGlobalChatCommands.GetChatLog", "-> \\{\"list\":\\[.*\\{\"nickname\":\"Imrahil#" + aUid + "\",\"UID\":\"" + aUid + "\",\"chatmsg\":\"Hi\",[^}]*\"ismyself\":false\\}\\]\\}$");
+				b.Expect("UIActionGlobalChatCommands.CheckNewMessage", "-> " + No);
 			}
 		}
 
@@ -146,17 +144,17 @@ namespace PrileTia.Tests.Client
 			string uid;
 			using (PlayerProcess p = Guest("Meriadoc", out uid))
 			{
-				Ask(p, "UIActionManager.GetAnnouncementMsg", "= \\{\\}$");
+				p.Expect("UIActionManager.GetAnnouncementMsg", "= \\{\\}$");
 				// The public room was entered before the global room: a message there shows both are joined.
-				Ask(p, "UIActionGlobalChatCommands.SendChatMessage input=[Hi]", "-> " + Yes);
+				p.Expect("UIActionGlobalChatCommands.SendChatMessage input=[Hi]", "-> " + Yes);
 				p.WaitFor("^event 79 uid 0$");
 				_server.Announce("{\"id\":\"HERO_UNLOCK\",\"params\":{\"nickname\":\"Merry\",\"heroId\":3}}");
 				_server.Announce("Welcome!");
 				p.WaitFor("^event 79 uid 0$");
 				p.WaitFor("^event 79 uid 0$");
-				Ask(p, "UIActionManager.GetAnnouncementMsg", "= \\{\"comparebool\":true,\"context\":\"HERO_UNLOCK\",\"timerlength\":\"10\",\"chatmsg\":\"Merry unlocked Heaven Golem!\"\\}$");
-				Ask(p, "UIActionManager.GetAnnouncementMsg", "= \\{\"comparebool\":true,\"context\":\"GENERAL\",\"chatmsg\":\"Welcome!\",\"timerlength\":10\\}$");
-				Ask(p, "UIActionManager.GetAnnouncementMsg", "= " + No);
+				p.Expect("UIActionManager.GetAnnouncementMsg", "= \\{\"comparebool\":true,\"context\":\"HERO_UNLOCK\",\"timerlength\":\"10\",\"chatmsg\":\"Merry unlocked Heaven Golem!\"\\}$");
+				p.Expect("UIActionManager.GetAnnouncementMsg", "= \\{\"comparebool\":true,\"context\":\"GENERAL\",\"chatmsg\":\"Welcome!\",\"timerlength\":10\\}$");
+				p.Expect("UIActionManager.GetAnnouncementMsg", "= " + No);
 			}
 		}
 	}

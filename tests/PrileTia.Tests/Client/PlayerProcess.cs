@@ -81,6 +81,12 @@ namespace PrileTia.Tests.Client
 			return WaitFor(pattern, seconds);
 		}
 
+		/// <summary>Types a UI event and waits for its own answer: "Class.Method" then the pattern ("= ..." at once, "-> ..." deferred).</summary>
+		public string Expect(string line, string answer, int seconds = 30)
+		{
+			return Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " " + answer, seconds);
+		}
+
 		public void Dispose()
 		{
 			try

@@ -37,15 +37,10 @@ namespace PrileTia.Tests.Client
 			PlayerProcess[] players = names.Select(n => Task.Run(() => new PlayerProcess(server))).ToArray().Select(t => t.Result).ToArray();
 			for (int i = 0; i < names.Length; i++)
 			{
-				Ask(players[i], "UIActionManager.RegisterAsGuest input=[" + names[i] + "]", "-> \\{\"comparebool\":true");
-				Ask(players[i], "UIActionManager.LoginToChatServer", "-> \\{\"comparebool\":true");
+				players[i].Expect("UIActionManager.RegisterAsGuest input=[" + names[i] + "]", "-> \\{\"comparebool\":true");
+				players[i].Expect("UIActionManager.LoginToChatServer", "-> \\{\"comparebool\":true");
 			}
 			return players;
-		}
-
-		static string Ask(PlayerProcess p, string line, string answer, int seconds = 30)
-		{
-			return p.Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " " + answer, seconds);
 		}
 
 		static void Find(PlayerProcess p, int room, string deck, string type = "PVP")
@@ -86,8 +81,8 @@ namespace PrileTia.Tests.Client
 		static void Result(PlayerProcess p, int result, string info)
 		{
 			p.WaitFor("^event 27$", 60);
-			Ask(p, "UISetFlag.CheckFlagCount 2", "= \\{\"root\":" + result + "\\}$");
-			Ask(p, "GameManager.GetResultInfo", "= \\{" + info);
+			p.Expect("UISetFlag.CheckFlagCount 2", "= \\{\"root\":" + result + "\\}$");
+			p.Expect("GameManager.GetResultInfo", "= \\{" + info);
 		}
 
 		[Fact]
@@ -99,15 +94,15 @@ namespace PrileTia.Tests.Client
 			{
 				PlayerProcess a = ps[0], b = ps[1];
 				a.Send("UIActionManager.SetGameAsPVP");
-				Ask(a, "UIActionManager.GetAllServerPVPRoomsInfo", "-> .*\"roomtypeid\":2,");
-				Ask(a, "UIActionManager.GetPVPRoomOpenInfo id=2", "-> .*\"comparebool\":true,.*\"entrancefee\":50,\"haschest\":true");
-				Ask(a, "UIActionManager.CanChallengePVP id=2", "= \\{\"comparebool\":true");
+				a.Expect("UIActionManager.GetAllServerPVPRoomsInfo", "-> .*\"roomtypeid\":2,");
+				a.Expect("UIActionManager.GetPVPRoomOpenInfo id=2", "-> .*\"comparebool\":true,.*\"entrancefee\":50,\"haschest\":true");
+				a.Expect("UIActionManager.CanChallengePVP id=2", "= \\{\"comparebool\":true");
 				Match(a, b, 2);
 				Result(a, 0, "\"exp\":50,\"gold\":100,");
 				Result(b, 1, "\"exp\":10,\"gold\":0,");
 				Logged("^photon Game 31 -> 0", 2);
 				foreach (PlayerProcess p in ps)
-					for (int i = 0; !Regex.IsMatch(Ask(p, "GameManager.GetSpinRewardResult", "="), "\"isspinreward\":true"); i++)
+					for (int i = 0; !Regex.IsMatch(p.Expect("GameManager.GetSpinRewardResult", "="), "\"isspinreward\":true"); i++)
 						if (i < 20) Thread.Sleep(250); else throw new TimeoutException("no spin reward");
 			}
 			finally { foreach (PlayerProcess p in ps) p.Dispose(); server.Stop(); }
@@ -163,7 +158,7 @@ namespace PrileTia.Tests.Client
 				Match(a, b, 1);
 				c.Send("UIActionManager.SetGameAsPVP");
 				c.Send("UIActionManager.SetSelectedStage id=1");
-				Ask(c, "UIActionManager.GetLiveMatches id=1", "-> .*\"matchlist\":\\[\\{\"matchid\":1,\"matchmode\":0,\"server\":\"127\\.0\\.0\\.1\",\"players\":\\[\\{.*\"UID\":100001,.*\"UID\":100002,");
+				c.Expect("UIActionManager.GetLiveMatches id=1", "-> .*\"matchlist\":\\[\\{\"matchid\":1,\"matchmode\":0,\"server\":\"127\\.0\\.0\\.1\",\"players\":\\[\\{.*\"UID\":100001,.*\"UID\":100002,");
 				c.Send("UIActionManager.SetPlayerInfo 0 nickname=Alice avatarid=0");
 				c.Send("UIActionManager.SetPlayerInfo 1 nickname=Bob avatarid=0");
 				c.Send("UIActionManager.JoinMatchAsSpectator server=127.0.0.1 matchid=1");
