@@ -30,8 +30,7 @@ namespace PrileTia.Tests.Client
 		PlayerProcess Guest(string name)
 		{
 			PlayerProcess p = new PlayerProcess(_server);
-			Ask(p, "UIActionManager.RegisterAsGuest input=[" + name + "]", Done);
-			Ask(p, "UIActionManager.LoginToChatServer", Ok);
+			p.RegisterGuest(name, true);
 			return p;
 		}
 

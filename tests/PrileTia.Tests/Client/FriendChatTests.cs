@@ -16,8 +16,7 @@ namespace PrileTia.Tests.Client
 		PlayerProcess Guest(string name, out string uid)
 		{
 			PlayerProcess p = new PlayerProcess(_server);
-			p.Expect("UIActionManager.RegisterAsGuest input=[" + name + "]", Done);
-			p.Expect("UIActionManager.LoginToChatServer", "-> " + Yes);
+			p.RegisterGuest(name, true);
 			uid = Regex.Match(p.Expect("UIActionManager.SearchForUser input=" + name, "-> .*\"nickname\":\"" + name + "\""), "\"UID\":\"(\\d+)\"").Groups[1].Value;
 			return p;
 		}

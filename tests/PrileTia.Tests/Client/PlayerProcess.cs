@@ -87,6 +87,13 @@ namespace PrileTia.Tests.Client
 			return Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " " + answer, seconds);
 		}
 
+		/// <summary>Registers a new guest under the name and, if asked, logs it in to the chat server.</summary>
+		public void RegisterGuest(string name, bool chat)
+		{
+			Expect("UIActionManager.RegisterAsGuest input=[" + name + "]", "-> \\{\"comparebool\":true,\"message\":\"Done\\.\"\\}$");
+			if (chat) Expect("UIActionManager.LoginToChatServer", "-> \\{\"comparebool\":true\\}$");
+		}
+
 		public void Dispose()
 		{
 			try

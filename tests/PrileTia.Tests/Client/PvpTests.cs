@@ -36,10 +36,7 @@ namespace PrileTia.Tests.Client
 		{
 			PlayerProcess[] players = names.Select(n => Task.Run(() => new PlayerProcess(server))).ToArray().Select(t => t.Result).ToArray();
 			for (int i = 0; i < names.Length; i++)
-			{
-				players[i].Expect("UIActionManager.RegisterAsGuest input=[" + names[i] + "]", "-> \\{\"comparebool\":true");
-				players[i].Expect("UIActionManager.LoginToChatServer", "-> \\{\"comparebool\":true");
-			}
+				players[i].RegisterGuest(names[i], true);
 			return players;
 		}
 

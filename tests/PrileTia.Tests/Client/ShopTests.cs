@@ -16,7 +16,7 @@ namespace PrileTia.Tests.Client
 		PlayerProcess Guest(string name, Dictionary<string, string> settings = null)
 		{
 			PlayerProcess p = new PlayerProcess(_server, settings);
-			p.Expect("UIActionManager.RegisterAsGuest input=[" + name + "]", Done);
+			p.RegisterGuest(name, false);
 			return p;
 		}
 
