@@ -15,7 +15,7 @@ namespace PrileTia.Tests.Client
 		/// <summary>Types a UI event and waits for its answer, "Class.Method -> ...".</summary>
 		static string Ask(PlayerProcess p, string line, string answer)
 		{
-			return p.Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " -> " + answer);
+			return p.Expect(line, "-> " + answer);
 		}
 
 		static string No(string message) { return "\\{(?=.*\"comparebool\":false)(?=.*\"message\":\"" + message + ").*\\}$"; }
@@ -30,8 +30,7 @@ namespace PrileTia.Tests.Client
 		PlayerProcess Guest(string name)
 		{
 			PlayerProcess p = new PlayerProcess(_server);
-			Ask(p, "UIActionManager.RegisterAsGuest input=[" + name + "]", Done);
-			Ask(p, "UIActionManager.LoginToChatServer", Ok);
+			p.RegisterGuest(name, true);
 			return p;
 		}
 

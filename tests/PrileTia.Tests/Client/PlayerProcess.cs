@@ -81,6 +81,19 @@ namespace PrileTia.Tests.Client
 			return WaitFor(pattern, seconds);
 		}
 
+		/// <summary>Types a UI event and waits for its own answer: "Class.Method" then the pattern ("= ..." at once, "-> ..." deferred).</summary>
+		public string Expect(string line, string answer, int seconds = 30)
+		{
+			return Ask(line, "^" + Regex.Escape(line.Split(' ')[0]) + " " + answer, seconds);
+		}
+
+		/// <summary>Registers a new guest under the name and, if asked, logs it in to the chat server.</summary>
+		public void RegisterGuest(string name, bool chat)
+		{
+			Expect("UIActionManager.RegisterAsGuest input=[" + name + "]", "-> \\{\"comparebool\":true,\"message\":\"Done\\.\"\\}$");
+			if (chat) Expect("UIActionManager.LoginToChatServer", "-> \\{\"comparebool\":true\\}$");
+		}
+
 		public void Dispose()
 		{
 			try
