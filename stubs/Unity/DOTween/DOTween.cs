@@ -1,5 +1,5 @@
 // Stand-in for the DOTween tween library (DG.Tweening), written from the game's calls: transform shortcuts,
-// virtual and getter/setter tweens and sequences, advanced each frame on the engine clock by a hidden driver object.
+// virtual and getter/setter tweens and sequences, advanced each frame by the engine's FrameUpdate hook and dropped on an engine reset.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,7 +19,12 @@ namespace DG.Tweening
 	public static class DOTween
 	{
 		internal static readonly List<Tween> Active = new List<Tween>();
-		static DOTweenDriver _driver;
+
+		static DOTween()
+		{
+			Engine.FrameUpdate += Update;
+			Engine.Resetting += Active.Clear;
+		}
 
 		public static Sequence Sequence() { return Add(new Sequence()); }
 
@@ -41,27 +46,14 @@ namespace DG.Tweening
 
 		internal static T Add<T>(T t) where T : Tween
 		{
-			if (_driver == null)
-			{
-				// A new driver means a fresh engine (first use or after an engine reset): earlier tweens are dropped.
-				Active.Clear();
-				var go = new GameObject("DOTween");
-				UnityEngine.Object.DontDestroyOnLoad(go);
-				_driver = go.AddComponent<DOTweenDriver>();
-			}
 			Active.Add(t);
 			return t;
 		}
 
-		internal static void Update(float dt)
+		static void Update(float dt)
 		{
 			foreach (var t in Active.ToArray()) t.Step(dt);
 		}
-	}
-
-	class DOTweenDriver : MonoBehaviour
-	{
-		void Update() { DOTween.Update(Time.deltaTime); }
 	}
 
 	public static class DOVirtual

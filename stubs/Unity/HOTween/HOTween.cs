@@ -1,5 +1,5 @@
 // Stand-in for the HOTween tween library (Holoville.HOTween, .Core, .Plugins), written from the game's calls:
-// tweens of named fields and properties, advanced each frame on the engine clock by a hidden driver object.
+// tweens of named fields and properties, advanced each frame by the engine's FrameUpdate hook and dropped on an engine reset.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -16,7 +16,12 @@ namespace Holoville.HOTween
 	public static class HOTween
 	{
 		internal static readonly List<ABSTweenComponent> Running = new List<ABSTweenComponent>();
-		static HOTweenDriver _driver;
+
+		static HOTween()
+		{
+			Engine.FrameUpdate += Update;
+			Engine.Resetting += Running.Clear;
+		}
 
 		public static Tweener To(object target, float duration, TweenParms parms)
 		{
@@ -32,28 +37,12 @@ namespace Holoville.HOTween
 			return all.Length;
 		}
 
-		internal static void Add(ABSTweenComponent t)
-		{
-			if (_driver == null)
-			{
-				// A new driver means a fresh engine (first use or after an engine reset): earlier tweens are dropped.
-				Running.Clear();
-				var go = new GameObject("HOTween");
-				UnityEngine.Object.DontDestroyOnLoad(go);
-				_driver = go.AddComponent<HOTweenDriver>();
-			}
-			Running.Add(t);
-		}
+		internal static void Add(ABSTweenComponent t) { Running.Add(t); }
 
-		internal static void Update(float dt)
+		static void Update(float dt)
 		{
 			foreach (var t in Running.ToArray()) t.Step(dt);
 		}
-	}
-
-	class HOTweenDriver : MonoBehaviour
-	{
-		void Update() { HOTween.Update(Time.deltaTime); }
 	}
 
 	public class TweenParms
