@@ -15,8 +15,6 @@ using PrileTia.Nornelia.Net.Web;
 /// </summary>
 public static class GameStart
 {
-	public static AppLoader_Static Loader { get; private set; }
-
 	[RuntimeInitializeOnLoadMethod]
 	static void Boot()
 	{
@@ -57,8 +55,7 @@ public static class GameStart
 		SceneManager.sceneLoaded += OnSceneLoaded;
 		GameObject loader = new GameObject("Loader");
 		UnityEngine.Object.DontDestroyOnLoad(loader);
-		Loader = loader.AddComponent<AppLoader_Static>();
-		Loader.StartLoad();
+		loader.AddComponent<AppLoader_Static>().StartLoad();
 	}
 
 	static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
