@@ -506,10 +506,12 @@ public partial class APIManager : MonoBehaviour
     public static void ClanExchange(DATASET Input)
     {
         int amount = Convert.ToInt32(Input["amount"]);
+        PrileTia.Nornelia.CurrencyType currency = (PrileTia.Nornelia.CurrencyType)Convert.ToInt32(Input["currency"]);
         System.Action<DATASET> callback = (System.Action<DATASET>)Input["callback"];
 
         UIManager.ShowLoading(true, isModal: false, preferredMessage: LanguageManager.GetString(148));
 
+        GameClientMgr.ClanExchange(currency, amount, _doneClanExchange, callback);
     }
 
     static void _doneClanExchange(ServerResult result, object obj, object _callbackParam = null)

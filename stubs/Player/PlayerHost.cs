@@ -156,6 +156,7 @@ namespace PrileTia.Player
 				// No prefab can call an API method that takes a DATASET (UIActionExec fills none) or a GameClientMgrCallback: it is called as the game's code calls it.
 				Queue<string> typed = new Queue<string>(values);
 				Action<DATASET> callback = printer.Print;
+				input["callback"] = callback;
 				GameClientMgrCallback answer = (code, obj, parm) => printer.Print(code + " " + Describe(obj));
 				result = method.Invoke(null, method.GetParameters().Select(p => p.ParameterType == typeof(DATASET) ? input : p.ParameterType == typeof(Action<DATASET>) ? callback
 					: p.ParameterType == typeof(GameClientMgrCallback) ? answer : typed.Count == 0 && p.HasDefaultValue ? p.DefaultValue

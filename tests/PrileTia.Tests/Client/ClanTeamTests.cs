@@ -50,6 +50,10 @@ namespace PrileTia.Tests.Client
 				Ask(b, c + "CreateClan input=[Ravens,Fly] faction=1 currency=1", No("CLAN_NAME_ALREADY_EXIST"));
 				string id = Regex.Match(Ask(a, c + "GetMyClanMemberInfo", "\\{.*\"memberrole\":0,\"memberstatus\":5,.*\"name\":\"Ravens\".*"), "\"clanid\":(\\d+)").Groups[1].Value;
 				Ask(a, c + "isInClan", "\\{\"inclan\":true\\}");
+				// Gems for member points: the exchange reaches the server and the points shown change once the update is fetched.
+				Ask(a, "APIManager.ClanExchange amount=10 currency=0", Done);
+				a.WaitFor("^event 146$");
+				Ask(a, c + "GetMyClanMemberInfo", ".*\"memberstatus\":5,\"memberpoint\":10,.*");
 				Ask(a, c + "ChangeJoinMethod input=[1,Fly,1] logobgid=1 logofgid=2", Done);
 				Ask(a, c + "GetMyClanMemberInfo", ".*\"mode\":1,.*\"minjoinlevel\":1,.*\"logobg\":\"logo_dragon\",\"logofg\":\"logo_star\"\\}");
 				Ask(b, c + "ClanSearch input=[Ra]", No("Search for at least 3"));

@@ -370,8 +370,8 @@ namespace PrileTia.Nornelia.Net.Photon
             else
             {
                 // An event code missing from EventCodeToTypeMap throws KeyNotFoundException here.
-                // A payload that is not a string is a registered custom type and is passed on as it is.
-                payload = !(photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] is string) ? photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] : ConvertEvent(EventCodeToTypeMap[(ClientEventCode)photonEvent.Code], photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] as string);
+                // A payload that is not a string reaches the deserializer as null.
+                payload = ConvertEvent(EventCodeToTypeMap[(ClientEventCode)photonEvent.Code], photonEvent.Parameters[(byte)PhotonParams.PAYLOAD] as string);
             }
 
             if (OnEventCallback != null)
