@@ -317,11 +317,11 @@ namespace GameServer
 
 		static void Send(IEnumerable<Peer> peers, ClientEventCode code, object payload)
 		{
-			Frame f = payload as BaseEventMsg != null ? Json(code, (BaseEventMsg)payload) : Wire.Event((byte)code, new Dictionary<byte, object> { { (byte)PhotonParams.PAYLOAD, payload } });
+			Frame f = payload as BaseEventMsg != null ? Json(code, (BaseEventMsg)payload) : Wire.Event((byte)code, new Dictionary<byte, object> { { (byte)PhotonParams.IS_STRING, 1 }, { (byte)PhotonParams.PAYLOAD, payload } });
 			foreach (Peer p in peers.ToList()) p.Send(f);
 		}
 
-		/// <summary>Every match event goes to both players and the spectators, as RemoteMatch and SpectatorMatch read it: wrapper messages as JSON, the rest as the registered args.</summary>
+		/// <summary>Every match event goes to both players and the spectators, as RemoteMatch and SpectatorMatch read it: wrapper messages as JSON, the rest as the registered args flagged IS_STRING (passed on undeserialized).</summary>
 		void WireEvents(Game g)
 		{
 			Match m = g.Match;
