@@ -112,8 +112,8 @@ public class ReplayMatch : IMatch
                 var evt = ((List<object>)this._replay.Events)[this._nextEventIndex];
 
                 // Each type check is a separate if rather than an else chain, so any event
-                // matching several checks fires each matching handler. Apart from the paused
-                // check, these handlers are invoked without a null check, so a missing subscriber
+                // matching several checks fires each matching handler. Apart from the paused and
+                // reset checks, these handlers are invoked without a null check, so a missing subscriber
                 // for a recorded event type throws and leaves the index unadvanced.
                 if (evt is BattleHeroSpawnSucceedEventArgs)
                 {
@@ -144,7 +144,10 @@ public class ReplayMatch : IMatch
                 }
                 if (evt is BattleResetEventArgs)
                 {
-                    this.BattleReset?.Invoke(this, evt as BattleResetEventArgs);
+                    if (this.BattleReset != null)
+                    {
+                        this.BattleReset.Invoke(this, evt as BattleResetEventArgs);
+                    }
                 }
                 if (evt is BattleMatchUpdateEventArgs)
                 {

@@ -26,8 +26,8 @@ public class UIActionClanCommands : UICommands
     public void isInClan(System.Object parm)
     {
         DATASET result = new DATASET();
-        // The null check is on the team member info, yet the status is read from the clan member
-        // info; the status must not be None, NOT_MEMBER, UNKNOWN or DELETED to count as in a clan.
+        // The clan member info must exist and its status must not be None, NOT_MEMBER, UNKNOWN or
+        // DELETED to count as in a clan.
         result.Add("inclan", GameClientMgr.GetMyClanMemberInfo() != null && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.None && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.NOT_MEMBER && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.UNKNOWN && GameClientMgr.GetMyClanMemberInfo().Status != ClanMemberStatus.DELETED);
         OutputParameter = result;
 

@@ -286,7 +286,7 @@ namespace PrileTia.Nornelia.Net
         public void PopulateUnlockProgress()
         {
             // Started by string name, so the coroutine can also be stopped by that name; renaming
-            // _populateUnlockProgress breaks this call without a compile error.
+            // StartUnlockNewHeroesCheckRoutine breaks this call without a compile error.
             StartCoroutine("StartUnlockNewHeroesCheckRoutine");
         }
 

@@ -83,7 +83,7 @@ namespace PrileTia.Nornelia.Net.Operation
 				Logger.Debug ("JoinGameOperation::GameConnect retry attempt " + SwitchServerRetries);
 				
 				// The delay doubles with each retry: 1s, 2s, 4s for retries 1, 2 and 3. The
-				// coroutine is started on Manager by name.
+				// coroutine runs on Manager.
 				Manager.StartCoroutine (RetryServerConnect (Mathf.Pow (2, SwitchServerRetries - 1)));
 			} else {
 				Response (result, null);
