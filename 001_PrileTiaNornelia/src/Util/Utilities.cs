@@ -10,7 +10,7 @@ namespace PrileTia.Nornelia.Util
     /// </summary>
     public static class Utilities
     {
-        private static Random _random = new Random();
+        private static readonly Random _random = new Random();
 
         public static int Clamp(int value, int min, int max)
         {
@@ -29,11 +29,6 @@ namespace PrileTia.Nornelia.Util
         {
             lock (_random)
                 return _random.Next(max);
-        }
-
-        public static void SetRandomSeed(int seed)
-        {
-            _random = new Random(seed);
         }
 
         /// <summary>

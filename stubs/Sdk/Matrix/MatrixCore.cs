@@ -30,10 +30,7 @@ namespace Matrix
 			string bare = _full;
 			int slash = bare.IndexOf('/');
 			if (slash >= 0)
-			{
-				Resource = bare.Substring(slash + 1);
 				bare = bare.Substring(0, slash);
-			}
 			int at = bare.IndexOf('@');
 			User = at >= 0 ? bare.Substring(0, at) : null;
 			Server = bare.Substring(at + 1);
@@ -41,7 +38,6 @@ namespace Matrix
 
 		public string User { get; private set; }
 		public string Server { get; private set; }
-		public string Resource { get; private set; }
 
 		public override string ToString() { return _full; }
 
@@ -52,11 +48,9 @@ namespace Matrix
 
 namespace Matrix.License
 {
-	/// <summary>Keeps the key it is given; the stand-in has nothing to unlock.</summary>
+	/// <summary>Takes the key it is given and grants nothing; the stand-in has nothing to unlock.</summary>
 	public static class LicenseManager
 	{
-		static string _license;
-
-		public static void SetLicense(string license) { _license = license; }
+		public static void SetLicense(string license) { }
 	}
 }

@@ -52,7 +52,6 @@ namespace ExitGames.Client.Photon
 			return new Frame { Kind = Kind.Response, Code = opCode, ReturnCode = returnCode, Text = debugMessage, Parameters = parameters };
 		}
 		public static Frame Event(byte code, Dictionary<byte, object> parameters) { return new Frame { Kind = Kind.Event, Code = code, Parameters = parameters }; }
-		public static Frame Disconnect(StatusCode reason) { return new Frame { Kind = Kind.Disconnect, ReturnCode = (short)reason }; }
 
 		/// <summary>Writes one frame with a single Write call; callers writing from several threads lock around it.</summary>
 		public static void WriteFrame(Stream stream, Frame frame)

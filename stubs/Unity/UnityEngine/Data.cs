@@ -66,7 +66,6 @@ namespace UnityEngine
 
 		internal TextAsset(string name, byte[] bytes) { this.name = name; _bytes = bytes; }
 
-		public byte[] bytes { get { return _bytes; } }
 		public string text { get { return Decode(_bytes); } }
 
 		internal static string Decode(byte[] bytes)

@@ -134,12 +134,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		// Calls the named method on every script of this object, as the engine's SendMessage does.
-		public void SendMessage(string methodName, object value = null)
-		{
-			foreach (Component c in _components.ToArray()) if (c is MonoBehaviour mb) Engine.Send(mb, methodName, value, true);
-		}
-
 		// Finds an active object by name, or by a path of names separated by '/'.
 		public static GameObject Find(string name)
 		{
@@ -174,12 +168,10 @@ namespace UnityEngine
 		public GameObject gameObject { get { return _gameObject; } }
 		public Transform transform { get { return _gameObject.transform; } }
 		public override string name { get { return _gameObject.name; } set { _gameObject.name = value; } }
-		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
 	}
 
 	public class Transform : Component
@@ -335,7 +327,6 @@ namespace UnityEngine
 	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
 	{
 		public RuntimeInitializeOnLoadMethodAttribute() { }
-		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
 		public RuntimeInitializeLoadType loadType { get; set; }
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine.SocialPlatforms
 
 	public interface ILocalUser : IUserProfile
 	{
-		bool authenticated { get; }
 		void Authenticate(Action<bool> callback);
 		void LoadFriends(Action<bool> callback);
 		IUserProfile[] friends { get; }
@@ -38,7 +37,6 @@ namespace UnityEngine
 			public string userName { get { return ""; } }
 			public string id { get { return ""; } }
 			public bool isFriend { get { return false; } }
-			public bool authenticated { get { return false; } }
 			public IUserProfile[] friends { get { return new IUserProfile[0]; } }
 			public void Authenticate(Action<bool> callback) { callback?.Invoke(false); }
 			public void LoadFriends(Action<bool> callback) { callback?.Invoke(false); }

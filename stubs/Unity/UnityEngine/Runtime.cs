@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using UnityEngine.SceneManagement;
@@ -419,13 +418,10 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		static readonly Stopwatch _clock = Stopwatch.StartNew();
-
 		public static float deltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float realtimeSinceStartup { get { return (float)_clock.Elapsed.TotalSeconds; } }
 
 		internal static void Advance(float dt)
 		{
@@ -490,20 +486,15 @@ namespace UnityEngine.SceneManagement
 	// then sceneLoaded fires and the returned operation is done.
 	public static class SceneManager
 	{
-		static Scene _active;
-
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-		public static Scene GetActiveScene() { return _active; }
-		public static void LoadScene(string sceneName) { Engine.RequestScene(sceneName); }
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.RequestScene(sceneName); }
 
 		internal static void Loaded(Scene scene)
 		{
-			_active = scene;
 			sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
 		}
 
-		internal static void Reset() { _active = default(Scene); sceneLoaded = null; }
+		internal static void Reset() { sceneLoaded = null; }
 	}
 }

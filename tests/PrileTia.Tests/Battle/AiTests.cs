@@ -3,7 +3,6 @@ using System.Linq;
 using PrileTia.Nornelia.AI;
 using PrileTia.Nornelia.BattleLogic;
 using PrileTia.Nornelia.Domain.Enum;
-using PrileTia.Nornelia.Util;
 using Xunit;
 
 namespace PrileTia.Tests.Battle
@@ -13,7 +12,6 @@ namespace PrileTia.Tests.Battle
         [Fact]
         public void AiPlaysPlayerOneUntilTheMatchEnds()
         {
-            Utilities.SetRandomSeed(7);
             var f = new BattleFixture(start: false, singleplayer: true, health: 20);
             var spawn = new AINodeInfo
             {
