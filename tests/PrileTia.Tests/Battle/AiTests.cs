@@ -16,7 +16,7 @@ namespace PrileTia.Tests.Battle
             var spawn = new AINodeInfo
             {
                 Enabled = true, ClassName = "AINodeSpawn",
-                Data = new Dictionary<string, string> { { "index", "" }, { "lane", "" }, { "forceSpawn", "false" }, { "avoidEnemyLane", "false" }, { "spawnType", "ON_MOST_ENEMIES" } }
+                Data = new Dictionary<string, string> { { "index", "0" }, { "lane", "" }, { "forceSpawn", "false" }, { "avoidEnemyLane", "false" }, { "spawnType", "ON_MOST_ENEMIES" } }
             };
             var tree = new AINodeInfo { Enabled = true, ClassName = "AISequence", Children = { new AINodeInfo { Enabled = true, ClassName = "AINodeCheckMana", Data = { { "min", "2" }, { "max", "10" } } }, spawn } };
             var ai = new AiController(f.Match, tree);
