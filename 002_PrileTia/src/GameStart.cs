@@ -26,6 +26,7 @@ public static class GameStart
 		managers.AddComponent<APIManager>();
 		managers.AddComponent<PlayerManager>();
 		managers.AddComponent<AnalyticsManager>();
+		managers.AddComponent<GPGSManager>();
 		new GameObject("FX").AddComponent<FX_CameraFade>();
 
 		string host = Setting("GAMESERVER_HOST", "127.0.0.1");
