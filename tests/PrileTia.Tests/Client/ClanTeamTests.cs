@@ -47,7 +47,7 @@ namespace PrileTia.Tests.Client
 				string ua = Uid(a, "Arda"), ub = Uid(a, "Bela"), c = "UIActionClanCommands.";
 				Ask(a, c + "CreateClan input=[Dr,Fly] faction=1 currency=1", No("The clan could not be created"));
 				Ask(a, c + "CreateClan input=[Ravens,Fly] faction=1 currency=1", Done);
-				Ask(b, c + "CreateClan input=[Ravens,Fly] faction=1 currency=1", No("CLAN_NAME_ALREADY_EXIST"));
+				Ask(b, c + "CreateClan input=[Ravens,Fly] faction=1 currency=1", No("That clan name is taken"));
 				string id = Regex.Match(Ask(a, c + "GetMyClanMemberInfo", "\\{.*\"memberrole\":0,\"memberstatus\":5,.*\"name\":\"Ravens\".*"), "\"clanid\":(\\d+)").Groups[1].Value;
 				Ask(a, c + "isInClan", "\\{\"inclan\":true\\}");
 				Ask(a, c + "ChangeJoinMethod input=[1,Fly,1] logobgid=1 logofgid=2", Done);
@@ -69,7 +69,7 @@ namespace PrileTia.Tests.Client
 				Notice(b, 151, "You were promoted in your clan");
 				Ask(a, c + "ClanDemote UID=" + ub, Done);
 				Notice(b, 154, "You were demoted in your clan");
-				Ask(b, c + "ChangeClanSlogan input=[Mine]", No("CLAN_NOT_AUTHORIZED"));
+				Ask(b, c + "ChangeClanSlogan input=[Mine]", No("Only the clan leader or an officer can do this"));
 				// Slogan and logo reach the member info shown when the server's update has been fetched (event 146).
 				Ask(a, c + "ChangeClanSlogan input=[Burn]", Done);
 				a.WaitFor("^event 146$");
@@ -82,7 +82,7 @@ namespace PrileTia.Tests.Client
 				Ask(a, c + "SendClanChatMessage input=[hello]", "\\{\"comparebool\":true\\}");
 				b.WaitFor("^event 79$");
 				Ask(b, c + "GetClanChatRoomLog", ".*\"nickname\":\"Arda#\\d+\",\"chatmsg\":\"hello\",.*\"ismyself\":false\\}\\]\\}");
-				Ask(b, c + "ClanKick UID=" + ua, No("CLAN_NOT_AUTHORIZED"));
+				Ask(b, c + "ClanKick UID=" + ua, No("Only the clan leader or an officer can do this"));
 				Ask(a, c + "ClanPromoteLeader UID=" + ub, Done);
 				Notice(b, 153, "You are now the clan leader");
 				Ask(b, c + "ClanKick UID=" + ua, Done);

@@ -50,7 +50,7 @@ namespace PrileTia.Tests.Client
 				b.WaitFor("^event 21$");
 				b.Expect("UIActionManager.GetFriends", "= \\[\\]$");
 				a.Expect("UIActionManager.UserIsFriend UID=" + bUid, "= " + No);
-				a.Expect("UIActionManager.DeleteFriend UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"IsNotFriend\"\\}$");
+				a.Expect("UIActionManager.DeleteFriend UID=" + bUid, "-> \\{\"comparebool\":false,\"message\":\"That player is not on your list\\.\"\\}$");
 			}
 		}
 
