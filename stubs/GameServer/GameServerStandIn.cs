@@ -134,7 +134,9 @@ namespace GameServer
 		public GameInfo Game;
 		public HistoryRecord History;
 		public readonly HashSet<string> Wishlist = new HashSet<string>();
-		public int Tutorial, Wins, Losses;
+		public int Tutorial;
+		/// <summary>PVP wins and losses by the faction played: heaven at 0, hell at 1.</summary>
+		public readonly int[] Wins = new int[2], Losses = new int[2];
 		public string Token { get { return new TokenData { UId = UId, TokenPass = TokenPass }.EncodeToken(); } }
 
 		/// <summary>A new nickname; the battle tag follows it (nickname#UId).</summary>
@@ -198,6 +200,7 @@ namespace GameServer
 			foreach (JObject h in Read(dir, "projectilestats.json")) c.Projectiles[(int)h["ProjectileId"]] = h.ToObject<ProjectileStats>();
 			foreach (JObject h in Read(dir, "trapinfo.json")) c.Traps[(int)h["TrapId"]] = h.ToObject<TrapInfo>();
 			if (dir != null && File.Exists(Path.Combine(dir, "ai.xml"))) c.Ai = XElement.Load(Path.Combine(dir, "ai.xml"));
+			if (dir != null) LevelUpRewardManager.GetInstance().LoadDataFromJson(Path.Combine(dir, "levelupreward.json"));
 			foreach (JObject r in Read(dir, "pvproom.json"))
 			{
 				int gold = (int)r["cost_gold"], gems = (int)r["cost_gems"];

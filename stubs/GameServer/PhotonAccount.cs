@@ -18,6 +18,8 @@ namespace GameServer
 		readonly Dictionary<long, int> _donations = new Dictionary<long, int>();
 		readonly DonationReward _donation = new DonationReward { Id = 1, Status = DonationRewardStatus.Donating, Currency = PrileTia.Nornelia.CurrencyType.Gem, RewardType = RewardType.PvPx2Gold, ExpectedAmount = 1000, Duration = 24 };
 		readonly Random _random = new Random();
+		readonly Dictionary<Peer, Chest> _chests = new Dictionary<Peer, Chest>();
+		int _nextGiftId = 1;
 
 		/// <summary>UId -1 or 0 means the caller.</summary>
 		Account Target(Call c, long uid) { return uid <= 0 ? c.Me : Server.ById(uid); }
@@ -38,7 +40,13 @@ namespace GameServer
 				return ServerResult.SUCCESS;
 			});
 			On<ChangeAvatarRequest, ChangeAvatarResponse>(ClientRequestCode.ChangeAvatarRequest, (c, q, r) => { c.Me.Profile.AvatarId = q.AvatarId; c.Invalidate(c.Me, UpdateDataType.PROFILEINFO); return ServerResult.SUCCESS; });
-			On<ChangeUserPortraitRequest, ChangeUserPortraitResponse>(ClientRequestCode.ChangeUserPortraitRequest, (c, q, r) => { c.Me.Profile.Portrait = q.PortraitID; c.Invalidate(c.Me, UpdateDataType.PROFILEINFO); return ServerResult.SUCCESS; });
+			On<ChangeUserPortraitRequest, ChangeUserPortraitResponse>(ClientRequestCode.ChangeUserPortraitRequest, (c, q, r) =>
+			{
+				if (!Valid(ItemType.PORTRAIT, q.PortraitID) || !Has(c.Me, ItemType.PORTRAIT, q.PortraitID)) return ServerResult.ITEM_NOT_PURCHASED;
+				c.Me.Profile.Portrait = q.PortraitID;
+				c.Invalidate(c.Me, UpdateDataType.PROFILEINFO);
+				return ServerResult.SUCCESS;
+			});
 			On<ChangeLanguageRequest, ChangeLanguageResponse>(ClientRequestCode.ChangeLanguageRequest, (c, q, r) => { c.Me.Profile.Language = q.Language ?? string.Empty; c.Invalidate(c.Me, UpdateDataType.PROFILEINFO); return ServerResult.SUCCESS; });
 			On<ChangeHeroSkinRequest, ChangeHeroSkinResponse>(ClientRequestCode.ChangeHeroSkinRequest, (c, q, r) =>
 			{
@@ -65,6 +73,8 @@ namespace GameServer
 			});
 			On<SaveCompletedPVELevelRequest, SaveCompletedPVELevelResponse>(ClientRequestCode.SaveCompletedPVELevelRequest, (c, q, r) =>
 			{
+				// A loss or quit comes with no star: nothing is completed or paid.
+				if (q.StarRating <= 0) return ServerResult.SUCCESS;
 				Dictionary<string, int> stages = q.Faction == Faction.HELL ? c.Me.History.CompletedHellStage : c.Me.History.CompletedHeavenStage;
 				string id = q.StageId.ToString();
 				int stars;
@@ -74,7 +84,7 @@ namespace GameServer
 				if (Server.Catalog.Levels.TryGetValue(q.StageId, out level))
 				{
 					c.Me.Player.Gold += (int?)level[replay ? "replaygold" : "gold"] ?? 0;
-					AddExp(c.Me, q.Faction, (int?)level[replay ? "replayexp" : "exp"] ?? 0);
+					AddExp(c, c.Me, q.Faction, (int?)level[replay ? "replayexp" : "exp"] ?? 0);
 				}
 				c.Invalidate(c.Me, UpdateDataType.HISTORYRECORDINFO, UpdateDataType.PLAYERINFO);
 				return ServerResult.SUCCESS;
@@ -89,9 +99,10 @@ namespace GameServer
 				if (!Server.Catalog.HeroFaction.TryGetValue(q.HeroId, out f)) return ServerResult.INVALID_ITEMID;
 				if (c.Me.Game.Owns(q.HeroId)) return ServerResult.ITEM_ALREADY_ADDED;
 				if (!q.isForce && !CanUnlock(c.Me, q.HeroId)) return ServerResult.LEVEL_NOT_ALLOWED;
+				if (q.isForce && !Pay(c.Me, 0, HeroPrice(q.HeroId).BuyNowGem)) return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
 				c.Me.Game.UnlockedOf(f).Add(q.HeroId);
 				Server.Announce(new JObject { ["id"] = "HERO_UNLOCK", ["params"] = new JObject { ["nickname"] = c.Me.Profile.Nickname, ["heroId"] = q.HeroId } }.ToString(Newtonsoft.Json.Formatting.None));
-				c.Invalidate(c.Me, UpdateDataType.GAMEINFO);
+				c.Invalidate(c.Me, UpdateDataType.GAMEINFO, UpdateDataType.PLAYERINFO);
 				return ServerResult.SUCCESS;
 			});
 		}
@@ -103,12 +114,15 @@ namespace GameServer
 				|| HeroUnlockConditions.HasFulfill_ReqPlayerLevelInfo(cond, ref progress, a.History, a.Game) && HeroUnlockConditions.HasFulfill_ReqHeroInfo(cond, ref progress, a.Game);
 		}
 
-		/// <summary>Adds faction exp; the level follows the client's curve (GameManager.levelformula: 4x^2 + 36x per level).</summary>
-		internal static void AddExp(Account a, Faction f, long exp)
+		/// <summary>
+		/// Adds faction exp; the level follows the client's curve (GameManager.levelformula: 4x^2 + 36x per level). Each level gained
+		/// brings a gift with the reward that 001's LevelUpRewardManager draws for it.
+		/// </summary>
+		internal void AddExp(Call c, Account a, Faction f, long exp)
 		{
 			HistoryRecord h = a.History;
 			long total = (f == Faction.HELL ? h.HellExp : h.HeavenExp) + exp;
-			int level = 1;
+			int level = 1, before = f == Faction.HELL ? h.HellLevel : h.HeavenLevel;
 			for (long need = 0; ; level++)
 			{
 				long step = 4L * level * level + 36L * level;
@@ -118,13 +132,42 @@ namespace GameServer
 			}
 			if (f == Faction.HELL) { h.HellExp = total; h.HellLevel = level; }
 			else { h.HeavenExp = total; h.HeavenLevel = level; }
+			for (int l = before + 1; l <= level; l++)
+			{
+				LevelUpRewardItem reward = LevelUpRewardManager.GetInstance().GenerateLevelUpReward(l);
+				if (reward == null) continue;
+				a.Game.Gifts.Add(new Gift { Id = _nextGiftId++, SenderId = SenderIdConst.LevelUpReward, Message = string.Empty, StartDate = DateTime.UtcNow, Enabled = true,
+					Data = new GiftData { Gold = reward.Gold, Gem = reward.Gem, Hero = reward.Hero, Skin = reward.Skin, Portrait = reward.Portrait, Frame = reward.Frame } });
+				c.Invalidate(a, UpdateDataType.GAMEINFO);
+			}
 		}
 
+		/// <summary>Takes the given gold and gems, or nothing when either is short.</summary>
 		static bool Pay(Account a, int gold, int gem)
 		{
-			if (gold > 0 && a.Player.Gold >= gold) { a.Player.Gold -= gold; return true; }
-			if (gem > 0 && a.Player.Gem >= gem) { a.Player.Gem -= gem; return true; }
-			return false;
+			if (a.Player.Gold < gold || a.Player.Gem < gem) return false;
+			a.Player.Gold -= gold;
+			a.Player.Gem -= gem;
+			return true;
+		}
+
+		/// <summary>A hero's price as the shop hands it out at login (GetLatestPriceHero).</summary>
+		static HeroPriceInfo HeroPrice(int id)
+		{
+			return new HeroPriceInfo { HeroId = id, Gold = HeroGold, Gem = HeroGem, BuyNowGem = HeroGem, GiftGem = HeroGem, UnitAvailable = -1 };
+		}
+
+		/// <summary>An item's price as the shop hands it out at login (GetLatestPriceItem; a hero's from HeroPrice), which purchases and gifts charge.</summary>
+		static ItemPriceInfo Price(ItemType t, int id)
+		{
+			if (t == ItemType.HERO)
+			{
+				HeroPriceInfo h = HeroPrice(id);
+				return new ItemPriceInfo { ItemId = id, Gold = h.Gold, Gem = h.Gem, GiftGem = h.GiftGem, UnitAvailable = h.UnitAvailable };
+			}
+			return t == ItemType.SKIN
+				? new ItemPriceInfo { ItemId = id, Gold = SkinGold, Gem = SkinGem, GiftGem = SkinGem, UnitAvailable = -1 }
+				: new ItemPriceInfo { ItemId = id, Gold = PortraitGold, Gem = PortraitGem, GiftGem = PortraitGem, UnitAvailable = -1 };
 		}
 
 		bool Has(Account a, ItemType t, int id)
@@ -161,24 +204,35 @@ namespace GameServer
 			}
 		}
 
-		ServerResult Buy(Call c, ItemType t, int id, int gold, int gem)
+		/// <summary>A purchase costs the price the client shows (UIActionShopCommands.GetItemPrice): the gem price where it is above 0, else the gold price.</summary>
+		ServerResult Buy(Call c, ItemType t, int id)
 		{
 			if (!Valid(t, id)) return ServerResult.INVALID_ITEMID;
 			if (Has(c.Me, t, id)) return ServerResult.ITEM_ALREADY_PURCHASED;
-			if (!Pay(c.Me, gold, gem)) return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
+			ItemPriceInfo price = Price(t, id);
+			if (!Pay(c.Me, price.Gem > 0 ? 0 : price.Gold, price.Gem)) return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
 			Grant(c.Me, t, id, 1);
 			c.Me.Wishlist.Remove(t + ":" + id);
 			c.Invalidate(c.Me, UpdateDataType.GAMEINFO, UpdateDataType.PLAYERINFO);
 			return ServerResult.SUCCESS;
 		}
 
-		ServerResult Reward(Call c, Chest chest)
+		/// <summary>
+		/// The chest of a player's game connection after a match in a room with one ended (Ended): the first ask draws and pays it; a second
+		/// spin (SpinBattleReward) is refused, and the accept (AddBattleReward, after which the client leaves the game server) hands the
+		/// same chest back and closes it.
+		/// </summary>
+		ServerResult Reward(Call c, bool accept, out Chest chest)
 		{
-			chest.itemID = 0;
-			chest.rewardItemType = _random.Next(2) == 0 ? BattleRewardType.Gold : BattleRewardType.Gem;
-			chest.rewardAmount = chest.rewardItemType == BattleRewardType.Gold ? 100 : 5;
-			Grant(c.Me, chest.rewardItemType == BattleRewardType.Gold ? ItemType.GOLD : ItemType.GEM, 0, chest.rewardAmount);
-			c.Invalidate(c.Me, UpdateDataType.PLAYERINFO);
+			if (!_chests.TryGetValue(c.Peer, out chest) || chest != null && !accept) return ServerResult.MATCH_NOT_FOUND;
+			if (chest == null)
+			{
+				_chests[c.Peer] = chest = new Chest { rewardItemType = _random.Next(2) == 0 ? BattleRewardType.Gold : BattleRewardType.Gem };
+				chest.rewardAmount = chest.rewardItemType == BattleRewardType.Gold ? 100 : 5;
+				Grant(c.Me, chest.rewardItemType == BattleRewardType.Gold ? ItemType.GOLD : ItemType.GEM, 0, chest.rewardAmount);
+				c.Invalidate(c.Me, UpdateDataType.PLAYERINFO);
+			}
+			if (accept) _chests.Remove(c.Peer);
 			return ServerResult.SUCCESS;
 		}
 
@@ -188,7 +242,7 @@ namespace GameServer
 			{
 				r.LatestHeroPriceInfos = new List<HeroPriceInfo>();
 				foreach (int id in Server.Catalog.HeroFaction.Keys)
-					r.LatestHeroPriceInfos.Add(new HeroPriceInfo { HeroId = id, Gold = HeroGold, Gem = HeroGem, BuyNowGem = HeroGem, GiftGem = HeroGem, UnitAvailable = -1 });
+					r.LatestHeroPriceInfos.Add(HeroPrice(id));
 				return ServerResult.SUCCESS;
 			});
 			On<GetLatestPriceItemRequest, GetLatestPriceItemResponse>(ClientRequestCode.GetLatestPriceItemRequest, (c, q, r) =>
@@ -197,14 +251,12 @@ namespace GameServer
 				r.LatestItemPriceInfos = new List<ItemPriceInfo>();
 				IEnumerable<int> ids = q.itemType == ItemType.SKIN ? Server.Catalog.SkinHero.Keys : q.itemType == ItemType.PORTRAIT ? Server.Catalog.Portraits : (IEnumerable<int>)new int[0];
 				foreach (int id in ids)
-					r.LatestItemPriceInfos.Add(q.itemType == ItemType.SKIN
-						? new ItemPriceInfo { ItemId = id, Gold = SkinGold, Gem = SkinGem, GiftGem = SkinGem, UnitAvailable = -1 }
-						: new ItemPriceInfo { ItemId = id, Gold = PortraitGold, Gem = PortraitGem, GiftGem = PortraitGem, UnitAvailable = -1 });
+					r.LatestItemPriceInfos.Add(Price(q.itemType, id));
 				return ServerResult.SUCCESS;
 			});
-			On<BuyHeroRequest, BuyHeroResponse>(ClientRequestCode.BuyHeroRequest, (c, q, r) => Buy(c, ItemType.HERO, q.HeroId, HeroGold, HeroGem));
-			On<BuyHeroSkinRequest, BuyHeroSkinResponse>(ClientRequestCode.BuyHeroSkinRequest, (c, q, r) => Buy(c, ItemType.SKIN, q.HeroSkinId, SkinGold, SkinGem));
-			On<BuyPortraitRequest, BuyPortraitResponse>(ClientRequestCode.BuyPortraitRequest, (c, q, r) => Buy(c, ItemType.PORTRAIT, q.PortraitId, PortraitGold, PortraitGem));
+			On<BuyHeroRequest, BuyHeroResponse>(ClientRequestCode.BuyHeroRequest, (c, q, r) => Buy(c, ItemType.HERO, q.HeroId));
+			On<BuyHeroSkinRequest, BuyHeroSkinResponse>(ClientRequestCode.BuyHeroSkinRequest, (c, q, r) => Buy(c, ItemType.SKIN, q.HeroSkinId));
+			On<BuyPortraitRequest, BuyPortraitResponse>(ClientRequestCode.BuyPortraitRequest, (c, q, r) => Buy(c, ItemType.PORTRAIT, q.PortraitId));
 			On<UpdateWishlistRequest, UpdateWishlistResponse>(ClientRequestCode.UpdateWishlistRequest, (c, q, r) =>
 			{
 				string key = q.ItemType + ":" + q.ItemId;
@@ -217,7 +269,7 @@ namespace GameServer
 				if (to == null || to == c.Me) return ServerResult.INVALID_USERID;
 				if (!Valid(q.ItemType, q.ItemId) || q.ItemType == ItemType.GOLD || q.ItemType == ItemType.GEM) return ServerResult.INVALID_ITEMID;
 				if (Has(to, q.ItemType, q.ItemId)) return ServerResult.ITEM_ALREADY_PURCHASED;
-				if (!Pay(c.Me, 0, q.ItemType == ItemType.HERO ? HeroGem : q.ItemType == ItemType.SKIN ? SkinGem : PortraitGem)) return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
+				if (!Pay(c.Me, 0, Price(q.ItemType, q.ItemId).GiftGem)) return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
 				to.Game.GiftsList.Add(new GiftListItem { SenderId = c.Me.UId, Message = string.Empty, ItemType = q.ItemType, ItemQuantity = 1, ItemId = q.ItemId, SentDate = DateTime.UtcNow });
 				c.Invalidate(c.Me, UpdateDataType.PLAYERINFO);
 				c.Invalidate(to, UpdateDataType.GAMEINFO);
@@ -249,8 +301,8 @@ namespace GameServer
 				c.Invalidate(c.Me, UpdateDataType.GAMEINFO, UpdateDataType.PLAYERINFO);
 				return ServerResult.SUCCESS;
 			});
-			On<AddBattleRewardRequest, AddBattleRewardResponse>(ClientRequestCode.AddBattleRewardRequest, (c, q, r) => Reward(c, r.PrizeWon = new Chest()));
-			On<SpinBattleRewardRequest, SpinBattleRewardResponse>(ClientRequestCode.SpinBattleRewardRequest, (c, q, r) => Reward(c, r.PrizeWon = new Chest()));
+			On<AddBattleRewardRequest, AddBattleRewardResponse>(ClientRequestCode.AddBattleRewardRequest, (c, q, r) => Reward(c, true, out r.PrizeWon));
+			On<SpinBattleRewardRequest, SpinBattleRewardResponse>(ClientRequestCode.SpinBattleRewardRequest, (c, q, r) => Reward(c, false, out r.PrizeWon));
 			On<GetDonationRewardListRequest, GetDonationRewardListResponse>(ClientRequestCode.GetDonationRewardListRequest, (c, q, r) =>
 			{
 				r.DonationRewards = new List<DonationReward> { _donation };

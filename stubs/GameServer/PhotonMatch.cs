@@ -80,6 +80,8 @@ namespace GameServer
 				JObject boss;
 				if (room.BossId > 0 && Server.Catalog.Bosses.TryGetValue(room.BossId, out boss))
 				{
+					ServerResult start = BossStart(c);
+					if (start != ServerResult.SUCCESS) return start;
 					Deck deck = new Deck();
 					foreach (JToken e in boss["enemies"]) { deck.SelectedHeroes.Add((int)e["id"]); deck.SelectedSkins.Add(0); }
 					Found(c, NewGame(room, c.Me, q.Deck, null, deck, boss));
@@ -204,6 +206,7 @@ namespace GameServer
 			lock (Server.Gate)
 			{
 				if (peer.App != "Game") { Leave(peer.UId); return; }
+				_chests.Remove(peer);
 				Game g = GameOf(peer);
 				if (g == null) return;
 				g.Spectators.Remove(peer);
@@ -233,7 +236,7 @@ namespace GameServer
 				if (them != null)
 				{
 					e.OpponentId = them.UId; e.OpponentNickname = them.Profile.Nickname; e.OpponentBattleTag = them.Profile.BattleTag; e.OpponentPortraitId = them.Profile.Portrait;
-					e.AvatarId = them.Profile.AvatarId; e.OpponentLevel = Math.Max(them.History.HeavenLevel, them.History.HellLevel); e.OpponentWins = them.Wins; e.OpponentLoses = them.Losses;
+					e.AvatarId = them.Profile.AvatarId; e.OpponentLevel = Math.Max(them.History.HeavenLevel, them.History.HellLevel); e.OpponentWins = them.Wins.Sum(); e.OpponentLoses = them.Losses.Sum();
 				}
 				else e.BossInfo = Boss;
 				c.Event(me, ClientEventCode.FindMatchEvent, e);
@@ -348,26 +351,32 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// One end event per side: its rewards (room exp and gold; exp for the boss damage) go to the account, and the event to that side's
-		/// peer only, since RemoteMatch stops listening at the first end it reads; the spectators get side 0's.
+		/// One end event per side: its rewards (room exp and gold, wins and losses by the faction played; exp for the boss damage) go to the
+		/// account, the room's chest waits for the side's spin, and the event goes to that side's peer only, since RemoteMatch stops listening
+		/// at the first end it reads; the spectators get side 0's.
 		/// </summary>
 		void Ended(Game g, BattleEndedEventArgs e)
 		{
 			Account a = g.Players[e.PlayerIndex];
+			Peer peer = g.Peers[e.PlayerIndex];
+			Call c = new Call();
 			e.RewardType = BattleRewardType.None;
 			e.RewardAmount = e.Exp = 0;
 			if (a != null && g.Boss != null)
-				e.Exp = BossEnd(a, g.Match.GetPlayer(1).InitialHealth - g.Match.GetPlayer(1).CurrentHealth, (int)e.Duration, g.Decks[0].Faction);
+				e.Exp = BossEnd(c, a, g.Match.GetPlayer(1).InitialHealth - g.Match.GetPlayer(1).CurrentHealth, (int)e.Duration, g.Decks[0].Faction);
 			else if (a != null && !g.Friend)
 			{
 				bool win = e.Result == BattleResult.Win;
+				int faction = g.Decks[e.PlayerIndex].Faction == PrileTia.Nornelia.UserType.Faction.HELL ? 1 : 0;
 				e.Exp = win ? g.Room.WinnerExp : g.Room.LoserExp;
-				if (win) { e.RewardType = BattleRewardType.Gold; e.RewardAmount = g.Room.WinnerReward; a.Player.Gold += e.RewardAmount; a.Wins++; }
-				else if (e.Result == BattleResult.Lose) a.Losses++;
-				AddExp(a, g.Decks[e.PlayerIndex].Faction, e.Exp);
+				if (win) { e.RewardType = BattleRewardType.Gold; e.RewardAmount = g.Room.WinnerReward; a.Player.Gold += e.RewardAmount; a.Wins[faction]++; }
+				else if (e.Result == BattleResult.Lose) a.Losses[faction]++;
+				AddExp(c, a, g.Decks[e.PlayerIndex].Faction, e.Exp);
 			}
+			if (a != null && peer != null && g.Room.HasChest) _chests[peer] = null;
 			Server.Write(string.Format("match {0} side {1}: {2}", g.Id, e.PlayerIndex, e.Result));
 			Send(g.Peers.Skip(e.PlayerIndex).Take(1).Where(p => p != null).Concat(e.PlayerIndex == 0 ? g.Spectators : Enumerable.Empty<Peer>()), ClientEventCode.BattleEndEvent, new BattleEndEventMsg { Args = e });
+			Flush(c);
 		}
 	}
 }

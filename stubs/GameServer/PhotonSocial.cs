@@ -413,30 +413,43 @@ namespace GameServer
 
 			On<BossFightRequest, BossFightResponse>(ClientRequestCode.BossFightRequest, (c, q, r) =>
 			{
-				KeyValuePair<DateTime, int> tries;
-				if (!_bossTries.TryGetValue(c.Me.UId, out tries) || tries.Key != DateTime.UtcNow.Date) tries = new KeyValuePair<DateTime, int>(DateTime.UtcNow.Date, 0);
 				r.BossList = new List<BossInfo> { Boss };
-				r.ToDayTries = tries.Value;
+				r.ToDayTries = BossTries(c.Me);
 				if (q.Action == 0) return ServerResult.SUCCESS;
 				if (q.BossId != Boss.BossId) return ServerResult.INVALID_USERDATA;
 				if (q.Action == 1)
 				{
-					if (!Boss.IsAlive) return ServerResult.ROOM_CLOSED;
-					if (tries.Value >= Boss.FreeTryCount && !Pay(c.Me, 0, Boss.EntranceFee)) return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
-					_bossTries[c.Me.UId] = new KeyValuePair<DateTime, int>(tries.Key, tries.Value + 1);
-					r.ToDayTries = tries.Value + 1;
-					c.Invalidate(c.Me, UpdateDataType.PLAYERINFO);
-					return ServerResult.SUCCESS;
+					ServerResult start = BossStart(c);
+					r.ToDayTries = BossTries(c.Me);
+					return start;
 				}
-				BossEnd(c.Me, q.Damage, q.Duration, q.Faction);
+				BossEnd(c, c.Me, q.Damage, q.Duration, q.Faction);
 				c.Invalidate(c.Me, UpdateDataType.HISTORYRECORDINFO);
 				return ServerResult.SUCCESS;
 			});
 			On<CanChatGlobalRequest, CanChatGlobalResponse>(ClientRequestCode.CanChatGlobalRequest, (c, q, r) => { r.TotalViolationsForPermanent = 3; return ServerResult.SUCCESS; });
 		}
 
+		/// <summary>The player's tries against the world boss today.</summary>
+		int BossTries(Account a)
+		{
+			KeyValuePair<DateTime, int> tries;
+			return _bossTries.TryGetValue(a.UId, out tries) && tries.Key == DateTime.UtcNow.Date ? tries.Value : 0;
+		}
+
+		/// <summary>A fight against the world boss starts (BossFight or a boss room's match search): it counts a try, and past the free tries it takes the fee.</summary>
+		ServerResult BossStart(Call c)
+		{
+			int tries = BossTries(c.Me);
+			if (!Boss.IsAlive) return ServerResult.ROOM_CLOSED;
+			if (tries >= Boss.FreeTryCount && !Pay(c.Me, 0, Boss.EntranceFee)) return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
+			_bossTries[c.Me.UId] = new KeyValuePair<DateTime, int>(DateTime.UtcNow.Date, tries + 1);
+			c.Invalidate(c.Me, UpdateDataType.PLAYERINFO);
+			return ServerResult.SUCCESS;
+		}
+
 		/// <summary>A fight against the world boss ended: the damage goes to the boss and its leaderboard; returns the exp given.</summary>
-		internal int BossEnd(Account a, int damage, int duration, Faction faction)
+		internal int BossEnd(Call c, Account a, int damage, int duration, Faction faction)
 		{
 			BossLeaderboardEntry e;
 			if (!BossRecords.TryGetValue(a.UId, out e)) BossRecords[a.UId] = e = new BossLeaderboardEntry { UId = a.UId };
@@ -451,7 +464,7 @@ namespace GameServer
 				if (Boss.CurHealth == 0) { Boss.IsAlive = false; Boss.Status = BossStatus.Dead; Boss.KilledTime = DateTime.UtcNow; Boss.KillerUid = a.UId; }
 			}
 			int exp = Math.Min(Boss.MaxExpReward, Boss.BaseExpReward + Boss.ExpPerDmgReward * Math.Max(0, damage));
-			AddExp(a, faction, exp);
+			AddExp(c, a, faction, exp);
 			return exp;
 		}
 

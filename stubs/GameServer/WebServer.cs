@@ -430,15 +430,20 @@ namespace GameServer
 			});
 		}
 
-		/// <summary>Every player by PVP net wins (then UId); entries count for both factions.</summary>
+		/// <summary>Every player by PVP net wins (then UId): one entry for each faction played, with its wins and losses; one for both factions if none.</summary>
 		List<LeaderboardEntry> World(PrileTia.Nornelia.UserType.Faction? faction)
 		{
 			List<LeaderboardEntry> list = new List<LeaderboardEntry>();
+			// Heaven (0) and hell (1) where played; a player with no PVP yet stands once, for both.
 			foreach (Account a in _server.Accounts.Values)
-				list.Add(new LeaderboardEntry { UId = a.UId, Name = a.Profile.Nickname, Win = a.Wins, Loss = a.Losses, NetWin = a.Wins - a.Losses, PortraitId = a.Profile.Portrait, Faction = PrileTia.Nornelia.UserType.Faction.BOTH });
+				for (int f = 0; f < 2; f++)
+					if (a.Wins[f] + a.Losses[f] > 0 || f == 1 && a.Wins[0] + a.Losses[0] == 0)
+						list.Add(new LeaderboardEntry { UId = a.UId, Name = a.Profile.Nickname, Win = a.Wins[f], Loss = a.Losses[f], NetWin = a.Wins[f] - a.Losses[f], PortraitId = a.Profile.Portrait,
+							Faction = a.Wins[f] + a.Losses[f] > 0 ? (PrileTia.Nornelia.UserType.Faction)f : PrileTia.Nornelia.UserType.Faction.BOTH });
 			list.Sort((x, y) => x.NetWin != y.NetWin ? y.NetWin.CompareTo(x.NetWin) : x.UId.CompareTo(y.UId));
 			for (int i = 0; i < list.Count; i++) list[i].Rank = list[i].OldRank = i + 1;
-			return faction.HasValue ? list.GetFactionLeaderboard(faction.Value) : list;
+			// The world board asks with NONE (the client's season board) and splits the whole list by faction itself.
+			return faction.HasValue && faction.Value != PrileTia.Nornelia.UserType.Faction.NONE ? list.GetFactionLeaderboard(faction.Value) : list;
 		}
 
 		static Season Season()

@@ -113,6 +113,8 @@ namespace PrileTia.Tests.Client
 			{
 				Register(p, "Quinn");
 				p.Expect("APIManager.ChangeNickName newname=Quincy", Done);
+				p.Expect("APIManager.ChangePortrait id=1", "-> \\{\"comparebool\":false,\"message\":\"You do not own that portrait\\.\"\\}$");
+				p.Expect("UIActionManager.BuyItem id=1 type=3", Done);
 				p.Expect("APIManager.ChangePortrait id=1", Done);
 				Profile(p, "\"sprite\":\"portrait_demon\",\"nickname\":\"Quincy\",.*\"portraitid\":1\\}$");
 				p.Expect("UIActionManager.SetAvatar 1", "= null$");

@@ -72,29 +72,26 @@ namespace PrileTia.Tests.Client
 		}
 
 		[Fact]
-		public void BuysWithGoldAndGemsFromTheLoginPrices()
+		public void BuysAtTheLoginPrices()
 		{
 			using (PlayerProcess p = Guest("Fred"))
 			{
 				p.Expect("UIActionManager.CanBuyItem id=1 type=1", No);
 				p.Expect("UIActionManager.CanBuyItem id=3 type=1", No);
-				Change(p, "UIActionShopCommands.UnlockNowHero id=3 Type=HERO", Done, 20);
-				// The login's price requests were answered before this one.
+				p.Expect("UIActionManager.CanBuyItem id=101 type=2", Yes);
+				Change(p, "UIActionManager.BuyItem id=101 type=2", Done, 18);
+				Money(p, 1000, 50);
+				// The login's price requests were answered before the purchase.
 				p.Expect("UIActionShopCommands.GetItemPrice id=3 type=1", "= \\{\"price\":100,\"iscrystal\":true\\}$");
 				p.Expect("UIActionShopCommands.GetItemPrice id=101 type=2", "= \\{\"price\":50,\"iscrystal\":true\\}$");
 				p.Expect("UIActionShopCommands.GetItemPrice id=1 type=3", "= \\{\"price\":20,\"iscrystal\":true\\}$");
-				p.Expect("UIActionManager.CanBuyItem id=3 type=1", Yes);
-				Change(p, "UIActionManager.BuyItem id=3 type=1", Done, 18);
-				Money(p, 0, 100);
-				p.Expect("UIActionManager.CanBuyItem id=3 type=1", No);
-				p.Expect("UIActionManager.CanBuyItem id=101 type=2", Yes);
-				Change(p, "UIActionManager.BuyItem id=101 type=2", Done, 18);
 				Change(p, "UIActionManager.SetHeroSkin type=2 heroid=1 id=101", "= \\{\"comparebool\":true\\}$", 20);
 				p.Expect("UIActionManager.GetHeroSelectedSkin id=1", "= \\{\"id\":\"101\",\"heroid\":\"1\",");
 				Change(p, "UIActionManager.BuyItem id=1 type=3", Done, 18);
-				Money(p, 0, 30);
+				Money(p, 1000, 30);
 				p.Expect("UIActionManager.CanBuyItem id=1 type=3", "= \\{\"comparebool\":false,\"message\":\"You already own Demon\\.\"\\}$");
 				p.Expect("UIActionManager.BuyItem id=201 type=2", "-> \\{\"comparebool\":false,\"message\":\"Not enough gold or gems\\.\"\\}$");
+				p.Expect("UIActionShopCommands.UnlockNowHero id=3 Type=HERO", "-> \\{\"comparebool\":false,\"message\":\"Not enough gold or gems\\.\"\\}$");
 				p.Expect("GameClientMgr.AddToWishlist IT_SKIN 201", "-> NO_ERROR");
 				p.Expect("GameClientMgr.AddToWishlist IT_SKIN 201", "-> WISHLIST_ITEM_ALREADY_ADDED");
 				p.Expect("GameClientMgr.RemoveFromWishlist IT_SKIN 201", "-> NO_ERROR");
@@ -130,6 +127,19 @@ namespace PrileTia.Tests.Client
 				p.Expect("UIActionManager.IsItemCollected id=1 type=3", No);
 				Change(p, "UIActionShopCommands.ReceiveGift index=0", Done, 20);
 				p.Expect("UIActionManager.IsItemCollected id=1 type=3", Yes);
+				p.Expect("UIActionShopCommands.GetGiftList", "= \\{\"list\":\\[\\]\\}$");
+			}
+		}
+
+		[Fact]
+		public void GivesALevelUpRewardAsAGift()
+		{
+			using (PlayerProcess p = Guest("Kurt"))
+			{
+				Change(p, "GameClientMgr.CompletePVELevel HEAVEN 1 1", "-> NO_ERROR", 20);
+				string id = Regex.Match(p.Expect("UIActionShopCommands.GetGiftList", "= \\{\"list\":\\[\\{.*\"giftversion\":2,\"giftid\":\\d+,\"senderid\":-111,.*\"giftdata\":\\[\\{\"itemtype\":(5,\"amount\":200|4,\"amount\":10)\\}\\]\\}\\]\\}$"), "\"giftid\":(\\d+)").Groups[1].Value;
+				Change(p, "UIActionShopCommands.ReceiveGift giftid=" + id, Done, 18);
+				p.Expect("GameClientMgr.GetMyPlayerInfo", "= \\{\"root\":\\{\"Gold\":(1300,\"Gem\":100|1100,\"Gem\":110),");
 				p.Expect("UIActionShopCommands.GetGiftList", "= \\{\"list\":\\[\\]\\}$");
 			}
 		}
