@@ -90,7 +90,8 @@ namespace UnityEngine
 
 		// Loads "a/b" from the file a/b, a/b.txt, .json, .xml, .bytes or .config under RootPath as a TextAsset; null when there is none.
 		// A blank placeholder prefab a/b.prefab lists the names of its components, one a line; a line "Field=Type" adds a child
-		// object with that component and sets the root script's field to it, as the prefab's inspector did.
+		// object with that component and sets the root script's field to it, as the prefab's inspector did. A public array field
+		// left unset comes out empty, as Unity's serializer leaves it.
 		public static Object Load(string path)
 		{
 			string prefab = Path.Combine(RootPath, path.TrimStart('/') + ".prefab");
@@ -123,6 +124,9 @@ namespace UnityEngine
 				foreach (Component c in go._components)
 					c.GetType().GetField(child.name)?.SetValue(c, part);
 			}
+			foreach (Component c in go._components)
+				foreach (var field in c.GetType().GetFields().Where(f => f.FieldType.IsArray && f.GetValue(c) == null))
+					field.SetValue(c, Array.CreateInstance(field.FieldType.GetElementType(), 0));
 			go._activeSelf = true;
 			return go;
 		}

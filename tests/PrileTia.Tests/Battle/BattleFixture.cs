@@ -52,11 +52,7 @@ namespace PrileTia.Tests.Battle
 
             Match = new Match(Heroes, Combos, new Dictionary<int, ProjectileStats>(), Traps);
             Match.Init(singleplayer, Map);
-            foreach (var property in typeof(Match).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(EventHandler<>)))
-            {
-                var record = GetType().GetMethod(nameof(Record)).MakeGenericMethod(property.PropertyType.GetGenericArguments()[0]);
-                property.SetValue(Match, Delegate.CreateDelegate(property.PropertyType, this, record));
-            }
+            RecordAll(Match, Events);
 
             List<HeroStats> deck = new List<HeroStats> { Heroes[Soldier], Heroes[Stunner] };
             Match.AddPlayer(0, health, 10, deck, new List<ComboInfo> { Combos[HeroCombo], Combos[TrapCombo] });
@@ -84,9 +80,21 @@ namespace PrileTia.Tests.Battle
             };
         }
 
-        public void Record<T>(object sender, T args) where T : EventArgs
+        /// <summary>
+        /// Handles every event of the match by adding its args to events.
+        /// </summary>
+        public static void RecordAll(Match match, List<EventArgs> events)
         {
-            Events.Add(args);
+            foreach (var property in typeof(Match).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(EventHandler<>)))
+            {
+                var record = typeof(BattleFixture).GetMethod(nameof(Record)).MakeGenericMethod(property.PropertyType.GetGenericArguments()[0]);
+                property.SetValue(match, Delegate.CreateDelegate(property.PropertyType, events, record));
+            }
+        }
+
+        public static void Record<T>(List<EventArgs> events, object sender, T args) where T : EventArgs
+        {
+            events.Add(args);
         }
 
         public List<T> Of<T>() where T : EventArgs

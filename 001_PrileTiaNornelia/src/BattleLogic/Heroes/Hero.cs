@@ -380,9 +380,10 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                 ISkillEffect effect = _activeEffects[i];
                 if (!match(effect)) continue;
 
-                _appliedSkillEffectTypes &= ~effect.Stats.Type;
+                BattleSkillEffectType type = effect.Stats.Type;
+                _appliedSkillEffectTypes &= ~type;
                 effect.Remove();
-                Match.RaiseEffectRemovedEvent(this, effect.Stats.Type);
+                Match.RaiseEffectRemovedEvent(this, type);
                 _activeEffects.RemoveAt(i--);
                 removed = true;
             }
@@ -445,6 +446,13 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                 _appliedSkillEffectTypes &= ~effect.Stats.Type;
                 effect.Remove();
             }
+
+            // Others may still hold the removed hero (a trap, a captor, an effect's owner) and
+            // move it on; its destroyed skills must not hear of it.
+            OnHitEvent = null;
+            OnPreHitEvent = null;
+            OnStateChange = null;
+            OnPlayerIndexChanged = null;
         }
     }
 }

@@ -217,6 +217,13 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
         public void Destroy()
         {
+            // A captive that outlives its captor keeps no handler that reads the captor.
+            if (_captive != null)
+            {
+                _captive.OnStateChange -= CaptiveOnStateChange;
+                _captive.OnPlayerIndexChanged -= CaptiveOnPlayerIndexChanged;
+            }
+
             _stats = null;
             _owner = null;
         }

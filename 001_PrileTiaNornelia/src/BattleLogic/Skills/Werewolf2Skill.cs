@@ -144,8 +144,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             if (_currentTarget != null && !_currentTarget.Equals(_newTarget))
             {
                 _currentTarget.PreHit(_owner, _index, _stats, firstHitTime);
-                // Subscribes once per new target; the handler is removed on death, when the target
-                // changes, and in Destroy.
+                // Subscribes once per new target; the handler is removed on death, when Simulate
+                // changes the target, and in Destroy.
                 _currentTarget.OnStateChange += OnTargetChangeState;
                 _newTarget = _currentTarget;
             }
@@ -221,7 +221,9 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         
         private void OnTargetChangeState(HeroStatus heroStatus)
         {
-            if (heroStatus == HeroStatus.Dead)
+            // A hero this skill hunted before (WantsExecute moves on without unsubscribing) can
+            // die after the skill has no target, or has been destroyed.
+            if (heroStatus == HeroStatus.Dead && _currentTarget != null)
             {
                 // Restores the real cooldown, which Enter had cleared for the duration of the
                 // hunt.
@@ -243,6 +245,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 // Unsubscribe so the target no longer holds this skill through its event.
                 _currentTarget.OnStateChange -= OnTargetChangeState;
             }
+            _currentTarget = null;
             _owner = null;
             _stats = null;
             _match = null;

@@ -91,6 +91,10 @@ namespace PrileTia.Nornelia.BattleLogic.States
             {
                 skill.Destroy();
             }
+
+            // A removed hero can still be sent to its next state (a trap taking back its effect):
+            // it then finds no skill to run.
+            _skills.Clear();
         }
     }
 }

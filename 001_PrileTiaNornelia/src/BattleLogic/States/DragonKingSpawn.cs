@@ -71,8 +71,9 @@ namespace PrileTia.Nornelia.BattleLogic.States
         private void ArtifactOnHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats arg3)
         {
             // Damage is taken from the skill's stats times the attacker's multiplier and
-            // truncated, e.g. 25 * 1.5 = 37.
-            _owner.OnHit(attacker, (int)((float)arg3.Damage * attacker.DamageMultiplier));
+            // truncated, e.g. 25 * 1.5 = 37. A direct hit on the object comes with no stats.
+            if (arg3 != null)
+                _owner.OnHit(attacker, (int)((float)arg3.Damage * attacker.DamageMultiplier));
         }
 
         public void Enter()

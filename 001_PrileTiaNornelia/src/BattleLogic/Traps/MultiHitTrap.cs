@@ -118,6 +118,7 @@ namespace PrileTia.Nornelia.BattleLogic.Traps
             }
             else if (_extra != null)
             {
+                _currentCycleTime += deltaTime;
                 // At most one scheduled hit fires per tick, even if the time has passed several.
                 // The time checked is _currentCycleTime; e.g. CycleLength 2 with Hits 0.25 and
                 // 0.75 gives moments 0.5 and 1.5.
