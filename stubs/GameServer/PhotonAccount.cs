@@ -132,14 +132,15 @@ namespace GameServer
 			}
 			if (f == Faction.HELL) { h.HellExp = total; h.HellLevel = level; }
 			else { h.HeavenExp = total; h.HeavenLevel = level; }
+			int gifts = a.Game.Gifts.Count;
 			for (int l = before + 1; l <= level; l++)
 			{
 				LevelUpRewardItem reward = LevelUpRewardManager.GetInstance().GenerateLevelUpReward(l);
 				if (reward == null) continue;
 				a.Game.Gifts.Add(new Gift { Id = _nextGiftId++, SenderId = SenderIdConst.LevelUpReward, Message = string.Empty, StartDate = DateTime.UtcNow, Enabled = true,
 					Data = new GiftData { Gold = reward.Gold, Gem = reward.Gem, Hero = reward.Hero, Skin = reward.Skin, Portrait = reward.Portrait, Frame = reward.Frame } });
-				c.Invalidate(a, UpdateDataType.GAMEINFO);
 			}
+			if (a.Game.Gifts.Count > gifts) c.Invalidate(a, UpdateDataType.GAMEINFO);
 		}
 
 		/// <summary>Takes the given gold and gems, or nothing when either is short.</summary>
