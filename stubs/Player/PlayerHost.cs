@@ -129,6 +129,7 @@ namespace PrileTia.Player
 			List<DATASET> rows = new List<DATASET> { input };
 			List<string> values = new List<string>();
 			long number;
+			int integer;
 			foreach (string word in words.Skip(1))
 			{
 				int eq = word.IndexOf('=');
@@ -137,6 +138,8 @@ namespace PrileTia.Player
 				string value = word.Substring(eq + 1);
 				if (value.StartsWith("[") && value.EndsWith("]"))
 					input[word.Substring(0, eq)] = value.Substring(1, value.Length - 2).Split(',').Where(v => v.Length > 0).ToList();
+				else if (value.EndsWith("I") && int.TryParse(value.TrimEnd('I'), out integer))
+					input[word.Substring(0, eq)] = integer;
 				else
 					input[word.Substring(0, eq)] = value.EndsWith("L") && long.TryParse(value.TrimEnd('L'), out number) ? (object)number : value;
 			}

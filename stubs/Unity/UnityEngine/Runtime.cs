@@ -492,7 +492,7 @@ namespace UnityEngine.SceneManagement
 
 		internal static void Loaded(Scene scene)
 		{
-			sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
+			try { sceneLoaded?.Invoke(scene, LoadSceneMode.Single); } catch (Exception e) { Engine.LogException(e); }
 		}
 
 		internal static void Reset() { sceneLoaded = null; }

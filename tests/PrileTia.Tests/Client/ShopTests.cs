@@ -138,6 +138,7 @@ namespace PrileTia.Tests.Client
 			{
 				Change(p, "GameClientMgr.CompletePVELevel HEAVEN 1 1", "-> NO_ERROR", 20);
 				string id = Regex.Match(p.Expect("UIActionShopCommands.GetGiftList", "= \\{\"list\":\\[\\{.*\"giftversion\":2,\"giftid\":\\d+,\"senderid\":-111,.*\"giftdata\":\\[\\{\"itemtype\":(5,\"amount\":200|4,\"amount\":10)\\}\\]\\}\\]\\}$"), "\"giftid\":(\\d+)").Groups[1].Value;
+				p.Expect("UIActionShopCommands.ViewGift giftversion=2I index=0I UID=0I giftid=" + id + "I senderid=-111L", "-> \\{\"giftid\":" + id + ",.*\"itemname\":\"Level Up Reward\",\"itemsprite\":\"item_level_up_reward\",\"itemRepoId\":2,");
 				Change(p, "UIActionShopCommands.ReceiveGift giftid=" + id, Done, 18);
 				p.Expect("GameClientMgr.GetMyPlayerInfo", "= \\{\"root\":\\{\"Gold\":(1300,\"Gem\":100|1100,\"Gem\":110),");
 				p.Expect("UIActionShopCommands.GetGiftList", "= \\{\"list\":\\[\\]\\}$");
