@@ -10,11 +10,11 @@ namespace PrileTia.Nornelia.AI
     public class AINodeCheckMana : AINode
     {
         private int _min;
-        private int _max;
+        private int _max = 100;
 
         protected override void DoInit(Dictionary<string, string> data) {
             if (data.ContainsKey("min")) _min = string.IsNullOrEmpty(data["min"]) ? 0 : Convert.ToInt32(data["min"]);
-            // An absent "max" key leaves 0, not 100, so only mana below or at 0 would pass.
+            // An absent "max" key leaves 100, as an empty one does.
             if (data.ContainsKey("max")) _max = string.IsNullOrEmpty(data["max"]) ? 100 : Convert.ToInt32(data["max"]);
         }
 
