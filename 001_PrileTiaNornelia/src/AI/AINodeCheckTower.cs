@@ -53,8 +53,8 @@ namespace PrileTia.Nornelia.AI
                 
                 foreach (var activeHero in Controller.ActiveHeroes)
                 {
-                    // Heroes whose id equals the configured id are skipped.
-                    if (activeHero.HeroId == _id)
+                    // Heroes whose id differs from the configured id are skipped.
+                    if (activeHero.HeroId != _id)
                         continue;
                 
                     // Throws if the match has no hero with that unique id.
