@@ -87,7 +87,7 @@ namespace PrileTia.Nornelia.AI
         
         private int GetLaneWithLeastUnits(int playerIndex)
         {
-            var heroCount = GetHeroCountOnLanes(playerIndex);
+            var heroCount = GetHeroCountOnLanes(playerIndex).Take(Controller.Match.Map.LaneCount).ToList();
             // With no enemy heroes every count is zero, so this returns lane 0.
             return heroCount.IndexOf(heroCount.Min());
         }
