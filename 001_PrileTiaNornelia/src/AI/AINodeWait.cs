@@ -69,13 +69,15 @@ namespace PrileTia.Nornelia.AI
             }
 
             _waitTime = Convert.ToSingle(data["value"]);
+            _minWaitTime = float.MinValue;
+            _maxWaitTime = float.MaxValue;
             
             if(data.ContainsKey("min"))
                 _minWaitTime = string.IsNullOrEmpty(data["min"]) ? _waitTime : Convert.ToSingle(data["min"]);
             if(data.ContainsKey("max"))
                 _maxWaitTime = string.IsNullOrEmpty(data["max"]) ? _waitTime : Convert.ToSingle(data["max"]);
 
-            // If neither bound is set, both are 0 and the wait becomes 0.
+            // A bound that is not set does not limit the wait.
             _waitTime = Utilities.Clamp(_waitTime, _minWaitTime, _maxWaitTime);
         }
 
