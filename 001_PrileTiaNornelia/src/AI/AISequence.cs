@@ -38,7 +38,7 @@ namespace PrileTia.Nornelia.AI {
             if (data.ContainsKey("loopincrement")) _loopIncrement = string.IsNullOrEmpty(data["loopincrement"]) ? 0 : Convert.ToInt32(data["loopincrement"]);
             // An empty value means no cap on the growth from loopincrement.
             if (data.ContainsKey("maxloopincrement")) _maxLoopIncrement = string.IsNullOrEmpty(data["maxloopincrement"]) ? Int32.MaxValue : Convert.ToInt32(data["maxloopincrement"]);
-            if (data.ContainsKey("minvarincrement")) _minVarIncrement = string.IsNullOrEmpty(data["minvarincrement"]) ? Int32.MaxValue : Convert.ToInt32(data["minvarincrement"]);
+            if (data.ContainsKey("minvarincrement")) _minVarIncrement = string.IsNullOrEmpty(data["minvarincrement"]) ? 0 : Convert.ToInt32(data["minvarincrement"]);
             if (data.ContainsKey("maxvarincrement")) _maxVarIncrement = string.IsNullOrEmpty(data["maxvarincrement"]) ? Int32.MaxValue : Convert.ToInt32(data["maxvarincrement"]);
         }
 
@@ -124,6 +124,7 @@ namespace PrileTia.Nornelia.AI {
                 return AiNodeStatus.OnGoing;
             }
 
+            _curLoopCount = 0;
             return lastResult;
         }
     }
