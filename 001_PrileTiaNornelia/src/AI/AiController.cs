@@ -370,7 +370,7 @@ namespace PrileTia.Nornelia.AI
         }
       }
 
-      for (int i = 0; i <= Match.Map.LaneCount; ++i)
+      for (int i = 0; i < Match.Map.LaneCount; ++i)
       {
         if (myCounts[i] > 0 && oppCounts[i] > 0)
         {
