@@ -106,6 +106,7 @@ namespace PrileTia.Nornelia.AI
   public class AIRandomSelector : AINode
   {
     private int _runningChild = 0;
+    private bool _childOnGoing = false;
     protected override void DoInit(Dictionary<string, string> data) { }
     protected override void DoDestroy() { }
     /// <summary>
@@ -128,12 +129,13 @@ namespace PrileTia.Nornelia.AI
     public override AiNodeStatus Execute(float delta)
     {
       // Shuffles only when starting fresh, so a child left OnGoing keeps its place when resumed.
-      if (_runningChild == 0) Shuffle();
+      if (!_childOnGoing) Shuffle();
 
       for (int i = _runningChild; i < Nodes.Count; i++)
       {
         AINode child = Nodes[i];
         AiNodeStatus status = child.Execute(delta);
+        _childOnGoing = status == AiNodeStatus.OnGoing;
         if (status == AiNodeStatus.Success)
         {
           _runningChild = 0;
@@ -224,9 +226,9 @@ namespace PrileTia.Nornelia.AI
 
       if (data.ContainsKey("loop")) _loop = (string.IsNullOrEmpty(data["loop"])) ? 0 : System.Convert.ToInt32(data["loop"]);
       if (data.ContainsKey("loopincrement")) _loopIncrement = (string.IsNullOrEmpty(data["loopincrement"])) ? 0 : System.Convert.ToInt32(data["loopincrement"]);
-      // An empty value gives int.MaxValue here, unlike the zero defaults above.
+      // An empty maximum gives int.MaxValue, unlike the zero defaults.
       if (data.ContainsKey("maxloopincrement")) _maxLoopIncrement = (string.IsNullOrEmpty(data["maxloopincrement"])) ? int.MaxValue : System.Convert.ToInt32(data["maxloopincrement"]);
-      if (data.ContainsKey("minvarincrement")) _minVarIncrement = (string.IsNullOrEmpty(data["minvarincrement"])) ? int.MaxValue : System.Convert.ToInt32(data["minvarincrement"]);
+      if (data.ContainsKey("minvarincrement")) _minVarIncrement = (string.IsNullOrEmpty(data["minvarincrement"])) ? 0 : System.Convert.ToInt32(data["minvarincrement"]);
       if (data.ContainsKey("maxvarincrement")) _maxVarIncrement = (string.IsNullOrEmpty(data["maxvarincrement"])) ? int.MaxValue : System.Convert.ToInt32(data["maxvarincrement"]);
 
       // Nodes is always empty during DoInit, so this adds nothing; the candidates are filled in on
@@ -327,6 +329,7 @@ namespace PrileTia.Nornelia.AI
   public class AIRandomSequence : AINode
   {
     private int _runningChild = 0;
+    private bool _childOnGoing = false;
     protected override void DoInit(Dictionary<string, string> data) { }
     protected override void DoDestroy() { }
 
@@ -345,12 +348,13 @@ namespace PrileTia.Nornelia.AI
 
     public override AiNodeStatus Execute(float delta)
     {
-      if (_runningChild == 0) Shuffle();
+      if (!_childOnGoing) Shuffle();
 
       for (int i = _runningChild; i < Nodes.Count; i++)
       {
         AINode child = Nodes[i];
         AiNodeStatus status = child.Execute(delta);
+        _childOnGoing = status == AiNodeStatus.OnGoing;
         if (status == AiNodeStatus.Fail)
         {
           _runningChild = 0;
