@@ -118,14 +118,14 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                 {
                     _spawnPending = false;
                     int lane = _extra.SpawnLaneIndex;
-                    // A lane index of -1 means "any lane but this one". If the map had only one
-                    // lane, this loop would never end.
+                    // A lane index of -1 means "any lane but this one". If the map has only one
+                    // lane, that lane is used.
                     if (_extra.SpawnLaneIndex == -1)
                     {
                         do
                         {
                             lane = Utilities.GenerateRandomNumber(Match.Map.LaneCount);
-                        } while (lane == LaneIndex);
+                        } while (lane == LaneIndex && Match.Map.LaneCount > 1);
                     }
 
                     LoggerManager.GetCurrentLogger()
