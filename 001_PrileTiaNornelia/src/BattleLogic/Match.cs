@@ -61,8 +61,8 @@ namespace PrileTia.Nornelia.BattleLogic
         private Dictionary<int, TrapInfo> _trapsDict;
 
         /// <summary>
-        /// Incremented under a lock in Ready, but the comparison against Players.Count is made
-        /// outside it.
+        /// Incremented under a lock in Ready, and compared against Players.Count under the same
+        /// lock.
         /// </summary>
         private int _readyPlayersCount;
 
@@ -171,18 +171,23 @@ namespace PrileTia.Nornelia.BattleLogic
         /// <summary>
         /// Marks a player ready. The last player to call it places the artifacts, raises
         /// BattleReady and BattleStarted, sets Status to Started and spawns the map's default
-        /// units. A player calling twice is counted twice, which can start the battle early.
+        /// units. A player calling twice is counted once.
         /// </summary>
         public void Ready(int playerIndex)
         {
-            Players[playerIndex].IsReady = true;
+            bool allReady;
 
             lock (_readyPlayersCountLock)
             {
+                if (Players[playerIndex].IsReady)
+                    return;
+
+                Players[playerIndex].IsReady = true;
                 _readyPlayersCount++;
+                allReady = _readyPlayersCount == Players.Count;
             }
             
-            if (_readyPlayersCount == Players.Count)
+            if (allReady)
             {
                 //Add artifact object to simulation.
                 HeroStats artifactHero = _heroesDict[999];
@@ -440,8 +445,8 @@ namespace PrileTia.Nornelia.BattleLogic
                 // Check if a team has lost and Cooldown deltaTime
                 foreach (Player player in Players)
                 {
-                    // The first player found at exactly 0 health loses and every other player
-                    // wins, whatever their team. The break stops later players' cooldowns from
+                    // The first player found at exactly 0 health loses along with their team, and
+                    // every other player wins. The break stops later players' cooldowns from
                     // counting down on this tick. Health below 0 is not matched.
                     if (!InvincibleMode && player.CurrentHealth == 0)
                     {
@@ -458,7 +463,7 @@ namespace PrileTia.Nornelia.BattleLogic
 
                         foreach (Player p in Players)
                         {
-                            if (p.PlayerIndex == player.PlayerIndex)
+                            if (p.TeamIndex == player.TeamIndex)
                             {
                                 if (BattleEnded != null)
                                     BattleEnded(this, new BattleEndedEventArgs()
@@ -969,18 +974,18 @@ namespace PrileTia.Nornelia.BattleLogic
             ActiveTraps.Add(trap);
 
             {
-                // The event reads owner's fields, so when a handler is attached, an ownerless trap
-                // such as a combo trap throws here.
+                // The event reads owner's fields when there is an owner. An ownerless trap, such
+                // as a combo trap, reports no owner and its own player index.
                 if (BattleTrapSpawned != null)
                     BattleTrapSpawned(this, new BattleTrapSpawnedEventArgs
                     {
                         LaneIndex = (byte)laneIndex,
-                        OwnerId = owner.UniqueId,
-                        PlayerIndex = owner.PlayerIndex,
+                        OwnerId = (ushort)(owner == null ? 0 : owner.UniqueId),
+                        PlayerIndex = owner == null ? trap.PlayerIndex : owner.PlayerIndex,
                         UniqueId = UniqueIndex,
                         TrapId = (ushort)trapId,
                         WorldPos = trap.WorldPosition,
-                        OwnerHeroId = owner.Stats.HeroId,
+                        OwnerHeroId = owner == null ? 0 : owner.Stats.HeroId,
                     });
             }
 
@@ -1226,6 +1231,9 @@ namespace PrileTia.Nornelia.BattleLogic
         public void Reset()
         {
             _readyPlayersCount = 0;
+
+            foreach (Player player in Players)
+                player.IsReady = false;
 
             _timeSinceBattleStart = 0;
             _timeSinceBattleStartWithPause = 0;
