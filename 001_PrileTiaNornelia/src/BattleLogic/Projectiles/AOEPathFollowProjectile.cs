@@ -84,6 +84,7 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
             _maxLanePos = Utilities.Clamp(_lanePosition + Stats.MaxTravelDist, 0f, 1f);
             // A MaxHits of zero means unlimited hits.
             _remainingHits = Stats.MaxHits == 0 ? int.MaxValue : Stats.MaxHits;
+            _ignoreList.Clear();
 
             // A lane index of -1 means "use the owner's current lane and path".
             if (laneIndex == -1)
@@ -104,13 +105,12 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
         }
 
         /// <summary>
-        /// Rebuilds the target list on every call and clears the ignore list first, so heroes
-        /// already hit can be chosen again on later ticks.
+        /// Rebuilds the target list on every call; heroes already hit stay in the ignore list and
+        /// are not chosen again on later ticks.
         /// </summary>
         private void FindTargets()
         {
             _targets.Clear();
-            _ignoreList.Clear();
 
             for (int i = 0; i < _match.ActiveHeroes.Count; i++)
             {
@@ -131,9 +131,9 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
 
                 if (targetFilter && laneFilter && res && !_ignoreList.Contains(hero))
                 {
-                    // Estimated time until impact is the gap in path fraction divided by world
-                    // speed, so it mixes units; it is only passed to PreHit as a delay.
-                    float dist = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition, 0.01f) - LanePosition) / Stats.Speed;
+                    // Estimated time until impact is the gap in path fraction divided by the path
+                    // fraction per second; it is only passed to PreHit as a delay.
+                    float dist = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition, 0.01f) - LanePosition) / Speed;
                     hero.PreHit(_owner, _index, _skillStats, dist);
                     _targets.Add(hero);
                 }
@@ -160,12 +160,13 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
             {
                 var target = _targets[i];
 
-                // Each target within 5 world units triggers a full Detect, which can hit every
-                // target inside the collision radius, and uses up one hit.
+                // The first target within 5 world units triggers one full Detect per tick, which
+                // can hit every target inside the collision radius, and uses up one hit.
                 if ((target.WorldPosition - WorldPos).Length < 5 && _remainingHits > 0)
                 {
                     Detect();
                     _remainingHits--;
+                    break;
                 }
             }
         }
@@ -188,16 +189,15 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
                     ((target.TeamIndex == _owner.TeamIndex && target.UniqueId != _owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Team)) ||
                     (target.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == BattleTargetFilter.Enemy);
 
-                // This lane check uses the owner's lane, while FindTargets uses the projectile's
-                // lane.
+                // This lane check uses the projectile's lane, as FindTargets does.
                 bool laneFilter =
                     (_skillStats.LaneFilterType == BattleTargetLaneFilter.All) ||
-                    (target.LaneIndex == _owner.LaneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Same) ||
-                    (target.LaneIndex != _owner.LaneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Different);
+                    (target.LaneIndex == _laneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Same) ||
+                    (target.LaneIndex != _laneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Different);
                 var res = target.CurrentInvisibility == 0 || !((target.CurrentInvisibility & _skillStats.Type) == _skillStats.Type);
                 var colCheck = (target.WorldPosition - WorldPos).LengthSquare < radiusSq;
 
-                if (targetFilter && laneFilter && colCheck && res)
+                if (targetFilter && laneFilter && colCheck && res && !_ignoreList.Contains(target))
                 {
                     target.OnHit(_owner, _index, _skillStats);
                     _ignoreList.Add(target);
