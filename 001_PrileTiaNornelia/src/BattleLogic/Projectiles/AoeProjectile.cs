@@ -86,7 +86,11 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
                 DealAreaDamage();
             }
 
-			WorldPos += diff / distLeft * Stats.Speed * deltaTime;
+			var step = Stats.Speed * deltaTime;
+			if (distLeft > step)
+				WorldPos += diff / distLeft * step;
+			else
+				WorldPos = TargetLastPost;
         }
 
         protected void DealAreaDamage()
