@@ -25,7 +25,7 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
 
             // With an empty target list no tracking happens and the base behaviour applies as it
             // is.
-            if (targets.Count > 0)
+            if (targets != null && targets.Count > 0)
                 _target = targets[0];
         }
 
