@@ -78,8 +78,9 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
                     case BattleTargetFilter.Ally: targetFilter = hero.PlayerIndex == owner.PlayerIndex && hero != _owner; break;
                     case BattleTargetFilter.Self: targetFilter = hero == owner; break;
                     case BattleTargetFilter.Team: targetFilter = hero.TeamIndex == owner.TeamIndex && hero != _owner; break;
-                    // AllExceptSelf leaves the filter false, so it matches no hero.
+                    // AllExceptSelf matches every hero other than the owner.
                     case BattleTargetFilter.AllExceptSelf:
+                        targetFilter = hero != owner;
                         break;
                 }
 
