@@ -127,9 +127,9 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
                 // again by this projectile.
                 if (teamMatch && laneMatch && visibilityMatch && !_ignoreList.Contains(hero))
                 {
-                    // The eta divides a path fraction by the world speed, so it is in different
-                    // units from the Speed used for movement.
-                    var eta = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition) - LanePosition) / Stats.Speed;
+                    // The eta divides a path fraction by the path fraction per second used for
+                    // movement, giving the time until arrival.
+                    var eta = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition) - LanePosition) / Speed;
                     hero.PreHit(_owner, _index, _skillStats, eta);
                     _targets.Add(hero);
                 }
