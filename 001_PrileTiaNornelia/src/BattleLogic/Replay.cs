@@ -197,7 +197,10 @@ namespace PrileTia.Nornelia.BattleLogic
         public static Replay ReadTextReplay(string path)
         {
             var json = File.ReadAllText(path);
-            CheckTypeNames(JToken.Parse(json));
+            CheckTypeNames(JToken.Parse(json, new JsonLoadSettings
+            {
+                DuplicatePropertyNameHandling = DuplicatePropertyNameHandling.Error
+            }));
             var replay = JsonConvert.DeserializeObject<Replay>(json, new JsonSerializerSettings()
             {
                 TypeNameHandling = TypeNameHandling.Auto
