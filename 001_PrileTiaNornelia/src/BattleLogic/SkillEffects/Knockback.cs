@@ -13,6 +13,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
     {
         private float _timePassed;
         private bool _switched;
+        private bool _restored;
         private IHero _target;
         private BattleAttackType _oldImmunity;
         private IHero _owner;
@@ -58,6 +59,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
                     // back 0.5. No push while TrollStun is applied.
                     if ((_target.AppliedSkillEffectTypes & BattleSkillEffectType.TrollStun) == 0) _target.SetPosition(_target.LanePosition - (this.Stats.Damage / 1000f));
                     _target.CurrentImmunity = _oldImmunity;
+                    _restored = true;
                 }
             
                 WantsRemove = true;
@@ -68,6 +70,11 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
 
         public void Remove()
         {
+            if (_switched && !_restored && _target != null)
+            {
+                _target.CurrentImmunity = _oldImmunity;
+                _restored = true;
+            }
             Stats = null;
         }
     }
