@@ -146,6 +146,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         private bool CanAttack(IHero other, float cosArc)
         {
             float rangeSquare = _stats.Range * _stats.Range;
+            var offset = other.WorldPosition - this._owner.WorldPosition;
+            bool checkRange = offset.LengthSquare <= rangeSquare;
 
             bool checkTargetType = _stats.TargetType == BattleTargetFilter.Both 
                 || other == _owner && _stats.TargetType == BattleTargetFilter.Self
@@ -161,11 +163,11 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                                      ((other.CurrentInvisibility != BattleAttackType.AttackAll)
                                       && ((other.CurrentInvisibility & _stats.Type) != _stats.Type));
 
-            // -1 disables the arc test. The offset is not normalized, so the dot product grows
-            // with distance as well as alignment.
-            bool checkArc = cosArc == -1.0f || Vector3D.Dot(this._owner.Direction, other.WorldPosition - this._owner.WorldPosition) >= cosArc;
+            // -1 disables the arc test. The dot product is compared against the cosine scaled by
+            // both vector lengths, so only alignment counts.
+            bool checkArc = cosArc == -1.0f || Vector3D.Dot(this._owner.Direction, offset) >= cosArc * (float)Math.Sqrt(offset.LengthSquare * this._owner.Direction.LengthSquare);
 
-            var result = checkTargetType && checkLaneType && checkInvisibility && checkArc && other.CurrentState != HeroStatus.Dead;
+            var result = checkTargetType && checkLaneType && checkInvisibility && checkRange && checkArc && other.CurrentState != HeroStatus.Dead;
             return result;
         }
     }
