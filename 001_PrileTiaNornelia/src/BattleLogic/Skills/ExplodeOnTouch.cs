@@ -73,8 +73,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
 
         /// <summary>
-        /// Range is a squared distance in the circular branch but a plain distance in the rectangle
-        /// branch.
+        /// Range is a squared distance; the rectangle branch compares against its square root.
         /// </summary>
         private bool IsValidTarget(IHero other, float range, BattleTargetLaneFilter laneFilter)
         {
@@ -104,7 +103,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 var side = Vector3D.CrossProduct(other.Direction, new Vector3D(0, 1, 0)).Unit();
                 var lateral = Math.Abs(localEnemyPos.ScalarProject(side)) - other.Stats.HalfWidth;
 
-                immunityCheck = ahead <= range && lateral < range;
+                immunityCheck = ahead <= Math.Sqrt(range) && lateral < Math.Sqrt(range);
             }
             else
             {
