@@ -60,9 +60,9 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                            other.LaneIndex != _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Different)  || other.LaneIndex == _owner.Match.Map.LaneCount;
 
                 var artifactCheck = _stats.Type == BattleAttackType.Unblockable || other.CurrentInvisibility == BattleAttackType.None || (other.CurrentInvisibility & _stats.Type) != _stats.Type;
-                // A CosArc of -1 disables the cone test. The offset is not normalised, so the dot
-                // product grows with distance.
-                var coneCheck = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                // A CosArc of -1 disables the cone test. Both vectors are normalised, so the dot
+                // product is the cosine of the angle to the target.
+                var coneCheck = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction.Unit(), (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
                 var immunityCheck = false;
                 float collSq = 0;
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle)
