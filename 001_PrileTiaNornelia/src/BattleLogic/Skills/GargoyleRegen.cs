@@ -69,7 +69,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 if (!teamCheck || !laneCheck || !immunityCheck || other.WantsRemove)
                     continue;
 
-                var coneCheck = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                var coneCheck = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
                 var immuneCheck = false;
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle)
                 {
