@@ -101,9 +101,10 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             if (!targetType || !lane || !invisible || other.WantsRemove)
                 return false;
 
-            // CosArc of -1 turns the arc check off. The offset is not normalised, so the dot
-            // product grows with distance.
-            bool validArc = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, other.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+            // CosArc of -1 turns the arc check off. The cosine is scaled by the offset length, so
+            // the test does not depend on distance.
+            Vector3D offset = other.WorldPosition - Owner.WorldPosition;
+            bool validArc = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, offset) >= Stats.CosArc * (float)Math.Sqrt(offset.LengthSquare);
 
             bool validRange = false;
             // Rectangles are tested on two axes: along their facing, less CollisionRadius, and
