@@ -109,9 +109,10 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     rangeFilter = lenSq <= RangeSquared;
                 }
 
-                // A CosArc of -1 turns the facing check off. The dot uses the unnormalised offset,
-                // so the value grows with distance.
-                var arcFilter = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, target.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+                // A CosArc of -1 turns the facing check off. The threshold is scaled by the offset's
+                // length, so only the angle matters.
+                var toTarget = target.WorldPosition - Owner.WorldPosition;
+                var arcFilter = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, toTarget) >= Stats.CosArc * Math.Sqrt(toTarget.LengthSquare);
 
                 if (filterSelf && laneFilter && invisibleFilter && rangeFilter && arcFilter)
                     Targets.Add(target);
