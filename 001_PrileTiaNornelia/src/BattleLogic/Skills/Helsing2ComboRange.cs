@@ -45,6 +45,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         public Helsing2ComboRangeInfo _extra;
         private int _nextProjectileHitIndex;
         private float _extraCycleLenght;
+        private int _nextSpawnIndex = int.MaxValue;
         private float _timeToSpawn;        
 
         public void Setup(byte index, HeroSkillStats stats, IHero owner)
@@ -101,7 +102,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                                         (target.CurrentInvisibility != BattleInvisibilityType.Invisible &&
                                           (target.CurrentInvisibility & _stats.Type) != _stats.Type);
 
-                bool arcFilter = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, target.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                bool arcFilter = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (target.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
 
                 var rangeFilter = false;
 
@@ -168,7 +169,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                                         (target.CurrentInvisibility != BattleInvisibilityType.Invisible &&
                                           (target.CurrentInvisibility & _stats.Type) != _stats.Type);
 
-                bool arcFilter = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, target.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                bool arcFilter = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (target.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
 
                 var rangeFilter = false;
 
@@ -278,14 +279,18 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
             if (_nextProjectileHitIndex < _extra.Hits.Count && _extraCycleLenght > _extra.Hits[_nextProjectileHitIndex] * _extra.ProjectileCycleLenght)
             {
-                float hWait = 0;
                 _nextProjectileHitIndex++;
-                for (int i = 0; i < _extra.ProjectileAmount; i++)
+                _nextSpawnIndex = 0;
+                _timeToSpawn = 0;
+            }
+
+            if (_nextSpawnIndex < _extra.ProjectileAmount)
+            {
+                float hWait = 0;
                 {
-                    // Spawns after the first need more than 0.05s of built-up time, but every loop
-                    // pass in this frame adds the same deltaTime.
+                    // Spawns after the first need more than 0.05s of time built up across frames.
                     _timeToSpawn += deltaTime;
-                    if(i >= 1)
+                    if(_nextSpawnIndex >= 1)
                         hWait = 0.05f;
                     
 
@@ -293,7 +298,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     {
                         hWait = 0;
                         _timeToSpawn = 0;
-                        SpawnObject(i);
+                        SpawnObject(_nextSpawnIndex);
+                        _nextSpawnIndex++;
                     }
 
                 }
