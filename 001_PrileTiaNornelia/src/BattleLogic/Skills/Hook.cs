@@ -57,7 +57,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills {
                 // 0b011 against type 0b001 blocks, against 0b100 does not.
                 bool flag5 = other.CurrentImmunity != BattleAttackType.None && (other.CurrentImmunity & _stats.Type) == _stats.Type;
                 // A CosArc of -1 means any direction is accepted and the dot product is skipped.
-                bool flag6 = (double)_stats.CosArc == -1.0 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= (double)_stats.CosArc;
+                bool flag6 = (double)_stats.CosArc == -1.0 || Vector3D.Dot(_owner.Direction.Unit(), (other.WorldPosition - _owner.WorldPosition).Unit()) >= (double)_stats.CosArc;
                 bool inRange = false;
                 float num1;
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle) {
