@@ -98,7 +98,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     inRange = sqRange <= _rangeSquared;
                 }
             
-                bool inMyArc = _stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                bool inMyArc = _stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
                 if (isValidTargetType && isValidLane && isValidInvisibility && inRange && inMyArc)
                     return true;
             }
@@ -138,7 +138,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     inRange = sqRange <= _AttackingrangeSquared;
                 }
             
-                bool inMyArc = _stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                bool inMyArc = _stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
                 if (isValidTargetType && isValidLane && isValidInvisibility && inRange && inMyArc)
                     _targets.Add(other);
             }
