@@ -99,9 +99,9 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             // in the grouping and win over occupied lanes. With 3 lanes and targets in lanes 0,0,2
             // the counts are 3,1,2 and lane 1 is chosen.
             var allLanes = Enumerable.Range(0, _owner.Match.Map.LaneCount).ToList();
-            // Targets on the off-map lane index LaneCount also get a group, so that lane can be
-            // chosen when it has the lowest count, which ties go to.
-            allLanes.AddRange(_targets.Select(t => t.LaneIndex));
+            // Targets on the off-map lane index LaneCount are not counted, so only real lanes
+            // can be chosen.
+            allLanes.AddRange(_targets.Where(t => t.LaneIndex < _owner.Match.Map.LaneCount).Select(t => t.LaneIndex));
             var laneWithFewestHeroes =
                 allLanes.GroupBy(l => l)
                     .Select(g => new { Lane = g.Key, Count = g.Count() })
@@ -131,9 +131,9 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             bool isValidInvis = other.CurrentInvisibility == BattleAttackType.None && _stats.Type != BattleAttackType.Artifact
                 || other.CurrentInvisibility != BattleAttackType.None && (other.CurrentInvisibility & _stats.Type) != _stats.Type;
 
-            // CosArc of -1 disables the arc. The dot product uses the raw offset, not a unit
-            // vector, so the limit scales with distance.
-            bool isInArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+            // CosArc of -1 disables the arc. The dot product uses the unit offset, so the limit
+            // depends only on the angle.
+            bool isInArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
 
             if (isValidTarget && isValidLane && isValidInvis && !other.WantsRemove && isInArc)
             {
