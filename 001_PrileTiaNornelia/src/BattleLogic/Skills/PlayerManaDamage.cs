@@ -67,7 +67,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
                 // Squared radii are subtracted from squared distance, not from the distance
                 // itself, so this is only a rough edge-to-edge range.
-                bool inRange = (other.WorldPosition - _owner.WorldPosition).LengthSquare -
+                bool inRange = Math.Abs(_stats.Range) < 1e-05f ||
+                              (other.WorldPosition - _owner.WorldPosition).LengthSquare -
                               other.Stats.CollisionRadius * other.Stats.CollisionRadius -
                               _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius
                               <= _rangeSquared;
