@@ -92,9 +92,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
                 inRange = distance <= _rangeSquared;
             }
-            // CosArc -1 means any direction. The dot product uses the unnormalised offset, so
-            // distance changes the test.
-            bool hitArc = _stats.CosArc == -1 /*full hit */|| Vector3D.Dot(Owner.Direction, other.WorldPosition - Owner.WorldPosition) >= _stats.CosArc;
+            // CosArc -1 means any direction.
+            bool hitArc = _stats.CosArc == -1 /*full hit */|| Vector3D.Dot(Owner.Direction, (other.WorldPosition - Owner.WorldPosition).Unit()) >= _stats.CosArc;
 
             // A hero already possessed or immune to possess cannot be taken again.
             bool immunityMatch = (other.CurrentEffectInvisibility & BattleSkillEffectType.Possess) != BattleSkillEffectType.Possess &&
@@ -113,6 +112,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         {
             _nextHitIndex = 0;
             _currentCycleTime = 0;
+            _cooldownStartTime = _match.GetTimeSinceBattleStart();
         }
 
         public virtual void Simulate(float deltaTime)
@@ -167,8 +167,15 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 }
                 // Counted even when the hit fails, so a failed attempt still uses up MaxUses.
                 _useCount++;                
-                Owner.CurrentInvisibility = BattleAttackType.Undetectable;
-                Owner.ChangeState(HeroStatus.Stun);
+                if (hit)
+                {
+                    Owner.CurrentInvisibility = BattleAttackType.Undetectable;
+                    Owner.ChangeState(HeroStatus.Stun);
+                }
+                else
+                {
+                    Owner.GotoNextState();
+                }
             }
             else
             {
