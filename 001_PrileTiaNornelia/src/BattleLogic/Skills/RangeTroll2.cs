@@ -69,9 +69,9 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 inRange = lengthSqr <= _rangeSquared;
             }
 
-            // A CosArc of -1 means there is no arc limit. The direction vector is not normalised
-            // here, so the comparison depends on the distance.
-            var arc = (_stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc);
+            // A CosArc of -1 means there is no arc limit. The offset is normalised here, so the
+            // comparison does not depend on the distance.
+            var arc = (_stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc);
 
             return sameTeam && sameLane && invisible && inRange && arc && other.CurrentState != HeroStatus.Dead;
         }
