@@ -100,7 +100,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 }
 
                 var arc = (Stats.CosArc == -1.0f ||
-                           Vector3D.Dot(Owner.Direction, item.WorldPosition - Owner.WorldPosition) >=
+                           Vector3D.Dot(Owner.Direction, (item.WorldPosition - Owner.WorldPosition).Unit()) >=
                            Stats.CosArc);
 
                 if (sameTeam && sameLane && invisible && inRange && arc)
@@ -148,10 +148,12 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
             if (_nextHitIndex < Stats.Hits.Count && _currentCycleTime > Stats.Hits[_nextHitIndex]*Stats.CycleLength)
             {
-                // Shoot increments _nextHitIndex on every call. One hit time therefore consumes
-                // MaxUses entries of the hit index, not one.
+                // Shoot increments _nextHitIndex on every call, so the index is set afterwards
+                // to advance by exactly one entry per hit time.
+                var hitIndex = _nextHitIndex;
                 for(int i = 0; i < Stats.MaxUses; i++)
                     Shoot(i);
+                _nextHitIndex = hitIndex + 1;
             }
         }
 
@@ -166,7 +168,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
                 // This moves on to the next target once the remaining shots would be enough to
                 // cover the targets left.
-                if (Stats.MaxUses - _nextHitIndex <= Targets.Count)
+                if (Stats.MaxUses - i <= Targets.Count)
                 {
                     Targets.RemoveAt(0);
                 }
