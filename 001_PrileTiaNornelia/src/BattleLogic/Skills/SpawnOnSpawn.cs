@@ -28,6 +28,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         private SpawnOnSpawnExtraInfo  _extra;
         private float                  _cooldownStartTime;
         private int                    _nextHitIndex;
+        private readonly List<IHero>   _linkedChildren = new List<IHero>();
 
         public void Setup(byte index, HeroSkillStats stats, IHero owner)
         {
@@ -106,6 +107,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                         // type.
                         IHero childHero = (IHero) hero;
                         childHero.OnStateChange += this.OnChildHeroStateChange;
+                        this._linkedChildren.Add(childHero);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -127,6 +129,11 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
         public void Destroy()
         {
+            foreach (IHero child in this._linkedChildren)
+            {
+                child.OnStateChange -= this.OnChildHeroStateChange;
+            }
+            this._linkedChildren.Clear();
             this._owner = null;
             this._stats = null;
         }
