@@ -109,9 +109,9 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 inRange = dist <= rangeSquared;
             }
             
-            // A CosArc of -1 means all directions; the dot product uses an unnormalised offset, so
-            // the arc test also scales with distance.
-            var inArc = this._stats.CosArc == -1 || Vector3D.Dot(this._owner.Direction, other.WorldPosition - this._owner.WorldPosition) >= this._stats.CosArc;
+            // A CosArc of -1 means all directions; the dot product uses the unit offset, so
+            // the arc test does not scale with distance.
+            var inArc = this._stats.CosArc == -1 || Vector3D.Dot(this._owner.Direction, (other.WorldPosition - this._owner.WorldPosition).Unit()) >= this._stats.CosArc;
 
             return matchesTarget && matchesLane && matchesObstacle && inRange && inArc && !(other.CurrentState == HeroStatus.Dead);
         }
