@@ -107,7 +107,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             if (!matchesLane || !matchesObstacle || !matchesTarget || other.WantsRemove)
                 return false;
 
-            var inArc = this.Stats.CosArc == -1 || Vector3D.Dot(this.Owner.Direction, other.WorldPosition - this.Owner.WorldPosition) >= this.Stats.CosArc;
+            var inArc = this.Stats.CosArc == -1 || Vector3D.Dot(this.Owner.Direction, (other.WorldPosition - this.Owner.WorldPosition).Unit()) >= this.Stats.CosArc;
 
             var inRange = false;
             
