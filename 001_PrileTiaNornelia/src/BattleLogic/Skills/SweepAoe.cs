@@ -97,7 +97,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                                   other.CurrentInvisibility != 0 &&
                                   (other.CurrentInvisibility & this._stats.Type) != this._stats.Type;
 
-            var inArc = this._stats.CosArc == -1 || Vector3D.Dot(this._currentBeamDirection, other.WorldPosition - this._owner.WorldPosition) >= this._stats.CosArc;
+            Vector3D offset = other.WorldPosition - this._owner.WorldPosition;
+            var inArc = this._stats.CosArc == -1 || Vector3D.Dot(this._currentBeamDirection, offset) >= this._stats.CosArc * Math.Sqrt(offset.LengthSquare);
             
             // There is no lane or range check here; the reach comes from the line test in
             // IsIntersecting.
