@@ -98,7 +98,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             if (!matchesLane || !matchesObstacle || !matchesTarget || other.WantsRemove)
                 return false;
             
-            var inArc = this._stats.CosArc == -1 || Vector3D.Dot(this._owner.Direction, other.WorldPosition - this._owner.WorldPosition) >= this._stats.CosArc;
+            var inArc = this._stats.CosArc == -1 || Vector3D.Dot(this._owner.Direction, other.WorldPosition - this._owner.WorldPosition) >= this._stats.CosArc * System.Math.Sqrt((other.WorldPosition - this._owner.WorldPosition).LengthSquare);
             var inRange = false;
             
             // Every target is treated as a circle, including rectangles.
