@@ -142,9 +142,9 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 passRangeTest = distanceSquared <= _rangeSquared;
             }
 
-            // A CosArc of -1 disables the arc check; the dot product uses the raw offset, not a
-            // unit vector.
-            bool isInAttackArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+            // A CosArc of -1 disables the arc check; the dot product uses the offset as a unit
+            // vector.
+            bool isInAttackArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
             // A hero already flagged with TrollStun is skipped, so two trolls never hold the same
             // target.
             bool notCaptured = (other.CurrentEffectInvisibility & BattleSkillEffectType.TrollStun) != 0;
