@@ -122,7 +122,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             }
 
             // A CosArc of -1 disables the arc check.
-            bool isInAttackArc = _stats.CosArc == -1 || Domain.Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+            bool isInAttackArc = _stats.CosArc == -1 || Domain.Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc * Math.Sqrt((other.WorldPosition - _owner.WorldPosition).LengthSquare);
             // A hero already flagged with TrollStun is skipped, so two trolls never hold the same
             // target.
             bool notCaptured = (other.CurrentEffectInvisibility & BattleSkillEffectType.TrollStun) != 0;
