@@ -25,6 +25,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         private List<int> _lanesList = new List<int>();
         private float _cooldownStartTime;
         private int _nextHitIndex;
+        private readonly List<IHero> _linkedChildren = new List<IHero>();
 
         public void Setup(byte index, HeroSkillStats stats, IHero owner)
         {
@@ -91,6 +92,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             // Without RandomLane the owner's lane number is used as a position in the candidate
             // list, not as a lane id.
             var randomLaneIndex = _extra != null && _extra.RandomLane ? rnd.Next(0, _lanesList.Count) : _owner.LaneIndex;
+            if (randomLaneIndex >= _lanesList.Count) return;
             var obj = _owner.Match.SpawnById(_owner, _index, _stats.SpawnType, _stats.SpawnId, _lanesList[randomLaneIndex]);
             // Removing the used lane shrinks the list for the next random pick.
             _lanesList.RemoveAt(randomLaneIndex);
@@ -108,6 +110,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                         // Only linked heroes are watched; projectiles and traps are accepted but
                         // never linked.
                         hero.OnStateChange += OnChildHeroStateChange;
+                        _linkedChildren.Add(hero);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -128,6 +131,11 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
         public void Destroy()
         {
+            foreach (IHero child in _linkedChildren)
+            {
+                child.OnStateChange -= OnChildHeroStateChange;
+            }
+            _linkedChildren.Clear();
             _owner = null;
             _stats = null;
         }
