@@ -72,6 +72,11 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
             if (target != null)
             {
+                if (_currentTarget != null && !_currentTarget.Equals(target))
+                {
+                    _currentTarget.OnStateChange -= OnTargetChangeState;
+                    _newTarget = null;
+                }
                 _currentTarget = target;
                 return true;
             }
@@ -102,7 +107,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             if (!(isCorrectTargetType && isCorrectLane && isCorrectInvisibilityType) || other.WantsRemove)
                 return false;
 
-            var isInArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+            var isInArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
             var isInRange = false;
             if (other.Stats.ShapeType == HeroShapeType.Rectangle)
             {
@@ -179,6 +184,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     var newTarget = FindTarget();
                     if (newTarget == null)
                     {
+                        _coolDown = _stats.Cooldown;
                         _currentReverseTransformDelay = _extra.ReverseTranformDelay;
                         return;
                     }
@@ -190,6 +196,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     }
                     _currentTarget = newTarget;
                     _currentTarget.OnStateChange += OnTargetChangeState;
+                    _newTarget = newTarget;
                 }
                 _nextHitIndex = 0;
                 _currentCycleTime = 0;
