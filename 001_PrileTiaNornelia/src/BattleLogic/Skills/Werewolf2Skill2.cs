@@ -111,7 +111,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 return false;
 
             // CosArc of -1 means any direction counts as in the arc.
-            var isInArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+            var isInArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
             var isInRange = false;
             if (other.Stats.ShapeType == HeroShapeType.Rectangle)
             {
@@ -194,7 +194,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     if (newTarget == null)
                     {
                         // No target left starts the return to human form.
-                        _currentReverseTransformDelay = _extra.ReverseTranformDelay;
+                        TransformToHuman();
                         return;
                     }
                     _currentTarget = newTarget;
@@ -209,7 +209,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 // the hunt.
                 if (!IsValidTarget(_currentTarget))
                 {
-                    _currentReverseTransformDelay = _extra.ReverseTranformDelay;
+                    TransformToHuman();
                     return;
                 }
                 _nextHitIndex++;
