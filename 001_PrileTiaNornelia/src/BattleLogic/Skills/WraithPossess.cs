@@ -18,7 +18,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
     {
         private HeroSkillStats _stats;
         /// <summary>
-        /// Null when Extra is absent, and the failed-hit path then dereferences it.
+        /// Null when Extra is absent; the failed-hit path then uses no extra force.
         /// </summary>
         private WraithPossessExtra _extra;
 
@@ -73,7 +73,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 else
                 {
                     // The damage is the owner's full health plus DeflectForce, negated.
-                    Owner.OnHit(target, -Owner.Health - _extra.DeflectForce);//deflect self with force when target is immune
+                    Owner.OnHit(target, -Owner.Health - (_extra?.DeflectForce ?? 0));//deflect self with force when target is immune
                     Owner.GotoNextState();
                 }
             }
