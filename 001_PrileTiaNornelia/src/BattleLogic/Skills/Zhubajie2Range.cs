@@ -270,7 +270,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         {
             // _currentSpawnIndex is never reset, so NumberSpawn limits extra spawns over the whole
             // battle, not per cast.
-            if (_currentSpawnIndex < _extra.NumberSpawn || _extra.NumberSpawn == -1)
+            if (_extra != null && (_currentSpawnIndex < _extra.NumberSpawn || _extra.NumberSpawn == -1))
             {
                 // Spawns go to the lane of the first target, or to the owner's lane when there is
                 // no target.
