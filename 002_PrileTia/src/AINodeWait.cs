@@ -55,8 +55,10 @@ public class AINodeWait : AINodes
 			Randomize = (string.IsNullOrEmpty(parm[key]))? false : System.Convert.ToBoolean(parm[key]);
 		}
 		
-		// Bounds default to 0, so without "min" and "max" the wait clamps to 0; with value 5, min
+		// A missing "min" or "max" bound defaults to the wait value; with value 5, min
 		// 1, max 3 it waits 3. Randomize is not used for the wait here.
+		if(!parm.ContainsKey("min")) MinWaitTime = WaitTime;
+		if(!parm.ContainsKey("max")) MaxWaitTime = WaitTime;
 		WaitTime = Mathf.Clamp(WaitTime, MinWaitTime, MaxWaitTime);
 	}
 	
