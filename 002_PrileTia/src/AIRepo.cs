@@ -96,12 +96,14 @@ public static class AIRepo
                     if (reader.MoveToAttribute ("className")) {
                         nodeInfo.ClassName = reader.Value;
                     }
+                    reader.MoveToElement ();
 
-                    // Starts from the current attribute. When className was found, only the
-                    // attributes after it go into Data. When className is absent, all attributes
-                    // do.
+                    // Starts from the first attribute. Every attribute other than className
+                    // goes into Data.
                     while (reader.MoveToNextAttribute ()) {
-                        nodeInfo.Data [reader.Name] = reader.Value;
+                        if (reader.Name != "className") {
+                            nodeInfo.Data [reader.Name] = reader.Value;
+                        }
                     }
                     reader.MoveToElement ();
                 }
