@@ -107,7 +107,7 @@ public partial class APIManager : MonoBehaviour {
 
 		// Sorting by rank before the loop matters because the displayed "rank" below is the list
 		// position (i+1), not the server rank. Friends ranked 12, 3 and 40 show as 2, 1 and 3.
-		resultObj.Sort(CompareRank);
+		if (resultObj != null) resultObj.Sort(CompareRank);
 
 		switch (result){
 		case ServerResult.SUCESS:
@@ -584,6 +584,7 @@ public partial class APIManager : MonoBehaviour {
 
 		GetMatchListResponse r = (GetMatchListResponse) o;
 		List<DATASET> list = new List<DATASET>();
+		if (r != null && r.MatchList != null)
 		foreach (MatchInfo item in r.MatchList)
 		{
 			List<DATASET> playersList = new List<DATASET>();
