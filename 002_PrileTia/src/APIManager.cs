@@ -420,7 +420,7 @@ public partial class APIManager : UnityEngine.MonoBehaviour
 						}
 						else if (arrayParam[j].CompareTo("nextOpenTime") == 0)
 						{
-							DateTime nextOpenTime = Convert.ToDateTime(parameters["openTime"].ToString()).ToUniversalTime();
+							DateTime nextOpenTime = Convert.ToDateTime(parameters["nextOpenTime"].ToString()).ToUniversalTime();
 							arrayParam[j] = Helper.ConvertToLocalTime(nextOpenTime).ToShortTimeString();
 						}
 						else if (arrayParam[j].CompareTo("activeDate") == 0)
