@@ -385,6 +385,7 @@ public class AppLoader_Bundle : AppLoader
         // and the space check even if this download fails.
         PlayerPrefs.SetInt("Nornelia_Installed", ConfigManager.BUILD_VERSION);
         downloadThread = 0;
+        bundleDownloadedCount = 0;
 
         foreach (KeyValuePair<string, int> pair in ResourceManager.BundleVersionList)
         {
@@ -558,6 +559,7 @@ public class AppLoader_Bundle : AppLoader
         }
 
         downloadThread = 0;
+        videoDownloadedCount = 0;
         Dictionary<string, int> vidVersionList = ResourceManager.GetVidInfo();
         foreach (KeyValuePair<string, int> pair in vidVersionList)
         {
@@ -588,6 +590,11 @@ public class AppLoader_Bundle : AppLoader
                     StartCoroutine("_doneDownloadVideo");
                 }
             }
+        }
+
+        if (vidVersionList.Count == 0)
+        {
+            StartCoroutine("_doneDownloadVideo");
         }
 
         yield break;
