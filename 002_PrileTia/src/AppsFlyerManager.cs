@@ -28,8 +28,12 @@ public class AppsFlyerManager : MonoBehaviour {
 	
 	void Awake() 
 	{
-		// A second instance does nothing and stays alive, but is never registered.
-		if (instance != null) return;
+		// A second instance is removed and never registered.
+		if (instance != null && instance != this)
+		{
+			Destroy(gameObject);
+			return;
+		}
 
 		DontDestroyOnLoad(this);
 		_instance = this;
@@ -37,6 +41,7 @@ public class AppsFlyerManager : MonoBehaviour {
 
 	void Start()
 	{
+		if (_instance != this) return;
 		// Event hookup waits for game setup so the SDK is keyed before any event fires.
 		AnalyticsManager.Instance.OnSetGameSetup += OnSetGameSetup;
 	}
