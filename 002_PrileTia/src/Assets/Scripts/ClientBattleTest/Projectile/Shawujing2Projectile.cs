@@ -285,6 +285,8 @@ namespace Assets.Scripts.ClientBattleTest.Projectile
 
         private void OnDestroy()
         {
+            ClientBattleManager.BattleProjectileHit -= BattleProjectileHit;
+
             if (_heightTweenSequeen != null)
             {
                 _heightTweenSequeen.Kill();
