@@ -292,10 +292,16 @@ namespace Assets.Scripts.ClientBattleTest
 		private void MatchSyncResult(ServerResult result, object param)
 		{
 			PhotonResponse photonResponse = param as PhotonResponse;
-			if (photonResponse.ResponseCode == ClientResponseCode.MatchSync)
+			if (photonResponse != null && photonResponse.ResponseCode == ClientResponseCode.MatchSync)
 			{
 				_manager.PhotonClient.OnResponseCallback -= MatchSyncResult;
-				var syncData = (photonResponse.Payload as BattleSyncRespondMsg).SyncData;
+				BattleSyncRespondMsg syncMsg = photonResponse.Payload as BattleSyncRespondMsg;
+				if (result != ServerResult.Success || syncMsg == null)
+				{
+					UnityEngine.Debug.LogError("Remote Match MatchSyncResult: " + result);
+					return;
+				}
+				var syncData = syncMsg.SyncData;
 				// Replays the current board as spawn events so a spectator joining mid-match
 				// builds the same objects as live spawns would.
 				foreach (var hero in syncData.Heroes)
