@@ -258,6 +258,9 @@ public class ClientHero : MonoBehaviour {
 			_comboStats = GameDataRepo.Repo_ComboInfo[arg.ComboId];
 			if (_comboStats.UseWorldPos) {
 				CachedTransform.position = arg.Position.FromVector3D();
+				if (CurrentPath != null) {
+					CurrentPosition = CurrentPath.GetPercentageWithPosition(arg.Position, 0.01f);
+				}
 			} else {
 				// The guard is placed at the mine's spot as measured from the opponent's end of
 				// the lane, then converted to a fraction of this hero's own path, which runs the
@@ -280,6 +283,9 @@ public class ClientHero : MonoBehaviour {
 			
 		} else if (arg.Position != Vector3D.Zero) {
 			CachedTransform.position = arg.Position.FromVector3D();
+			if (CurrentPath != null) {
+				CurrentPosition = CurrentPath.GetPercentageWithPosition(arg.Position, 0.01f);
+			}
 		} else {
 			SetPosition(0f);
 		}
@@ -289,7 +295,7 @@ public class ClientHero : MonoBehaviour {
 
 		// The spawn state is applied through the normal state-change path, so the animation
 		// trigger and speed are set the same way as for later updates.
-		ChangeState(new BattleHeroStateChangeEventArgs() {CurrentState = arg.State});
+		ChangeState(new BattleHeroStateChangeEventArgs() {CurrentState = arg.State, LanePos = CurrentPosition});
 	}
 
 	protected virtual void SetupHeroBar () {
