@@ -185,7 +185,10 @@ public class ClientProjectile : MonoBehaviour
         // fraction.
         _currentLanePos = arg.Position;
         if (CachedTransform != null)
+        {
             CachedTransform.position = arg.Position3D.FromVector3D();
+            _currentlyPos = CachedTransform.position;
+        }
     }
 
     public virtual void ServerRemove()
