@@ -18,8 +18,8 @@ public class ClientTower : ClientHero
     public MeshFlash[] MeshFlashComponents;
     
     /// <summary>
-    /// -1 is no real faction and marks "not resolved yet", so the first assignment raises no change
-    /// event.
+    /// -1 is no real faction and marks "not resolved yet", so the first assignment always raises a
+    /// change event.
     /// </summary>
     protected PrileTia.Nornelia.UserType.Faction _playerFaction = (PrileTia.Nornelia.UserType.Faction) (-1);
     protected int _teamIndex = -1;
@@ -32,10 +32,9 @@ public class ClientTower : ClientHero
         get { return _playerFaction; }
         set
         {
-            // Only a change from an already resolved faction raises FactionChangeEvent; the
-            // initial resolution is reported by TowerSpawnedEvent instead.
-            if (_playerFaction != value && _playerFaction != (PrileTia.Nornelia.UserType.Faction) (-1) &&
-                FactionChangeEvent != null)
+            // Any change raises FactionChangeEvent, including the initial resolution from -1,
+            // since TowerSpawnedEvent usually fires before the faction is resolved.
+            if (_playerFaction != value && FactionChangeEvent != null)
             {
                 FactionChangeEvent(this, new object[] { value, _teamIndex });
             }
