@@ -33,6 +33,7 @@ public class CombineSkinMesh : MonoBehaviour
 	private Color _overallColor = Color.white;
 	private Shader _materialShader;
 	private Dictionary<int, GameObject> _partDict = new Dictionary<int, GameObject>();
+	private Dictionary<int, int> _partIDDict = new Dictionary<int, int>();
 	private GameObject _meshGO;
 	private Renderer _meshRenderer;
 	private Transform[] _targetBones = new Transform[0];
@@ -339,6 +340,7 @@ public class CombineSkinMesh : MonoBehaviour
 					Helper.SetTransformHierarchyLayer(go.transform, _entity.CacheTransform.gameObject.layer);
 				}
 				_partDict[partTypeInt] = go;
+				_partIDDict[partTypeInt] = partID;
 				
 				CustomPartBase.RaisePartChange(new object[] {partTypeInt, partID});
 				
@@ -444,6 +446,29 @@ public class CombineSkinMesh : MonoBehaviour
 		#region // Clear Prev GOs //
 		if(_meshGO != null)
 		{
+			SkinnedMeshRenderer prevSMR = _meshGO.GetComponent<SkinnedMeshRenderer>();
+			if(prevSMR != null)
+			{
+				Material prevMat = prevSMR.sharedMaterial;
+				if(prevMat != null)
+				{
+					Texture prevTex = prevMat.HasProperty(MainTextureKey)? prevMat.GetTexture(MainTextureKey): null;
+					if(prevTex != null)
+					{
+						Object.Destroy(prevTex);
+					}
+					prevTex = prevMat.HasProperty(BumpTextureKey)? prevMat.GetTexture(BumpTextureKey): null;
+					if(prevTex != null)
+					{
+						Object.Destroy(prevTex);
+					}
+					Object.Destroy(prevMat);
+				}
+				if(prevSMR.sharedMesh != null)
+				{
+					Object.Destroy(prevSMR.sharedMesh);
+				}
+			}
 			Object.Destroy(_meshGO);
 		}
 		#endregion
@@ -585,9 +610,11 @@ public class CombineSkinMesh : MonoBehaviour
 			for(int bwIdx = 0; bwIdx < meshBoneWeight.Length; bwIdx++)
 			{
 				// boneMask offsets into the flattened bone list. A mesh whose bones follow a
-				// 30-bone mesh reads boneLinks[30+i]. Only the first two influences get remapped.
+				// 30-bone mesh reads boneLinks[30+i]. All four influences get remapped.
 				meshBoneWeight[bwIdx].boneIndex0 = boneLinks[meshBoneWeight[bwIdx].boneIndex0 + boneMask];
 				meshBoneWeight[bwIdx].boneIndex1 = boneLinks[meshBoneWeight[bwIdx].boneIndex1 + boneMask];
+				meshBoneWeight[bwIdx].boneIndex2 = boneLinks[meshBoneWeight[bwIdx].boneIndex2 + boneMask];
+				meshBoneWeight[bwIdx].boneIndex3 = boneLinks[meshBoneWeight[bwIdx].boneIndex3 + boneMask];
 			}
 			
 			bwArr.AddRange(meshBoneWeight);
@@ -606,22 +633,22 @@ public class CombineSkinMesh : MonoBehaviour
 					Vector2[] subUVs = smr.sharedMesh.uv;
 					for(int sj = 0; sj < subUVs.Length; sj++)
 					{
-						// Per submesh, only vertices referenced by its triangles are written, in
-						// vertex order. A vertex shared by two submeshes is written twice, and
-						// uvIdx moves ahead of the vertex it belongs to.
+						// Per submesh, only vertices referenced by its triangles are written, each
+						// at its own vertex index. A vertex shared by two submeshes takes the
+						// rect of the later submesh.
 						if(subTris.Contains(sj))
 						{
 							// % 1 folds tiling UVs into 0..1 so the Lerp stays inside the atlas
 							// rect, e.g. u=1.25 maps to 25% across the rect. Negative UVs stay
 							// negative.
-							cUVs[uvIdx] = new Vector2(Mathf.Lerp(uvRects[subUVIdx].xMin, uvRects[subUVIdx].xMax, subUVs[sj].x % 1.0f), 
+							cUVs[uvIdx + sj] = new Vector2(Mathf.Lerp(uvRects[subUVIdx].xMin, uvRects[subUVIdx].xMax, subUVs[sj].x % 1.0f), 
 								Mathf.Lerp(uvRects[subUVIdx].yMin, uvRects[subUVIdx].yMax, subUVs[sj].y % 1.0f));
-							uvIdx++;
 						}
 					}
 					
 					subUVIdx++;
 				}
+				uvIdx+= smr.sharedMesh.vertexCount;
 			}
 			else
 			{
@@ -730,8 +757,8 @@ public class CombineSkinMesh : MonoBehaviour
 	
 	
 	/// <summary>
-	/// Requires _entity, which is dereferenced at the end without a check. The slot type key is
-	/// used as the parts repo id here.
+	/// Requires _entity, which is dereferenced at the end without a check. The part id recorded
+	/// for each slot type is used as the parts repo id here.
 	/// </summary>
 	public void Attach()
 	{
@@ -753,7 +780,7 @@ public class CombineSkinMesh : MonoBehaviour
 			isAttach = false;
 			attachPoint = string.Empty;
 			
-			partDS = RepoManager.GetRepoData(RepoManager.Instance.PartsRepoID, key);
+			partDS = RepoManager.GetRepoData(RepoManager.Instance.PartsRepoID, _partIDDict[key]);
 			if(partDS != null && partDS.Count > 0)
 			{
 				if(partDS[0].ContainsKey("is_attachment"))

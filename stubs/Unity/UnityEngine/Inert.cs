@@ -93,11 +93,14 @@ namespace UnityEngine
 	{
 		public int boneIndex0 { get; set; }
 		public int boneIndex1 { get; set; }
+		public int boneIndex2 { get; set; }
+		public int boneIndex3 { get; set; }
 	}
 
 	public class Mesh : Object
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
+		public int vertexCount { get { return vertices.Length; } }
 		public Vector3[] normals { get; set; } = new Vector3[0];
 		public Vector4[] tangents { get; set; } = new Vector4[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
