@@ -187,7 +187,7 @@ public static class ConfigManager
         string[] keyMap = fileContents.Split(';');
         for (int i = 0; i < keyMap.Length; i++)
         {
-            string[] map = keyMap[i].Split('=');
+            string[] map = keyMap[i].Split(new char[] { '=' }, 2);
             if (map.Length > 1)
             {
                 hash[map[0].Trim()] = map[1].Trim();
