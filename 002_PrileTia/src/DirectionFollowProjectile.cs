@@ -28,6 +28,7 @@ public class DirectionFollowProjectile : ClientProjectile
         base.Spawn(arg, activeHeroes);
         // TargetPosition.X carries a heading in degrees, turned into a unit direction on the XZ
         // plane. For example, 90 gives roughly (0, 0, 1).
+        degree = arg.TargetPosition.X;
         _dir = ConvertToXZ(arg.TargetPosition.X).normalized;
         CachedTransform.rotation = Quaternion.AngleAxis(degree, Vector3.up);
     }
