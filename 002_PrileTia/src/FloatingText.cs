@@ -272,7 +272,7 @@ public class FloatingText : MonoBehaviour
                     _cols[i] = textColor;
                 }
                 _prevCol = textColor;
-                _mesh.colors = _cols.buffer;
+                _mesh.colors = _cols.ToArray();
             }
         }
 
@@ -450,6 +450,6 @@ public class FloatingText : MonoBehaviour
             _cols[i] = col;
         }
 
-        _mesh.colors = _cols.buffer;
+        _mesh.colors = _cols.ToArray();
     }
 }
