@@ -724,8 +724,8 @@ public class GtokenAndroidPlugin
 	}
 
 	/// <summary>
-	/// Unlike the event methods, this does not use the cached plugEvent. It queries LocaleUtils
-	/// directly each time. It returns an empty string when there is no current activity.
+	/// Unlike the event methods, this does not use the cached plugEvent. It queries the default
+	/// Java Locale directly each time. It returns an empty string when there is no current activity.
 	/// </summary>
 	public static string getCurrentCountryCode()
 	{
@@ -741,7 +741,11 @@ public class GtokenAndroidPlugin
 			{
 				// The generic string form converts the Java String result into a C# string. A Java
 				// null comes back as null, not as an empty string.
-				plsath = b.CallStatic<string>("getDeviceLanguageCode");
+				using (AndroidJavaClass locale = new AndroidJavaClass("java.util.Locale"))
+				using (AndroidJavaObject defaultLocale = locale.CallStatic<AndroidJavaObject>("getDefault"))
+				{
+					plsath = defaultLocale.Call<string>("getCountry");
+				}
 				Debug.Log ("xxxx code :" + plsath);
 			}
 		}
