@@ -1301,6 +1301,7 @@ public static class GameClientMgr
 
         //remove all listeners
 
+        serverMgr.OnDisconnectCallback -= OnDisconnectCallback;
         serverMgr.OnLoginCallback -= OnLoginCallback;
         serverMgr.OnLoginChatServerCallback -= OnLoginChatCallback;
         serverMgr.OnChatServerErrorCallback -= OnChatServerErrorCallback;
@@ -1484,6 +1485,16 @@ public static class GameClientMgr
         serverMgr.OnClanInviteCallback -= OnClanInviteCallback;
 
         serverMgr.OnGetClanRankCallback -= OnGetClanRankCallback;
+
+        serverMgr.OnGetDonationRewardListCallback -= OnGetDonationRewardListCallback;
+        serverMgr.OnSendDonationCallback -= OnSendDonationCallback;
+        serverMgr.OnGetDonationSummaryCallback -= OnGetDonationSummaryCallback;
+
+        serverMgr.OnGetGlobalChatStatusCallback -= OnGetGlobalChatStatusCallback;
+
+        GoPlaySDK.GoPlaySdk.Instance.OnLogOut -= _onGtokenLogout;
+        GoPlaySDK.GoPlaySdk.Instance.OnLogin -= _onGtokenLogin;
+        GoPlaySDK.GoPlaySdk.Instance.OnRegister -= _onGtokenRgister;
     }
 
     #endregion
