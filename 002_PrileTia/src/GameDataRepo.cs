@@ -150,11 +150,12 @@ public static class GameDataRepo {
     }
 
     /// <summary>
-    /// Appends to Repo_ComboMapping without clearing it, so each call adds every combo id again for
-    /// each hero. A second load repeats ids in the lists; FindCombos removes them with Distinct.
+    /// Clears Repo_ComboMapping and rebuilds it from the current Repo_ComboInfo on each call.
+    /// FindCombos removes any repeated ids in the lists with Distinct.
     /// Requires Repo_ComboInfo to be set, and each non-null combo to have a non-null HeroIds.
     /// </summary>
     public static void MapCombos() {
+        Repo_ComboMapping.Clear();
         // A combo entry whose value is null never enters the mapping, so FindCombos never offers
         // it.
         foreach (var combo in Repo_ComboInfo) {
