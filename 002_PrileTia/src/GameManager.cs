@@ -187,6 +187,7 @@ public class GameManager:MonoBehaviour{
 	void Awake(){
 		if (Instance != null)
 		{
+			Destroy(gameObject);
 			return;
 		}
 			
@@ -564,9 +565,13 @@ public class GameManager:MonoBehaviour{
 	private static void _onFindMatchResult (ServerResult result, object payload){ 
 		Debug.Log ("_onFindMatchResult");
 		ServerManager.Instance.OnFindMatchMakingCallback -= _onFindMatchResult;
+		ServerManager.Instance.OnFriendPvpInviteCallback -= _onFindMatchResult;
 		
 		if (result != ServerResult.Success) {
 			Debug.Log ("fail to find match");
+			ServerManager.Instance.OnAcceptMatchCallback -= _onOpponentResponseToMatch;
+			ServerManager.Instance.OnDeclineMatchCallback -= _onOpponentResponseToMatch;
+			ServerManager.Instance.OnLeaveMatchMakingCallback -= _onLeaveMatchMaking;
 			
 			ResetOpponentInfo();
 			if (_findMatchDefferedCallback != null){
@@ -995,8 +1000,9 @@ public class GameManager:MonoBehaviour{
 	
 	// some convenience funcs for heroes structure
 	public static List<int> GetHeroListByFaction(GAMEFACTION faction, bool includeUpgrade = true){
-		if (_heroesByFaction.ContainsKey(faction)){
-			return _heroesByFaction[faction];
+		Dictionary<GAMEFACTION, List<int>> source = includeUpgrade ? _heroesByFaction : _heroesByFactionNoUpgrades;
+		if (source.ContainsKey(faction)){
+			return source[faction];
 		}
 		
 		return null;
