@@ -84,8 +84,8 @@ public class Guanyu2Charge : HeroHud
         gameObject.SetActive(true);
         enabled = true;
         transform.localScale = _origScale;
-        // A previous charge of 0 means the first redraw happens only once Energy differs from 0.
-        _prevCharge = 0;
+        // A previous charge no Energy value matches forces a redraw on the first LateUpdate.
+        _prevCharge = int.MinValue;
     }
 
     //One Cross to Rule them All
