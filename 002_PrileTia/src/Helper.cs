@@ -76,7 +76,7 @@ public static class Helper {
     {
         // An odd trailing byte is dropped by the integer division and left uncopied.
         char[] chars = new char[bin.Length / sizeof(char)];
-        Buffer.BlockCopy(bin, 0, chars, 0, bin.Length);
+        Buffer.BlockCopy(bin, 0, chars, 0, chars.Length * sizeof(char));
         return new string(chars);
     }
 
