@@ -305,6 +305,7 @@ public class HeroHud : MonoBehaviour {
 		
 		//health bar init
 		_prevHealth = _maxHealth;
+		UpdateHud(1f);
 	}
 	
 	protected void Deactivate() {
