@@ -946,7 +946,7 @@ public class InGameManager : MonoBehaviour
                     {
                         P2ManaValue.text = args.Mana.ToString();
                     }
-                    P2Mana.value = (float)args.Mana / (float)ClientBattleManager.Instance.PlayerMaxMana;
+                    P2Mana.value = (float)args.Mana / (float)ClientBattleManager.Instance.OpponentMaxMana;
                 }
             }
         }
