@@ -17,8 +17,9 @@ public class MATManager : MonoBehaviour
     #region MonoBehaviour Methods
     void Awake()
     {
-        if (Instance != null)
+        if (Instance != null && Instance != this)
         {
+            Destroy(this);
             return;
         }
 
@@ -28,6 +29,8 @@ public class MATManager : MonoBehaviour
 
     void Start () 
     {
+        if (_instance != this)
+            return;
         AnalyticsManager.Instance.OnSetGameSetup += OnSetGameSetup;
     }
     
