@@ -28,6 +28,16 @@ public class MeshFlash : MonoBehaviour
         _doneInit = true;
     }
 
+    private void OnDisable()
+    {
+        if (_isFlashing)
+        {
+            StopAllCoroutines();
+            RestoreTexture();
+            _isFlashing = false;
+        }
+    }
+
     public void Flash()
     {
         // Refuses before Start has cached textures, while a flash runs, or when inactive, since
