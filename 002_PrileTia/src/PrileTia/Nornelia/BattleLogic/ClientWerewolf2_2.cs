@@ -24,6 +24,7 @@ namespace PrileTia.Nornelia.BattleLogic
             base.Spawn(arg);
             UIRaiseEvent.RaiseEventByID(HumanFormEventId, gameObject);
             _previousStateFlag = 0u;
+            _previousAtkIndex = -1;
         }
 
         public override void ChangeState(BattleHeroStateChangeEventArgs args)
