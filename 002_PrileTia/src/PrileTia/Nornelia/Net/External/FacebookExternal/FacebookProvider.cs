@@ -378,6 +378,12 @@ namespace PrileTia.Nornelia.Net.External.FacebookExternal
 		/// </summary>
 		private void _getFriendsCallback(IGraphResult result)
 		{
+			if(!string.IsNullOrEmpty(result.Error) || string.IsNullOrEmpty(result.RawResult))
+			{
+				facebookFriendsIds.Clear();
+				return;
+			}
+
 			Hashtable fbFriendsData = JsonConvert.DeserializeObject<Hashtable>(result.RawResult);
 
 			/* 把取得的 facebook friends 寫入 List */
@@ -491,10 +497,14 @@ namespace PrileTia.Nornelia.Net.External.FacebookExternal
 
 		private void _getFbFriendsInNorneliaCallback(IGraphResult result)
 		{
-			// On a Graph error this returns silently. Ids and cached entries from earlier pages
-			// remain, and no callback fires.
+			// On a Graph error the collected ids and cached entries are cleared and the failure
+			// callback fires.
 			if(!string.IsNullOrEmpty(result.Error))
+			{
+				facebookFriendsIds.Clear();
+				this.FilterNorneliaFriends(ServerResult.FAILED, null);
 				return;
+			}
 
 			Hashtable fbFriendsData = JsonConvert.DeserializeObject<Hashtable>(result.RawResult);
 
