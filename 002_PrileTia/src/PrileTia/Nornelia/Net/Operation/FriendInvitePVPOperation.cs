@@ -68,9 +68,9 @@ namespace PrileTia.Nornelia.Net.Operation
             }
             else
             {
-                // A non-success accept still ends the operation with SUCCESS and the chat request
-                // as payload, so callers must check the payload, not only the result.
-                Response(ServerResult.SUCCESS, request);
+                // A non-success accept ends the operation with that result and the chat request
+                // as payload.
+                Response(result, request);
             }
 
         }
