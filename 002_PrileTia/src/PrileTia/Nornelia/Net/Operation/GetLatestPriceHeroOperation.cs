@@ -29,8 +29,9 @@ namespace PrileTia.Nornelia.Net.Operation
             if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GetLatestPriceHero)
             {
                 Manager.PhotonClient.OnResponseCallback -= GetLatestPriceHeroResult;
-                // The price list is unwrapped even when the result is not SUCCESS.
-                Response(result, (phtonResponse.Payload as GetLatestPriceHeroResponse).LatestHeroPriceInfos);
+                // The price list is unwrapped only when a payload is present.
+                var payload = phtonResponse.Payload as GetLatestPriceHeroResponse;
+                Response(result, payload != null ? payload.LatestHeroPriceInfos : null);
             }
         }
     }
