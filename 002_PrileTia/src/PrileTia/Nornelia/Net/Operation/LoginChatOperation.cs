@@ -34,7 +34,7 @@ namespace PrileTia.Nornelia.Net.Operation
 		public long UID = 0;
 		/// <summary>
 		/// Completion flags that CheckCanDispose reads. Each one is set when its request returns,
-		/// even after a failure.
+		/// even after a failure, except acctReq: a failed account lookup ends the operation.
 		/// </summary>
 		public bool friendInfoReq = false;
 		public bool rankReq = false;
@@ -79,11 +79,16 @@ namespace PrileTia.Nornelia.Net.Operation
 			Logger.Debug ("LoginChatOperation:AUTH ERROR "+args.Failure.Condition);
 			
 			// Not-authorized leads to a logout, and then a new login with registration set to true
-			// in XMPPCloseResult. Other failure conditions are only logged.
+			// in XMPPCloseResult. Other failure conditions complete the operation with the result.
 			if (args.Failure.Condition == FailureCondition.NotAuthorized) {
 				
 				Manager.ChatClient.OnCloseCallback += XMPPCloseResult;
 				Manager.ChatClient.Logout ();
+			} else {
+				Manager.ChatClient.OnRosterStartCallback -= XMPPRosterStartResult;
+				Manager.ChatClient.OnRosterItemCallback -= XMPPRosterItemResult;
+				Manager.ChatClient.OnRosterEndCallback -= XMPPRosterEndResult;
+				Response (result);
 			}
 		}
 		
@@ -93,8 +98,7 @@ namespace PrileTia.Nornelia.Net.Operation
 			
 			Manager.ChatClient.OnCloseCallback -= XMPPCloseResult;
 			
-			// The roster handlers are attached a second time while the first subscriptions are
-			// still active. Roster callbacks may therefore fire twice after a relogin.
+			// Logout cleared the roster callbacks, so they are attached again for the new login.
 			Manager.ChatClient.OnRosterStartCallback += XMPPRosterStartResult;
 			Manager.ChatClient.OnRosterItemCallback += XMPPRosterItemResult;
 			Manager.ChatClient.OnRosterEndCallback += XMPPRosterEndResult;
@@ -225,9 +229,10 @@ namespace PrileTia.Nornelia.Net.Operation
 					Logger.Debug ("GetAccountInfoResult::SUCCESS "+ responseData.userInfo.UId);
 					Manager.UserInfo = responseData.userInfo;
 				} else {
-					// An error is reported here, but acctReq is still set below. CheckCanDispose
-					// may later report Success a second time.
+					// An error is reported here and acctReq stays unset, so CheckCanDispose
+					// does not report Success afterwards.
 					Response(responseData.Result);
+					return;
 				}
 			}
 			else
