@@ -26,12 +26,14 @@ namespace PrileTia.Nornelia.Net.Operation
         }
 
         /// <summary>
-        /// Unlike the other Photon operations, this handler does not check the response code, so
-        /// the first response of any kind completes it and detaches it.
+        /// This handler ignores responses that are not wishlist responses, so only the
+        /// wishlist response completes it and detaches it.
         /// </summary>
         private void UpdateWishlistResult(ServerResult result, object param)
         {
             Logger.Debug("UpdateWishlistOperation::UpdateWishlistResult");
+            if ((param as PhotonResponse).ResponseCode != ClientResponseCode.UPDATE_WISHLIST)
+                return;
             Manager.PhotonClient.OnResponseCallback -= UpdateWishlistResult;
             // Passes the whole response object on, not only its payload.
             Response(result, param);
