@@ -68,13 +68,13 @@ namespace PrileTia.Nornelia.Net.Operation
         {
             var responseobj = response.Object as GetAccountInfoResponse;
             Logger.Debug("UpgradeGuestOperation::Register Step 3: " + responseobj.Result);
-            // With no user-info listener registered, the chain stops here and reports the server
-            // result, so the profile is not fetched even on RESULT_OK.
-            if (responseobj.Result == ServerResult.RESULT_OK && Manager.OnUserInfoUpdatedCallback != null)
+            // The user-info listener is optional; the profile is fetched whenever the result is RESULT_OK.
+            if (responseobj.Result == ServerResult.RESULT_OK)
             {
                 Logger.Debug("UpgradeGuestOperation::Register Step 3: START");
                 Manager.UserInfo = responseobj.userInfo;
-                Manager.OnUserInfoUpdatedCallback(ServerResult.RESULT_OK, null);
+                if (Manager.OnUserInfoUpdatedCallback != null)
+                    Manager.OnUserInfoUpdatedCallback(ServerResult.RESULT_OK, null);
 
                 var request = new GetProfileInfoRequest()
                 {
@@ -94,12 +94,13 @@ namespace PrileTia.Nornelia.Net.Operation
         {
             var responseobj = response.Object as GetProfileInfoResponse;
             Logger.Debug("UpgradeGuestOperation::Register Step 4: " + responseobj.Result);
-            // Likewise, with no profile listener the operation ends without storing credentials.
-            if (responseobj.Result == ServerResult.RESULT_OK && Manager.OnPlayerProfileUpdatedCallback != null)
+            // Likewise, the profile listener is optional.
+            if (responseobj.Result == ServerResult.RESULT_OK)
             {
                 Logger.Debug("UpgradeGuestOperation::Register Step 4: START");
                 Manager.ProfileInfo = responseobj.profileInfo;
-                Manager.OnPlayerProfileUpdatedCallback(ServerResult.RESULT_OK, null);
+                if (Manager.OnPlayerProfileUpdatedCallback != null)
+                    Manager.OnPlayerProfileUpdatedCallback(ServerResult.RESULT_OK, null);
 
                 // Credentials are saved only after all three steps succeed.
                 Manager.SetActualAccountInfo(Username, Password);
