@@ -25,8 +25,8 @@ namespace PrileTia.Nornelia.Net.Photon {
 		}
 
 		/// <summary>
-		/// The cycle is Update (stale, needs a fetch) to Updated (fetch succeeded). Updating is
-		/// never assigned here.
+		/// The cycle is Update (stale, needs a fetch) to Updating (fetch in flight) to Updated
+		/// (fetch succeeded).
 		/// </summary>
 		enum DataState {
 			Update,
@@ -202,9 +202,10 @@ namespace PrileTia.Nornelia.Net.Photon {
 			dataToUpdate = types;
 			for (int i = 0; i < dataToUpdate.Count; i++) {
 				var data = DataCache[dataToUpdate[i]];
-				// Entries still in Update while a fetch is in flight will be requested again if
-				// this runs twice before the replies come back.
+				// Entries move to Updating while a fetch is in flight, so running this twice before
+				// the replies come back does not request them again.
 				if (data.DataState == DataState.Update) {
+					data.DataState = DataState.Updating;
 					BaseOperation operation = Activator.CreateInstance(dataToUpdate[i], new object[] {Manager}) as BaseOperation;
 					operation.Callback += GenericHandler;
 					operation.Request();
@@ -244,7 +245,8 @@ namespace PrileTia.Nornelia.Net.Photon {
 				CheckAllRequestComplete();
 			}
 			else {
-				// On failure the entry stays in Update, so the next Request retries it.
+				// On failure the entry goes back to Update, so the next Request retries it.
+				DataCache[operation.GetType()].DataState = DataState.Update;
 				Response(result, payload);
 			}
 		}
