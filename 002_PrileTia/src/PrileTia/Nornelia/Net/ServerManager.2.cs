@@ -555,8 +555,8 @@ namespace PrileTia.Nornelia.Net
 
 		private void GetDonationSummaryResult(ServerResult result, object obj)
 		{
-			// Only on success is the handler detached and the listener raised; on failure the
-			// handler stays on the operation and callers get no callback, only a log line.
+			// The handler is detached and the listener raised on every result; on failure the
+			// listener gets no payload and a log line is written.
 			if(result == ServerResult.Success)
 			{
 				BaseOperation op = obj as BaseOperation;
@@ -570,6 +570,13 @@ namespace PrileTia.Nornelia.Net
 			else
 			{
 				Debug.LogError("Failed to send donation: " + result);
+				BaseOperation failedOp = obj as BaseOperation;
+				failedOp.Callback -= GetDonationSummaryResult;
+
+				if(OnGetDonationSummaryCallback != null)
+				{
+					OnGetDonationSummaryCallback(result, null);
+				}
 			}
 		}
 
@@ -601,8 +608,8 @@ namespace PrileTia.Nornelia.Net
 
 		private void GetDonationRewardsResult(ServerResult result, object obj)
 		{
-			// Same rule as the summary handler: a failed request leaves callers without a
-			// callback.
+			// Same rule as the summary handler: a failed request still reaches callers, with no
+			// payload.
 			if(result == ServerResult.Success)
 			{
 				BaseOperation op = obj as BaseOperation;
@@ -616,6 +623,13 @@ namespace PrileTia.Nornelia.Net
 			else
 			{
 				Debug.LogError("Failed to get donation rewards: " + result);
+				BaseOperation failedOp = obj as BaseOperation;
+				failedOp.Callback -= GetDonationRewardsResult;
+
+				if(OnGetDonationRewardListCallback != null)
+				{
+					OnGetDonationRewardListCallback(result, null);
+				}
 			}
 		}
 		
