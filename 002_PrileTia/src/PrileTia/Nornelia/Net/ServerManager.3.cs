@@ -305,18 +305,22 @@ namespace PrileTia.Nornelia.Net
 
             ServerResult resultA = ServerResult.SUCCESS;
             ServerResult resultB = ServerResult.SUCCESS;
+            bool doneA = false;
+            bool doneB = false;
 
             // Each handler records its result so the coroutine below can poll it; the unsubscribe
             // names GetUnlockProgressResult, not this lambda, so the lambda itself stays attached.
             operationA.Callback += (result, obj) =>
             {
                 resultA = result;
+                doneA = true;
                 (obj as BaseOperation).Callback -= GetUnlockProgressResult;
             };
 
             operationB.Callback += (result, obj) =>
             {
                 resultB = result;
+                doneB = true;
                 (obj as BaseOperation).Callback -= GetUnlockProgressResult;
             };
 
@@ -326,10 +330,8 @@ namespace PrileTia.Nornelia.Net
             operationB.GetTeamType = TeamType.B;
             operationB.Request();
 
-            // Loops only while both results are still SUCCESS, so it ends once either result
-            // leaves that value; the starting value of SUCCESS means "no answer yet", and a
-            // request that truly succeeds never ends the wait on its own.
-            while (!(resultA != ServerResult.SUCCESS || resultB != ServerResult.SUCCESS))
+            // Loops until both requests have answered, whatever their results.
+            while (!(doneA && doneB))
             {
                 yield return new WaitForSeconds(0.05f);
             }
