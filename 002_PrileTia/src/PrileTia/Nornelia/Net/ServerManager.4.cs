@@ -279,7 +279,7 @@ namespace PrileTia.Nornelia.Net{
             DoQueueCallback(OnIncomingFriendWishCallback, result, obj);
         }
         private void OnIncomingFriendGift(ServerResult result, object obj) {
-            DoQueueCallback(this.OnIncomingFriendGift, result, obj);
+            DoQueueCallback(OnIncomingFriendGiftCallback, result, obj);
         }
 
         /// <summary>
