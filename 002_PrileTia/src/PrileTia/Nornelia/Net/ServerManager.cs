@@ -469,8 +469,8 @@ namespace PrileTia.Nornelia.Net
         /// Drains the callback queue on Unity's main loop, so server results raised on other
         /// threads reach the screens in arrival order. Count is read outside the lock; only this
         /// loop dequeues, so a nonzero count cannot drop to zero before the Dequeue below. A
-        /// callback that throws ends this coroutine, and callbacks queued after it stay queued
-        /// until the pump is started again.
+        /// callback that throws is logged, and the loop goes on with the callbacks queued after
+        /// it.
         /// </summary>
         IEnumerator MessageThreadMain()
         {
@@ -485,7 +485,14 @@ namespace PrileTia.Nornelia.Net
                     {
                         callbackInfo = QueueCallbackInfo.Dequeue();
                     }
-                    callbackInfo.Callback(callbackInfo.Result, callbackInfo.Params);
+                    try
+                    {
+                        callbackInfo.Callback(callbackInfo.Result, callbackInfo.Params);
+                    }
+                    catch (System.Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
                 // Waits for the end of the frame so queued results are handled after that frame's
                 // Update and rendering work.
