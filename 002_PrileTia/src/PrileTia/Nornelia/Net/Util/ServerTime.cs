@@ -28,8 +28,8 @@ namespace PrileTia.Nornelia.Net.Util
 
 		public DateTime Now 
 		{
-			// Adds the stored difference back to local UTC.
-			get { return System.DateTime.UtcNow.Add(TimeDiff); }
+			// Subtracts the stored difference from local UTC.
+			get { return System.DateTime.UtcNow.Subtract(TimeDiff); }
 		}
 	}
 
