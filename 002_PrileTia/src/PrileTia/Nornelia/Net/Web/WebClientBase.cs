@@ -135,7 +135,7 @@ namespace PrileTia.Nornelia.Net.Web
             // Null for GET requests, which makes WWW issue a GET; otherwise the body is JSON
             // bytes.
             var payloadBytes = PrepareRequest(request);
-            Log(String.Format("[WebClient] request={0}, payload={1}", request.Url, payloadBytes.ToString()));
+            Log(String.Format("[WebClient] request={0}, payload={1}", request.Url, payloadBytes));
             //We allow for 3 attempts to coomunicate to the server
             int retryCount = 3;
             while (retryCount > 0)
@@ -148,8 +148,6 @@ namespace PrileTia.Nornelia.Net.Web
                     {
                         yield return new WaitForEndOfFrame();
                     }
-
-                    ClearRequestQueueOnError = true;
 
                     var isSuccess = String.IsNullOrEmpty(www.error);
                     if (isSuccess)
