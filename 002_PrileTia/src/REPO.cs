@@ -50,9 +50,7 @@ public class DATASET: Dictionary<string, System.Object>
 				DATATABLE dataTable = new DATATABLE ();
 
 				foreach (KeyValuePair<string, object> entry in this) {
-					// A null value throws here. The exception is logged and the method returns
-					// null.
-					if (entry.Value.GetType () == stringType) {
+					if (entry.Value != null && entry.Value.GetType () == stringType) {
 						dataTable.Add (entry.Key, (string)entry.Value);
 					}
 				}
@@ -88,7 +86,7 @@ public class DATASET: Dictionary<string, System.Object>
 				DATATABLE dataTable = new DATATABLE ();
 
 				foreach (KeyValuePair<string, object> entry in this) {
-					if (entry.Value.GetType () == stringType) {
+					if (entry.Value != null && entry.Value.GetType () == stringType) {
 						dataTable.Add (entry.Key, (string)entry.Value);
 					}
 				}
