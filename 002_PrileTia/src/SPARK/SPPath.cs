@@ -105,6 +105,8 @@ namespace SPARK
                     curPos = newPos;
                 }
             }
+
+            isEnabled = true;
         }
         #endregion
 
