@@ -199,9 +199,9 @@ public class SpectatorManager : MonoBehaviour
 	
 	private void _showSpectatorCam()
 	{
-		// inSpectator is always false here, so the game camera group is the one shown whatever the
-		// target is, and the exit event is always raised.
-		bool inSpectator = false;
+		// inSpectator is true only while a target is set, matching the SpectatorCam getter; the
+		// matching camera group is shown and the matching event is raised.
+		bool inSpectator = _target != null;
 		SpectatorCamGrp.gameObject.SetActive(inSpectator);
 		GameCamGrp.gameObject.SetActive(!inSpectator);
 		
