@@ -67,6 +67,10 @@ public class Timer
         if (_timerSeq != null)
         {
             _timerSeq.Complete();
+            if (_timerSeq == null)
+            {
+                return;
+            }
             // A sequence built from an offset keeps that shorter duration, so it is rebuilt to the
             // full Length.
             if (_timerSeq.duration != Length)
