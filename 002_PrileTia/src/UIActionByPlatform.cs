@@ -15,10 +15,10 @@ public class UIActionByPlatform : UIAction
 			return false;
 		}
         
-		// Only the Android field is read; PC and IOS are not checked here.
+		// The flag matching the running platform decides whether child actions are initialised.
 		bool condition = false;
 
-		condition = Android;
+		condition = Helper.IsAndroid ? Android : (Helper.IsIOS ? IOS : PC);
 
 		if (condition)
 		{
