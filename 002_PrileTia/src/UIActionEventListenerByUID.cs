@@ -30,8 +30,6 @@ public class UIActionEventListenerByUID : UIActionEventListener
     protected override bool _onInit(object parm)
     {
         //输入的参数会覆盖UID
-        _uid = 0;
-
         if (parm is DATASET)
         {
             DATASET ds = (DATASET)parm;
