@@ -55,8 +55,7 @@ public class UIActionExec : UIAction
 				if(param.ContainsKey(FunctionNameKey))
 					MethodName = param[FunctionNameKey].ToString();
 				
-				// Keys missing from the data are skipped, so later values shift into earlier
-				// argument positions.
+				// Keys missing from the data keep their argument position with an empty value.
 				if(ParameterListKey.Count > 0)
 				{
 					Parameters.Clear();
@@ -65,6 +64,8 @@ public class UIActionExec : UIAction
 					{
 						if(param.ContainsKey(ParameterListKey[i]))
 							Parameters.Add(param[ParameterListKey[i]].ToString());
+						else
+							Parameters.Add(string.Empty);
 					}
 				}
 			}
@@ -162,6 +163,8 @@ public class UIActionExec : UIAction
 				
 				ret.value.Add(obj);
 			}
+			else
+				return null;
 		}
 		
 		return ret;	
