@@ -21,7 +21,12 @@ public class UIActionFindGameObject : UIAction
 		
 		if(KeyIsTag)
 			obj.AddRange(GameObject.FindGameObjectsWithTag(SearchKey));
-		else obj.Add(GameObject.Find(SearchKey));
+		else
+		{
+			GameObject found = GameObject.Find(SearchKey);
+			if(found != null)
+				obj.Add(found);
+		}
 		
 		_handleFoundObj(obj);
 		
