@@ -122,6 +122,10 @@ public class UIActionFontChooser : UIAction
 				// example 1.25 on a 20pt label gives 25.
 				_fontSize = Convert.ToSingle(lang[0][SizeKey]);
 			}
+			else
+			{
+				_fontSize = 1f;
+			}
 			
 			if(lang[0].ContainsKey(EffectKey))
 			{
@@ -148,10 +152,18 @@ public class UIActionFontChooser : UIAction
 			{
 				_spacingx = Convert.ToInt32(lang[0][SpacingXKey]);
 			}
+			else
+			{
+				_spacingx = 0;
+			}
 			
 			if(lang[0].ContainsKey(SpacingYKey))
 			{
 				_spacingy = Convert.ToInt32(lang[0][SpacingYKey]);
+			}
+			else
+			{
+				_spacingy = 0;
 			}
 			
 			//Load thie Font in ResourceManager
