@@ -262,9 +262,9 @@ public class UIActionFriendChatCommands : UICommands
     {
         DATASET result = new DATASET();
 
-        // The flag is never cleared in these handlers, so once a message has arrived this stays
-        // true.
+        // The flag is cleared once reported, so each arrival is reported a single time.
         result.Add("comparebool", _NewMsgIncoming && _lastIncomingMessage != null);
+        _NewMsgIncoming = false;
 
         _onDeferredCallback(result);
     }
