@@ -204,9 +204,8 @@ public class UIActionHeroCommands : UICommands {
 			throw new System.NullReferenceException();
 		}
 		
-		// This reports PlayerNo under "teamindex". The player lookup above only checks that the
-		// player exists.
-		OutputParameter = new DATASET() { {"teamindex", ClientHero.PlayerNo } };
+		// This reports the looked-up player's TeamIndex under "teamindex".
+		OutputParameter = new DATASET() { {"teamindex", player.TeamIndex } };
 		UIEventDelegate.Execute( DefferedDelegateList );
 	}
 	
