@@ -608,7 +608,13 @@ public static class UIActionManager
 				return;
 			}
 
-			int donateAmount = int.Parse(input[0]);
+			int donateAmount;
+			if (!int.TryParse(input[0], out donateAmount))
+			{
+				returnVal.Add("message", LanguageManager.GetString(125));
+				defferedCallback(returnVal);
+				return;
+			}
             DonationReward donation = APIManager.StoredActiveDonation;
 
 			if (donateAmount < 1)
