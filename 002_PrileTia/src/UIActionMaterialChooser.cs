@@ -20,13 +20,33 @@ public class UIActionMaterialChooser : UIAction
 		
 		// Materials are swapped only on renderers whose material count equals the array length, so
 		// slot order has to line up.
-		if(!SkipAndroidCheck)
+		if(Helper.IsAndroid && !SkipAndroidCheck)
 		{
 			for(int i = 0;i<skinnedMesh.Length;i++)
 			{
 				if(skinnedMesh[i].materials.Length == AndroidMat.Length)
 				{
 					skinnedMesh[i].materials = AndroidMat;
+				}
+			}
+		}
+		if(Helper.IsIOS && !SkipIOSCheck)
+		{
+			for(int i = 0;i<skinnedMesh.Length;i++)
+			{
+				if(skinnedMesh[i].materials.Length == IOSMat.Length)
+				{
+					skinnedMesh[i].materials = IOSMat;
+				}
+			}
+		}
+		if(!Helper.IsMobile && !SkipPCCheck)
+		{
+			for(int i = 0;i<skinnedMesh.Length;i++)
+			{
+				if(skinnedMesh[i].materials.Length == PCMat.Length)
+				{
+					skinnedMesh[i].materials = PCMat;
 				}
 			}
 		}
