@@ -255,11 +255,11 @@ public class UIActionShopCommands : UICommands
                             _dataSet.Add("price", _repoTable[i]["price"]);
                         }
 
+                        _iconSprite = string.Empty;
                         if (_repoTable[i].ContainsKey("itemid"))
                         {
-                            // _iconSprite is declared outside the loop and is not reset, so a row
-                            // without "itemid" or with no sprite found carries the previous row's
-                            // sprite.
+                            // _iconSprite is declared outside the loop and is reset for each row, so
+                            // a row without "itemid" or with no sprite found gets no sprite.
                             _iconSprite = _getItmSprite(Convert.ToInt32(_repoTable[i]["itemid"]), _providerType);
                         }
                         
@@ -313,7 +313,7 @@ public class UIActionShopCommands : UICommands
             case ITEM_TYPE.SKIN:
                 // For skins the skin record's "heroid" is read and the sprite comes from that
                 // hero's record.
-                List<DATASET> _skinData = RepoManager.GetRepoData(RepoManager.Instance.HeroSkillRepoID, itemId);
+                List<DATASET> _skinData = RepoManager.GetRepoData(RepoManager.Instance.SkinRepoID, itemId);
                 if (_skinData != null && _skinData.Count > 0 && _skinData[0].ContainsKey("heroid"))
                 {
                     itemId = Convert.ToInt32(_skinData[0]["heroid"]);
