@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Sets every object in Obj active or inactive from ShowAndroid when the action initialises.
+/// Sets every object in Obj active or inactive from the current platform's flag when the action initialises.
 /// </summary>
 public class UIActionShowByPlatform : UIAction {
 	public List<GameObject> Obj = new List<GameObject>();
@@ -15,7 +15,8 @@ public class UIActionShowByPlatform : UIAction {
 	{
 		if (!base._onInit(parm)) { return false; }
 		
-		for (int i=0; i<Obj.Count; i++) { Obj[i].SetActive(ShowAndroid); }
+		bool show = Helper.IsAndroid ? ShowAndroid : (Helper.IsIOS ? ShowIOS : ShowPC);
+		for (int i=0; i<Obj.Count; i++) { Obj[i].SetActive(show); }
 		
 		_doneInit = true;
 		
