@@ -445,8 +445,8 @@ public class UIActionStringOperation : UIAction {
 				string oldText = _inputData[i];
 				string newText = _inputData[i+1];
 				
-				// String.Replace throws on an empty old text.
-				output = output.Replace(oldText, newText);
+				// String.Replace throws on an empty old text, so such pairs are skipped.
+				if (oldText.Length > 0) { output = output.Replace(oldText, newText); }
 			}
 		}
 		return output;
