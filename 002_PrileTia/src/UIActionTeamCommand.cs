@@ -289,11 +289,12 @@ public class UIActionTeamCommand : UICommands
             logo.Frame = frame;
 
             var d = new DATASET();
-            d.Add("teamlogo", logo);
+            d.Add("foreground", logo.Foreground);
+            d.Add("background", logo.Background);
+            d.Add("frame", logo.Frame);
 
-            // The request sends the caller's dataset, not d. The parsed logo is therefore never
-            // sent.
-            APIManager.ChangeTeamLogo(data, _onDeferredCallback);
+            // The request sends d, which carries the parsed logo.
+            APIManager.ChangeTeamLogo(d, _onDeferredCallback);
 
         }
     }
