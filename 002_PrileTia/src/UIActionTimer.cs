@@ -102,10 +102,10 @@ public class UIActionTimer : UIAction
 		_doneTimerWarning = false;
 		_outputData = new DATASET();
 		_outputData.Add(TimerValueKey, TimerLength);
-		// With no update listeners the timer gets no update callback, so no formatting work is
-		// done per tick.
+		// With no update or warning listeners the timer gets no update callback, so no formatting
+		// work is done per tick.
 		Action<float> updateDelegate = _onTimerUpdate;
-		if(TimerUpdateDelegateList.Count <= 0)
+		if(TimerUpdateDelegateList.Count <= 0 && TimerWarningDelegateList.Count <= 0)
 			updateDelegate = null;
 		// Each call adds a new timer without stopping earlier ones; StopTimer destroys all of
 		// them.
