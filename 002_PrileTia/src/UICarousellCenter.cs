@@ -61,8 +61,8 @@ public class UICarousellCenter : UIInteractiveRotate
 
     protected override void _onAwake()
     {
-        worldForwardVec = _transform.TransformDirection(_transform.forward);
-        worldUpVec = _transform.TransformDirection(_transform.up);
+        worldForwardVec = _transform.forward;
+        worldUpVec = _transform.up;
 
         if (OffsetCarousel)
         {
@@ -110,6 +110,15 @@ public class UICarousellCenter : UIInteractiveRotate
 
         _cleanUp();
 
+        for (int i = 0; i < Items.Count; i++)
+        {
+            if (Items[i] != null)
+            {
+                UnityEngine.Object.Destroy(Items[i].gameObject);
+            }
+        }
+        Items.Clear();
+
         for (int i = 0; i < ret.Count; i++)
         {
             _createItem(ret[i], i);
@@ -120,11 +129,15 @@ public class UICarousellCenter : UIInteractiveRotate
 
     /// <summary>
     /// Does nothing with no items, which also avoids dividing by zero in the interval angle. The
-    /// info lists and dictionaries are only added to, so calling this twice without clearing them
-    /// throws on the duplicate dictionary keys.
+    /// info lists and dictionaries are cleared first, so calling this again rebuilds them.
     /// </summary>
     protected void _populate()
     {
+        _itemScale.Clear();
+        _itemWidgetInfo.Clear();
+        _itemSpriteInfo.Clear();
+        _itemUIBase.Clear();
+
         if (Items.Count <= 0)
         {
             return;
