@@ -54,6 +54,7 @@ public class UIDataViewTexture : UIDataView
 
 			if(!string.IsNullOrEmpty(path))
 			{
+				Texture.gameObject.SetActive(true);
 				ResourceManager.Load(path, Bundle, false, _doneLoadTexture, null, false);
 			}
 		}
