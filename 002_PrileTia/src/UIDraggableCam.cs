@@ -129,6 +129,8 @@ public class UIDraggableCam : UINode {
             // before the spin. Setup still finishes at once even when the spin is animated.
             UIRaiseEvent.RaiseEventByID(CameraSpinEventID, null);
 
+            InitBound();
+
             Pivot();
 
             _setupDone();
@@ -172,6 +174,7 @@ public class UIDraggableCam : UINode {
         // startBound keeps the unzoomed size. SetZoom divides it by scaleFactor, so it must be set
         // before any zoom.
         startBound = mBounds = NGUIMath.CalculateAbsoluteWidgetBounds(rootForBounds);
+        mBounds.size = startBound.size / scaleFactor;
 
         minRect = new Vector3(mBounds.min.x, mBounds.min.y, mBounds.min.z);
         maxRect = new Vector3(mBounds.max.x, mBounds.max.y, mBounds.max.z);
@@ -246,7 +249,7 @@ public class UIDraggableCam : UINode {
                 _spinSeq.autoKillOnComplete = true;
                 
                 _spinSeq.Insert(0f, HOTween.To(this, PivotDuration, new TweenParms()
-                    .Prop("_rotation", 180F)
+                    .Prop("_rotation", _rotation + 180F)
                     .OnUpdate(_onSpinUpdate)
                     .OnComplete(_onSpinDone)
                     .Ease(EaseType.EaseOutCirc)));
@@ -518,7 +521,7 @@ public class UIDraggableCam : UINode {
 				dir = Vector3.ProjectOnPlane(dir, Vector3.up);
 				dir = dir.normalized * dirMag;
 
-                mTrans.Translate(dir);
+                mTrans.Translate(dir * (_camPivoted ? -1F : 1F));
 			}
 			
             zooming = true;
@@ -531,9 +534,7 @@ public class UIDraggableCam : UINode {
 			}
             else {
 
-				if (dragEffect == UIDragObject.DragEffect.MomentumAndSpring) {
-					mScroll = NGUIMath.SpringLerp(mScroll, 0f, 9f, delta);
-				}
+				mScroll = NGUIMath.SpringLerp(mScroll, 0f, 9f, delta);
 			}
             
             // While zooming, momentum is neither applied nor decayed, so a pan resumes after the
@@ -583,9 +584,8 @@ public class UIDraggableCam : UINode {
         mMomentum = Vector3.zero;
         mScroll = 0f;
         mTrans.localPosition = Vector3.zero;
-        // fieldOfView is set even for orthographic cameras. Their orthographicSize is left
-        // unchanged here.
-        mCam.fieldOfView = maxZoom;
+        // The zoom goes back to maxZoom for either camera type, with scale and bounds updated.
+        SetZoom(maxZoom);
     }
     
 	private void DoZoom(float direction)
