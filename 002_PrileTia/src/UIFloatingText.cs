@@ -268,9 +268,9 @@ public class UIFloatingText : MonoBehaviour
         //
         if (ShowOutline)
         {
-            // One font pixel in mesh units; EffectDistance scales it, so a distance of 1 with a
-            // default size of 20 moves each copy by 0.05.
-            float pixelSize = 1f/Font.defaultSize;
+            // One font pixel in mesh units; EffectDistance scales it, so a distance of 1 moves
+            // each copy by one pixel.
+            float pixelSize = 1f;
 
             float pixelX = pixelSize*EffectDistance.x;
             float pixelY = pixelSize*EffectDistance.y;
@@ -468,18 +468,21 @@ public class UIFloatingText : MonoBehaviour
     private void SetColor(Color color)
     {
         _color = color;
-        // Every vertex gets the same colour, so the outline colour from ApplyShadowNoAdd is
-        // overwritten once the tween starts.
+        // The text block gets the given colour; the outline blocks keep OutlineColor and follow
+        // only its alpha.
         Color32 colorTemp = color;
+        Color outline = new Color(OutlineColor.r, OutlineColor.g, OutlineColor.b, OutlineColor.a*color.a);
+        Color32 outlineTemp = Font.premultipliedAlphaShader ? NGUITools.ApplyPMA(outline) : outline;
+        int textStart = ShowOutline ? _cols.size/5*4 : 0;
 
         for (int index = 0; index < _cols.size; index++)
         {
-            _cols[index] = colorTemp;
+            _cols[index] = index < textStart ? outlineTemp : colorTemp;
         }
 
-        // Only the colour array is rewritten on each tween step; this depends on the buffer length
-        // matching the vertex count set in BuildMesh.
-        _mesh.colors = _cols.buffer;
+        // Only the colour array is rewritten on each tween step; its length matches the vertex
+        // count set in BuildMesh.
+        _mesh.colors = _cols.ToArray();
     }
 
     /// <summary>
