@@ -65,9 +65,9 @@ public class UIList : UIBase
 		}
 		set
 		{
-			// Only an index below the item count selects anything; a negative value other than the
-			// current one is not rejected here.
-			if ( value != _curSelectedIndex && value < _itemUIBaseList.Count  )
+			// Only an index from 0 up to below the item count selects anything; negative values
+			// are ignored here.
+			if ( value != _curSelectedIndex && value >= 0 && value < _itemUIBaseList.Count  )
 			{
 				_curSelectedIndex = value;
 				SelectItem( _itemUIBaseList[ value ], null );
@@ -231,6 +231,10 @@ public class UIList : UIBase
 	{
 		_showingPage = true;
 		_cleanUp();
+		if ( MaxEntriesPerPage > 0 )
+		{
+			_curPageIndex = Mathf.Min( _curPageIndex, Mathf.Max( 0, Mathf.CeilToInt( (float)itemlist.Count / (float)MaxEntriesPerPage ) - 1 ) );
+		}
 
 		// End index is exclusive and capped at the record count, e.g. page 2 at 10 per page with
 		// 25 records gives 25, so that page loads 5 items.
@@ -249,9 +253,9 @@ public class UIList : UIBase
 			// is handled by _onDisable restarting the page later.
 			yield return null;
 			
-			// Progress runs from just above 0 to 1 over this page only, since i is offset by the
-			// page start; on page 0 it reaches exactly 1.
-			populateProgress[ PopulateProgressKey ] = (float)(i + 1)/ (float)numItemsToLoad;
+			// Progress runs from just above 0 to 1 over this page only, since the page start is
+			// subtracted from i; on every page it reaches exactly 1.
+			populateProgress[ PopulateProgressKey ] = (float)(i + 1 - _curPageIndex * MaxEntriesPerPage)/ (float)numItemsToLoad;
 			
 			OutputParameter = populateProgress;
 			UIEventDelegate.Execute( OnPopulaProgressDelegateList );
@@ -395,6 +399,7 @@ public class UIList : UIBase
 		}
 		// The item leaves the grid before destruction so the grid no longer lays it out.
 		Grid.RemoveChild( ItemList[ index ].transform );
+		_itemUIBaseList.Remove( ItemList[ index ].GetComponent< UIBase >() );
 		DestroyImmediate( ItemList[ index ] );
 		ItemList.RemoveAt( index );
 	}
@@ -639,6 +644,7 @@ public class UIList : UIBase
 	
 	void _onGridReposition()
 	{
-		ScrollView.ResetPosition();
+		if ( ScrollView != null )
+			ScrollView.ResetPosition();
 	}
 }
