@@ -11,12 +11,18 @@ public class UIListItem_Stage : UIListItem
 	
 	public Transform Connector;
 
+	private bool _positionShifted = false;
+
 	protected override bool _onInit (object parm)
 	{
 		base._onInit (parm);
 
-		// Shifts the entry up by 100 units on every init, so repeated inits add up.
-		transform.position += new Vector3(0,100,0);
+		// Shifts the entry up by 100 units once, on the first init.
+		if(!_positionShifted)
+		{
+			transform.position += new Vector3(0,100,0);
+			_positionShifted = true;
+		}
 		return true;
 	}
 	
