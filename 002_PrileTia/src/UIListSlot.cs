@@ -120,9 +120,9 @@ public class UIListSlot : UIList
 			
 			for(int i=0; i<_itemDataList.Count; ++i)
 			{
-				curData = (DATASET)_itemDataList[i];
-				// Matching is by Key; every entry of the list is assumed to be a DATASET.
-				if(curData.Key == data.Key)
+				curData = _itemDataList[i] as DATASET;
+				// Matching is by Key; entries that are not a DATASET are skipped.
+				if(curData != null && curData.Key == data.Key)
 				{
 					_itemDataList.RemoveAt(i);
 					Refresh();
