@@ -76,9 +76,12 @@ public class UIManager : MonoBehaviour
 	
 	void Awake()
 	{
-		// if there is already an instance, keep it
+		// if there is already an instance, keep it and remove this copy
 		if( Instance != null )
+		{
+			Destroy(this);
 			return;
+		}
 		
 		// Only the first instance survives scene loads; a later copy returns before this line and
 		// stays unregistered.
