@@ -73,12 +73,12 @@ public class UIOrbitCam : MonoBehaviour {
 			Quaternion toRotation = Quaternion.Euler(rotationXAxis, rotationYAxis, 0);
 			Quaternion rotation = toRotation;
 			RaycastHit hit;
-			if (DoLineCast && Physics.Linecast(target.position, transform.position, out hit)) {
-				// distance is reduced permanently by the hit distance and never restored or
-				// clamped to distanceMin.
-				distance -= hit.distance;
+			float camDistance = distance;
+			if (DoLineCast && Physics.Linecast(target.position, rotation * new Vector3(0.0f, 0.0f, -distance) + target.position, out hit)) {
+				// The camera is placed at the hit point for this frame only; distance itself is kept.
+				camDistance = hit.distance;
 			}
-			Vector3 negDistance = new Vector3(0.0f, 0.0f, -distance);
+			Vector3 negDistance = new Vector3(0.0f, 0.0f, -camDistance);
 			Vector3 position = rotation * negDistance + target.position;
 			transform.rotation = rotation;
 			transform.position = position;
