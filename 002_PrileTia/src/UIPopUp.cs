@@ -96,10 +96,10 @@ public class UIPopup : UIPage
     public override int ID { get { return ( _popupInfo != null ? _popupInfo.ID : 0 ); } }
 
     /// <summary>
-    /// Counts from the bottom of the stack, clamped at 0. Because Depth already includes the ×50
-    /// step, this is only exact while Depth stays small.
+    /// Counts from the bottom of the stack, clamped at 0. Depth is reduced by BaseDepth and divided
+    /// by the ×50 step to get the stack level.
     /// </summary>
-    public int PopupIndex { get { return ( Mathf.Max( 0, ( NumPopupVisible - Depth - 1 ) ) ); } }
+    public int PopupIndex { get { return ( Mathf.Max( 0, ( Depth - BaseDepth ) / 50 ) ); } }
 
     public int Depth
     {
