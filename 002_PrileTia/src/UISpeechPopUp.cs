@@ -437,9 +437,14 @@ public class UISpeechPopup : UIPopup
             go.SetActive( false );
 
             if( entity != null ) {
-                // Dictionary.Add throws if the same id loads twice before the first result is
-                // cached.
-                _speakerCache.Add( id, entity );
+                // A speaker that loaded twice before the first result was cached keeps the first
+                // copy.
+                if( _speakerCache.ContainsKey( id ) ) {
+                    Destroy( go );
+                }
+                else {
+                    _speakerCache.Add( id, entity );
+                }
             }
         }
     }
@@ -464,7 +469,12 @@ public class UISpeechPopup : UIPopup
             if( entity != null ) {
                 // Added before the coroutine restarts, so the second pass finds the speaker in the
                 // cache and takes the display branch.
-                _speakerCache.Add( id, entity );
+                if( _speakerCache.ContainsKey( id ) ) {
+                    Destroy( go );
+                }
+                else {
+                    _speakerCache.Add( id, entity );
+                }
 
                 StartCoroutine( "_loadAndShowSpeaker", new object[] { speechInfo, index } );
             }
