@@ -142,6 +142,8 @@ public class UITeletext : UIBase
 			// in units per second, not a duration. Every message moves at the same rate.
 			dist = Vector3.Distance( endPos, proxy.transform.localPosition );
 			
+			// A proxy already at the end point has fired its visible event.
+			if( dist > 0 )
 			_scrollingProxySeq.Insert( 0, 
 				HOTween.To( proxy.transform,
 					dist / ScrollingTime, 
