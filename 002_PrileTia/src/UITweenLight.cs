@@ -20,6 +20,7 @@ public class UITweenLight : UITween {
 		// no _tweenDone call.
 		for(int i=0; i<TweenObj.Count; i++)
 		{
+			TweenObj[i].GetType().GetProperty(TweenPropertyName).SetValue(TweenObj[i], StartVal, null);
 			_seq.Insert(Delay, HOTween.To(TweenObj[i], Duration, new TweenParms().Prop(TweenPropertyName, EndVal)
 			                            .OnUpdate(_tweenUpdate)
 			                            .OnComplete(_tweenDone)
