@@ -16,6 +16,7 @@ public class UITweenTransform : UITween {
 	public bool TweenScale = false;
 	
 	int _targetIndex;
+	int _pendingTweens;
 	float _duration;
 
 	#region Overwrite methods
@@ -39,8 +40,9 @@ public class UITweenTransform : UITween {
 		_seq.loopType			= Loop;
 		_seq.autoKillOnComplete = KillOnComplete;
 		
-		// Every object's tweens call _tweenEnd, so with several objects or properties the index
-		// advances once per tween, not once per leg.
+		// Every object's tweens call _tweenEnd; the index advances only once all tweens of the leg
+		// have completed.
+		_pendingTweens = TweenObj.Count * ((TweenPosition?1:0) + (TweenRotation?1:0) + (TweenScale?1:0));
 		for(int i=0; i<TweenObj.Count; i++)
 		{
 			if(this.TweenPosition)
@@ -71,6 +73,8 @@ public class UITweenTransform : UITween {
 	{
 		// Advancing and rebuilding the sequence starts the next leg; _tweenDone fires only after
 		// the last target.
+		if(--_pendingTweens > 0)
+			return;
 		_targetIndex++;
 		if(_targetIndex < TweenTargets.Count)
 		{
