@@ -184,8 +184,8 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
 
         this._targets.Add(hero);
 
-        // This divides a lane fraction by world-unit speed, unlike Speed above.
-        float timeToHit = Math.Abs(this._path.GetPercentageWithPosition(hero.WorldPosition) - this.LanePosition) / this.Stats.Speed;
+        // This divides a lane fraction by the lane fraction per second in Speed above.
+        float timeToHit = Math.Abs(this._path.GetPercentageWithPosition(hero.WorldPosition) - this.LanePosition) / this.Speed;
 
         // Run pre-hit hooks.
         hero.PreHit(this._owner, this._index, this._skillStats, timeToHit);
