@@ -43,16 +43,20 @@ public class ReplayMatch : IMatch
 
     public void Ready(int playerIndex)
     {
-        // Only the increment is locked; the comparison below reads the count outside the lock.
+        bool allReady;
+
+        // The increment and the comparison with the recorded player count are made under one
+        // lock, so only one caller sees the count reach it.
         lock (this._readyPlayersCountLock)
         {
             this._readyPlayersCount += 1;
+            allReady = this._readyPlayersCount == this._replay.Players.Count;
         }
 
         // Ready events and the Started status are issued only when the ready count equals the
         // recorded player count. Further Ready calls after that never match again, so the start
         // events fire at most once per instance.
-        if (this._readyPlayersCount == this._replay.Players.Count)
+        if (allReady)
         {
             if (this.BattleReady != null)
             {
