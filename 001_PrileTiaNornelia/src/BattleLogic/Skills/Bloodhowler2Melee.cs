@@ -92,7 +92,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills {
 			if (!validTargetType || !validLane || !validInvisibility || other.WantsRemove)
 				return false;
 
-			bool validArc = (_stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc);
+			bool validArc = (_stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc);
 
 			bool inRange = false;
 			if (other.Stats.ShapeType == HeroShapeType.Rectangle) {
