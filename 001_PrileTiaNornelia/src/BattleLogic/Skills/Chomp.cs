@@ -96,7 +96,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 checkRange = distanceToSurface <= _rangeSquare; 
             }
 
-            bool checkArc = _stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+            bool checkArc = _stats.CosArc == -1.0f || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
 
 
             // Heroes carrying the InstantKill effect flag are never chomped.
