@@ -53,7 +53,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     float distanceToSurface = (t.WorldPosition - Owner.WorldPosition).LengthSquare - Owner.Stats.CollisionRadius * Owner.Stats.CollisionRadius - t.Stats.CollisionRadius * t.Stats.CollisionRadius;
                     checkRange = distanceToSurface <= RangeSquared;
                 }
-                bool checkArc = Stats.CosArc == -1.0f || Vector3D.Dot(Owner.Direction, t.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+                bool checkArc = Stats.CosArc == -1.0f || Vector3D.Dot(Owner.Direction, (t.WorldPosition - Owner.WorldPosition).Unit()) >= Stats.CosArc;
 
                 // A target is skipped if Possess appears either in its effect-invisibility flags
                 // or in its applied effects.
