@@ -42,7 +42,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                                         target.CurrentInvisibility != Domain.Enum.BattleInvisibilityType.Invisible &&
                                         (target.CurrentInvisibility & Stats.Type) != Stats.Type;
 
-                var arcFilter = Stats.CosArc == -1 || Domain.Vector3D.Dot(Owner.Direction, target.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+                var arcFilter = Stats.CosArc == -1 || Domain.Vector3D.Dot(Owner.Direction, (target.WorldPosition - Owner.WorldPosition).Unit()) >= Stats.CosArc;
 
                 var rangeFilter = false;
                 if (target.Stats.ShapeType == Domain.HeroInfo.HeroShapeType.Rectangle)
