@@ -132,7 +132,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             
             // The arc uses the live owner position while the area test uses ownerPosition, which
             // can differ when a caller passes another point.
-            bool isInArc = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, other.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+            bool isInArc = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, (other.WorldPosition - Owner.WorldPosition).Unit()) >= Stats.CosArc;
 
             bool isInArea = false;
             if (other.Stats.ShapeType == HeroShapeType.Rectangle)
