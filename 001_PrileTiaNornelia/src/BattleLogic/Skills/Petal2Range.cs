@@ -68,7 +68,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         // Compares exact current health with maximum health.
         bool isNotMaxHp = hero.Health != hero.Stats.Health;
         // caster's facing direction is on the angle to target
-        bool isInCosArc = this.Stats.CosArc == -1f || Vector3D.Dot(this.Owner.Direction, (hero.WorldPosition - this.Owner.WorldPosition)) >= this.Stats.CosArc;
+        bool isInCosArc = this.Stats.CosArc == -1f || Vector3D.Dot(this.Owner.Direction, (hero.WorldPosition - this.Owner.WorldPosition).Unit()) >= this.Stats.CosArc;
 
         // All conditions met add to targets.
         if (isTargetType && isLaneType && matchesInvisibilityFilter && inShapeOfTarget && isInCosArc && isNotMaxHp)
