@@ -10,8 +10,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
     public class Wraith2Possess : Possess
     {
         /// <summary>
-        /// Null when the skill stats carry no Extra; ActivatePossess reads ImmediateClone and
-        /// DeflectForce without a null check, so this skill needs Extra set.
+        /// Null when the skill stats carry no Extra; ActivatePossess then makes no immediate
+        /// clone and uses no extra deflect force.
         /// </summary>
         private Wraith2PossessExtra _extra;
         private HeroSkillStats _stats;
@@ -114,7 +114,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
                     // Immediate clone copies the target's current health at once instead of
                     // waiting for its death.
-                    if (_extra.ImmediateClone)
+                    if (_extra != null && _extra.ImmediateClone)
                     {
                         _cloneTarget(hero, hero.Health);
                         hero.OnStateChange += DetectTargetDead;
@@ -157,7 +157,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 else
                 {
                     // The damage is the owner's full health plus DeflectForce, negated.
-                    Owner.OnHit(hero, -Owner.Health - _extra.DeflectForce);//deflect self with force when target is immune
+                    Owner.OnHit(hero, -Owner.Health - (_extra?.DeflectForce ?? 0));//deflect self with force when target is immune
                     Owner.GotoNextState();
                 }
             }
