@@ -37,6 +37,7 @@ public class GameAnalyticsManager : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        if (_instance != this) return;
         // The other handlers are subscribed only after the game setup notification, so
         // notifications raised before it are not forwarded.
         AnalyticsManager.Instance.OnSetGameSetup += OnSetGameSetup;
