@@ -46,6 +46,7 @@ public class GoogleAnalyticsManager : MonoBehaviour
     // Use this for initialization
 	void Start () 
     {
+        if (_instance != this) return;
         // Start relies on AnalyticsManager.Instance already existing.
         AnalyticsManager.Instance.OnSetGameSetup += OnSetGameSetup;
         _gaInstance = GoogleAnalyticsV4.instance;
