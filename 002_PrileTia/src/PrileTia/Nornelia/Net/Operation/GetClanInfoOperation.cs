@@ -37,7 +37,7 @@ namespace PrileTia.Nornelia.Net.Operation
                 // The reply is unwrapped here, so callers get the clan info object rather than the
                 // whole response.
                 GetClanInfoResponse r = response.Payload as GetClanInfoResponse;
-                Response(result, r.clanInfo);
+                Response(result, r != null ? r.clanInfo : null);
             }
         }
 
