@@ -36,7 +36,7 @@ namespace PrileTia.Nornelia.Net.Operation
                 Manager.PhotonClient.OnResponseCallback -= GetClanMemberInfoResult;
                 // Unwraps the payload; callers get the member info, not the response object.
                 GetClanMemberInfoResponse r = response.Payload as GetClanMemberInfoResponse;
-                Response(result, r.clanMemberInfo);
+                Response(result, r != null ? r.clanMemberInfo : null);
             }
         }
 
