@@ -30,7 +30,8 @@ namespace PrileTia.Nornelia.Net.Operation
 						if (response.ResponseCode == ClientResponseCode.GetPVPRooms) {
 								Manager.PhotonClient.OnResponseCallback -= this.GetPVPRoomsResponseResult;
 								// Only the room list is passed on, not the whole response payload.
-								Response (result, (response.Payload as GetPVPRoomsResponse).RoomList);
+								var payload = response.Payload as GetPVPRoomsResponse;
+								Response (result, payload != null ? payload.RoomList : null);
 						}
 				}
 		}
