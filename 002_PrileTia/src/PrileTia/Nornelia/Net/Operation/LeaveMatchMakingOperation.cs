@@ -7,7 +7,7 @@ using PrileTia.Nornelia.Net.Result;
 namespace PrileTia.Nornelia.Net.Operation
 {
 	/// <summary>
-	/// Sends a matchmaking-leave request and forwards the first response to the caller.
+	/// Sends a matchmaking-leave request and forwards its response to the caller.
 	/// </summary>
 	public class LeaveMatchMakingOperation : BaseOperation
 	{
@@ -32,8 +32,10 @@ namespace PrileTia.Nornelia.Net.Operation
 		{
 			Logger.Debug ("LeaveMatchMakingResponseResult::result" + result);
 			
-			// No response code is checked, so any response arriving on this callback completes the
+			// Responses to other requests are ignored; only the leave response completes the
 			// operation.
+			if ((payload as PhotonResponse).ResponseCode != ClientResponseCode.LeaveMatchMakingResponse)
+				return;
 			Manager.PhotonClient.OnResponseCallback -= LeaveMatchMakingResponseResult;
 			
 			Response(result, payload);
