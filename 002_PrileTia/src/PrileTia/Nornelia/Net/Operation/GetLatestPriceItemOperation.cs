@@ -34,11 +34,11 @@ namespace PrileTia.Nornelia.Net.Operation
             {
                 var phtonResponsePayload = phtonResponse.Payload as GetLatestPriceItemResponse;
                 // Responses share one code, so the echoed item type picks the operation that owns
-                // it; others keep waiting.
-                if (phtonResponsePayload.itemType == itemType)
+                // it; others keep waiting. A failed reply has no payload and ends every waiting one.
+                if (phtonResponsePayload == null || phtonResponsePayload.itemType == itemType)
                 {
                     Manager.PhotonClient.OnResponseCallback -= GetLatestPriceItemsResult;
-                    Response(result, phtonResponsePayload.LatestItemPriceInfos);
+                    Response(result, phtonResponsePayload != null ? phtonResponsePayload.LatestItemPriceInfos : null);
                 }
             }
         }
