@@ -21,6 +21,7 @@ namespace PrileTia.Tests.Battle
             Assert.Equal(-1, f.Match.AddPlayer(0, 100, 10, new List<HeroStats>(), new List<ComboInfo> { f.Combos[HeroCombo] }));
 
             f.Match.Ready(0);
+            f.Match.Ready(0);
             Assert.Equal(MatchStatus.Create, f.Match.Status);
             f.Match.Ready(1);
 
@@ -277,6 +278,23 @@ namespace PrileTia.Tests.Battle
             var removed = f.Of<BattleEffectRemovedEventArgs>()[0];
             Assert.Equal((soldier.UniqueId, BattleSkillEffectType.Stun), (removed.TargetId, removed.Type));
             Assert.Equal(HeroStatus.Attacking, soldier.CurrentState);
+        }
+
+        [Fact]
+        public void PossessThatFailsOnAnImmuneTargetLeavesTheOwnerFree()
+        {
+            var f = new BattleFixture();
+            var possess = new HeroSkillStats { ClassName = "Possess", TargetType = BattleTargetFilter.Enemy, LaneFilterType = BattleTargetLaneFilter.Same, Type = BattleAttackType.Possess, Range = 1, CosArc = -1, Cooldown = 10, CycleLength = 1, Hits = { 0.5f }, MaxUses = 1 };
+            f.Heroes[5] = Unit(5, 100, possess);
+            f.Heroes[6] = Unit(6, 100);
+            f.Heroes[6].Speed = 0.5f;
+            f.Heroes[6].Immunity = BattleAttackType.Possess;
+            IHero wraith = f.Match.SpawnHeroById(0, 5, 0);
+            IHero target = f.Match.SpawnHeroById(1, 6, 0);
+
+            Assert.True(f.Run(8, () => f.Of<BattleHeroHitEventArgs>().Any(h => h.UniqueId == target.UniqueId && h.IsImmunity)));
+            Assert.True(f.Run(1, () => wraith.CurrentState == HeroStatus.Move));
+            Assert.NotEqual(BattleAttackType.Undetectable, wraith.CurrentInvisibility);
         }
 
         [Fact]

@@ -145,6 +145,7 @@ namespace PrileTia.Tests.Client
 				Ask(a, t + "GetTeamPendingList", ".*\"UID\":" + ua + ",.*\"memberstatus\":5,.*");
 				Ask(a, t + "AcceptJoinRequest UID=" + ua + " teamid=" + id, Done);
 				Ask(a, t + "IsActiveInTeam", "\\{\"comparebool\":true\\}");
+				Ask(b, t + "ChangeTeamLogo input=[3,2,1]", Done);
 				Ask(b, t + "ChangeTeamLogo input=[2,1,0] foreground=2 background=1 frame=0", Done);
 				Ask(b, t + "ChangeJoinMethod input=[0]", Done);
 				Ask(a, t + "LeaveTeam teamid=" + id, Done);

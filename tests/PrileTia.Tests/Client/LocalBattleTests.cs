@@ -48,6 +48,7 @@ namespace PrileTia.Tests.Client
 				Assert.Contains("\"winnerindex\":0,\"playerstats\":[{\"nickname\":\"Alice\"", result);
 				Assert.Contains("\"nickname\":\"Imp Captain\"", result);
 				Assert.Contains("\"heroid\":3,\"index\":2,\"spawncount\":1", result);
+				Assert.Matches("\"herodmgtaken\":[1-9][0-9]*,\"herodmggiven\":0,", result);
 				player.Ask("UIActionPVPCommands.GetResultInfo", "^UIActionPVPCommands.GetResultInfo -> {\"exp\":\"50\",\"gold\":\"100\",\"crystal\":\"0\",\"stage\":1,");
 				player.Ask("UIActionManager.GetHeroLineupByIndex 1", "^UIActionManager.GetHeroLineupByIndex = \\[{\"sprite\":\"hero_hell_imp\",\"recharge\":3.0,\"heroid\":4,");
 				player.Ask("UIActionManager.GetComboLineup 0", "^UIActionManager.GetComboLineup = \\[{\"sprite\":\"combo_heaven\",\"intro\":0.0,\"recharge\":30.0,\"comboid\":1,");

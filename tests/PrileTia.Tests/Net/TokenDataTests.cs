@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using PrileTia.Nornelia.Net.Util;
 using PrileTia.Nornelia.Security.Token;
 using Xunit;
 
@@ -31,6 +32,17 @@ namespace PrileTia.Tests.Net
         public void Base64OfSomethingElseDecodesToNull()
         {
             Assert.Null(TokenData.DecodeToken(Convert.ToBase64String(Encoding.UTF8.GetBytes("hello"))));
+        }
+
+        [Fact]
+        public void ServerTimeRunsBehindAFastLocalClock()
+        {
+            ServerTime time = new ServerTime();
+            DateTime server = DateTime.UtcNow.AddHours(-1);
+
+            time.SetServerTime(server);
+
+            Assert.InRange((time.Now - server).TotalSeconds, -5, 5);
         }
     }
 }
