@@ -42,53 +42,53 @@ namespace PrileTia.Nornelia.BattleLogic.Skills {
             // Reset each call so the scan keeps the candidate with the largest squared distance,
             // i.e. the farthest one.
             _longestRangeSq = float.MinValue;
-            bool flag = false;
+            bool foundTarget = false;
             _curTarget = null;
             for (int index = 0; index < activeHeroes.Count; ++index) {
                 IHero other = activeHeroes[index];
-                bool flag2 = _stats.TargetType == BattleTargetFilter.All || (other == _owner && _stats.TargetType == BattleTargetFilter.Self) || (other.PlayerIndex == _owner.PlayerIndex && other.UniqueId != _owner.UniqueId && _stats.TargetType == BattleTargetFilter.Ally) || (other.TeamIndex == _owner.TeamIndex && other.UniqueId != _owner.UniqueId && _stats.TargetType == BattleTargetFilter.Team) || (other.TeamIndex != _owner.TeamIndex && _stats.TargetType == BattleTargetFilter.Enemy);
+                bool isValidTargetType = _stats.TargetType == BattleTargetFilter.All || (other == _owner && _stats.TargetType == BattleTargetFilter.Self) || (other.PlayerIndex == _owner.PlayerIndex && other.UniqueId != _owner.UniqueId && _stats.TargetType == BattleTargetFilter.Ally) || (other.TeamIndex == _owner.TeamIndex && other.UniqueId != _owner.UniqueId && _stats.TargetType == BattleTargetFilter.Team) || (other.TeamIndex != _owner.TeamIndex && _stats.TargetType == BattleTargetFilter.Enemy);
                 // A hero whose LaneIndex equals LaneCount always passes the lane filter, whatever
                 // LaneFilterType says.
-                bool flag3 = (other.Stats.NoLaneCheck || _stats.LaneFilterType == BattleTargetLaneFilter.All || (other.LaneIndex == _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Same) || (other.LaneIndex != _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Different)) || other.LaneIndex == _owner.Match.Map.LaneCount;
+                bool isValidLane = (other.Stats.NoLaneCheck || _stats.LaneFilterType == BattleTargetLaneFilter.All || (other.LaneIndex == _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Same) || (other.LaneIndex != _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Different)) || other.LaneIndex == _owner.Match.Map.LaneCount;
                 // Unblockable attacks ignore invisibility; otherwise a hero is hidden only when
                 // its invisibility covers every bit of the attack type.
-                bool flag4 = _stats.Type == BattleAttackType.Unblockable || other.CurrentInvisibility == BattleAttackType.None || (other.CurrentInvisibility & _stats.Type) != _stats.Type;
+                bool isValidInvisibility = _stats.Type == BattleAttackType.Unblockable || other.CurrentInvisibility == BattleAttackType.None || (other.CurrentInvisibility & _stats.Type) != _stats.Type;
                 // Immunity blocks only when it covers all bits of the attack type, e.g. immunity
                 // 0b011 against type 0b001 blocks, against 0b100 does not.
-                bool flag5 = other.CurrentImmunity != BattleAttackType.None && (other.CurrentImmunity & _stats.Type) == _stats.Type;
+                bool isImmune = other.CurrentImmunity != BattleAttackType.None && (other.CurrentImmunity & _stats.Type) == _stats.Type;
                 // A CosArc of -1 means any direction is accepted and the dot product is skipped.
-                bool flag6 = (double)_stats.CosArc == -1.0 || Vector3D.Dot(_owner.Direction.Unit(), (other.WorldPosition - _owner.WorldPosition).Unit()) >= (double)_stats.CosArc;
+                bool inMyArc = (double)_stats.CosArc == -1.0 || Vector3D.Dot(_owner.Direction.Unit(), (other.WorldPosition - _owner.WorldPosition).Unit()) >= (double)_stats.CosArc;
                 bool inRange = false;
-                float num1;
+                float rangeSq;
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle) {
-                    Vector3D vector3D = _owner.WorldPosition - other.WorldPosition;
-                    float num2 = Math.Abs((float)vector3D.ScalarProject(other.Direction)) - other.Stats.CollisionRadius;
-                    float num3 = Math.Abs((float)vector3D.ScalarProject(Vector3D.CrossProduct(other.Direction, new Vector3D(0.0f, 1f, 0.0f)).Unit())) - other.Stats.HalfWidth;
-                    inRange = (double)num2 <= _stats.Range && (double)num3 < _stats.Range;
+                    Vector3D localEnemyPos = _owner.WorldPosition - other.WorldPosition;
+                    float ahead = Math.Abs((float)localEnemyPos.ScalarProject(other.Direction)) - other.Stats.CollisionRadius;
+                    float lateral = Math.Abs((float)localEnemyPos.ScalarProject(Vector3D.CrossProduct(other.Direction, new Vector3D(0.0f, 1f, 0.0f)).Unit())) - other.Stats.HalfWidth;
+                    inRange = (double)ahead <= _stats.Range && (double)lateral < _stats.Range;
                     // The smaller edge gap is squared so it can be compared with the circle case's
                     // squared distance when picking the farthest target.
-                    num1 = Math.Min(num2, num3);
-                    num1 *= num1;
+                    rangeSq = Math.Min(ahead, lateral);
+                    rangeSq *= rangeSq;
                 } else {
                     // Collision radii are subtracted as squares, not from the distance itself,
                     // e.g. distance 5 with radii 1 and 2 gives 25 - 1 - 4 = 20.
-                    num1 = (other.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - other.Stats.CollisionRadius * other.Stats.CollisionRadius;
-                    inRange = (double)num1 <= _rangeSquared;
+                    rangeSq = (other.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - other.Stats.CollisionRadius * other.Stats.CollisionRadius;
+                    inRange = (double)rangeSq <= _rangeSquared;
                 }
-                bool flag7 = (double)num1 > _longestRangeSq;
-                if (flag2 && flag3 && flag4 && !flag5 && (inRange && flag6) && flag7) {
-                    flag = true;
+                bool isFarther = (double)rangeSq > _longestRangeSq;
+                if (isValidTargetType && isValidLane && isValidInvisibility && !isImmune && (inRange && inMyArc) && isFarther) {
+                    foundTarget = true;
                     _curTarget = other;
-                    _longestRangeSq = num1;
+                    _longestRangeSq = rangeSq;
                 }
             }
-            if (flag) {
+            if (foundTarget) {
                 // Turning the owner toward the chosen target and flagging it dirty only happens
                 // when a target was found.
                 _owner.Direction = _curTarget.WorldPosition - _owner.WorldPosition;
                 _owner.IsDirty = true;
             }
-            return flag;
+            return foundTarget;
         }
 
         public List<IHero> FindTargets() {
