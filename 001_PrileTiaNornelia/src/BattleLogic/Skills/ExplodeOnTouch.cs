@@ -93,7 +93,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                                 _stats.Type != BattleAttackType.Artifact && other.CurrentInvisibility != BattleAttackType.None && (other.CurrentInvisibility & _stats.Type) != _stats.Type
                                 || _stats.Type == BattleAttackType.Artifact && other.CurrentInvisibility == BattleAttackType.Unblockable;
 
-            var immunityCheck = false;
+            var inRange = false;
             if (other.Stats.ShapeType == HeroShapeType.Rectangle)
             {
                 var localEnemyPos = _owner.WorldPosition - other.WorldPosition;
@@ -103,17 +103,17 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 var side = Vector3D.CrossProduct(other.Direction, new Vector3D(0, 1, 0)).Unit();
                 var lateral = Math.Abs(localEnemyPos.ScalarProject(side)) - other.Stats.HalfWidth;
 
-                immunityCheck = ahead <= Math.Sqrt(range) && lateral < Math.Sqrt(range);
+                inRange = ahead <= Math.Sqrt(range) && lateral < Math.Sqrt(range);
             }
             else
             {
                 // Subtracting both squared radii, not the squared sum of radii, gives a loose gap
                 // estimate; two heroes of radius 1 at distance 2 give 4 - 1 - 1 = 2.
                 var collSq = (other.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - other.Stats.CollisionRadius * other.Stats.CollisionRadius;
-                immunityCheck = collSq <= range;
+                inRange = collSq <= range;
             }
 
-            return teamCheck && laneCheck && artifactCheck && immunityCheck;
+            return teamCheck && laneCheck && artifactCheck && inRange;
         }
 
 

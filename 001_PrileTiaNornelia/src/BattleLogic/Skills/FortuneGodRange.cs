@@ -59,11 +59,11 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                            (other.LaneIndex == _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Same ||
                            other.LaneIndex != _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Different)  || other.LaneIndex == _owner.Match.Map.LaneCount;
 
-                var artifactCheck = _stats.Type == BattleAttackType.Unblockable || other.CurrentInvisibility == BattleAttackType.None || (other.CurrentInvisibility & _stats.Type) != _stats.Type;
+                var isVisible = _stats.Type == BattleAttackType.Unblockable || other.CurrentInvisibility == BattleAttackType.None || (other.CurrentInvisibility & _stats.Type) != _stats.Type;
                 // A CosArc of -1 disables the cone test. Both vectors are normalised, so the dot
                 // product is the cosine of the angle to the target.
                 var coneCheck = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction.Unit(), (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
-                var immunityCheck = false;
+                var inRange = false;
                 float collSq = 0;
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle)
                 {
@@ -72,7 +72,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     var side = Vector3D.CrossProduct(other.Direction, new Vector3D(0, 1, 0)).Unit();
                     var lateral = Math.Abs(localEnemyPos.ScalarProject(side)) - other.Stats.HalfWidth;
 
-                    immunityCheck = ahead <= _stats.Range && lateral < _stats.Range;
+                    inRange = ahead <= _stats.Range && lateral < _stats.Range;
                     // For rectangles the smaller of the two edge gaps is squared so it compares
                     // with the circle branch's squared values.
                     collSq = Math.Min(ahead, lateral);
@@ -81,12 +81,12 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 else
                 {
                     collSq = (other.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - other.Stats.CollisionRadius * other.Stats.CollisionRadius;
-                    immunityCheck = collSq <= _rangeSquared;
+                    inRange = collSq <= _rangeSquared;
                 }
                 // Strictly greater, so on a tie the earlier hero in the list keeps the target.
                 var longestDistCheck = collSq > _longestRangeSq;
 
-                if (teamCheck && laneCheck && artifactCheck && immunityCheck && coneCheck && longestDistCheck)
+                if (teamCheck && laneCheck && isVisible && inRange && coneCheck && longestDistCheck)
                 {
                     foundTarget = true;
                     _curTarget = other;

@@ -66,12 +66,12 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                            other.LaneIndex != _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Different);
 
             // Unlike the other skills, no Artifact rule applies here.
-            var immunityCheck = other.CurrentInvisibility == BattleAttackType.None || other.CurrentInvisibility != BattleAttackType.None && (other.CurrentInvisibility & _stats.Type) != _stats.Type;
+            var isVisible = other.CurrentInvisibility == BattleAttackType.None || other.CurrentInvisibility != BattleAttackType.None && (other.CurrentInvisibility & _stats.Type) != _stats.Type;
 
             // Range is squared and compared with the squared gap minus both squared radii.
             var radialCheck = (other.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - other.Stats.CollisionRadius * other.Stats.CollisionRadius <= range;
 
-            return teamCheck && laneCheck && immunityCheck && radialCheck;
+            return teamCheck && laneCheck && isVisible && radialCheck;
         }
 
 

@@ -62,15 +62,15 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                            (other.LaneIndex == _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Same ||
                            other.LaneIndex != _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Different);
 
-                var immunityCheck = other.CurrentInvisibility == BattleAttackType.None && _stats.Type != BattleAttackType.Artifact ||
+                var isVisible = other.CurrentInvisibility == BattleAttackType.None && _stats.Type != BattleAttackType.Artifact ||
                     other.CurrentInvisibility != BattleAttackType.None && (other.CurrentInvisibility & _stats.Type) != _stats.Type;
 
                 // Heroes already pending removal are never targeted.
-                if (!teamCheck || !laneCheck || !immunityCheck || other.WantsRemove)
+                if (!teamCheck || !laneCheck || !isVisible || other.WantsRemove)
                     continue;
 
                 var coneCheck = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
-                var immuneCheck = false;
+                var inRange = false;
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle)
                 {
                     var localEnemyPos = _owner.WorldPosition - other.WorldPosition;
@@ -78,15 +78,15 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                     var side = Vector3D.CrossProduct(other.Direction, new Vector3D(0, 1, 0)).Unit();
                     var lateral = Math.Abs(localEnemyPos.ScalarProject(side)) - other.Stats.HalfWidth;
 
-                    immuneCheck = ahead <= _stats.Range && lateral < _stats.Range;
+                    inRange = ahead <= _stats.Range && lateral < _stats.Range;
                 }
                 else
                 {
                     var dist = (other.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - other.Stats.CollisionRadius * other.Stats.CollisionRadius;
-                    immuneCheck = dist <= _rangeSquared;
+                    inRange = dist <= _rangeSquared;
                 }
 
-                if (coneCheck && immuneCheck)
+                if (coneCheck && inRange)
                 {
                     _targets.Add(other);
                 }
@@ -119,10 +119,10 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                            (other.LaneIndex == _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Same ||
                            other.LaneIndex != _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Different);
 
-                var immunityCheck = other.CurrentInvisibility == BattleAttackType.None && _stats.Type != BattleAttackType.Artifact ||
+                var isVisible = other.CurrentInvisibility == BattleAttackType.None && _stats.Type != BattleAttackType.Artifact ||
                     other.CurrentInvisibility != BattleAttackType.None && (other.CurrentInvisibility & _stats.Type) != _stats.Type;
 
-                if (!teamCheck || !laneCheck || other.WantsRemove || !immunityCheck)
+                if (!teamCheck || !laneCheck || other.WantsRemove || !isVisible)
                     continue;
 
                 // A hero counts as in front when it lies behind the wall's facing and ahead of the
