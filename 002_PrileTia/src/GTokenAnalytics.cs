@@ -729,7 +729,7 @@ public class GtokenAndroidPlugin
 	/// </summary>
 	public static string getCurrentCountryCode()
 	{
-		string plsath = string.Empty;
+		string countryCode = string.Empty;
 		using (AndroidJavaClass plugin = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
 			activityContext = plugin.GetStatic<AndroidJavaObject>("currentActivity");
@@ -744,12 +744,12 @@ public class GtokenAndroidPlugin
 				using (AndroidJavaClass locale = new AndroidJavaClass("java.util.Locale"))
 				using (AndroidJavaObject defaultLocale = locale.CallStatic<AndroidJavaObject>("getDefault"))
 				{
-					plsath = defaultLocale.Call<string>("getCountry");
+					countryCode = defaultLocale.Call<string>("getCountry");
 				}
-				Debug.Log ("xxxx code :" + plsath);
+				Debug.Log ("xxxx code :" + countryCode);
 			}
 		}
 
-	    return plsath;
+	    return countryCode;
 	}
 }

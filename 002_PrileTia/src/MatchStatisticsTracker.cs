@@ -100,14 +100,13 @@ public class MatchStatisticsTracker
 
     void OnBattleHeroHit(object sender, BattleHeroHitEventArgs e)
     {
-        // Despite its name this is any hit hero; the hit is counted against the player who owns
-        // it.
-        var heroDied = ClientBattleManager.Instance.ActiveHeroes.Find(h => h.UniqueID == e.UniqueId);
+        // The hit is counted against the player who owns the hero.
+        var hero = ClientBattleManager.Instance.ActiveHeroes.Find(h => h.UniqueID == e.UniqueId);
 
-        if (heroDied != null)
+        if (hero != null)
         {
             // Damage is taken as a magnitude, so a negative value still adds.
-            _trackingData[heroDied.PlayerNo].TotalHeroDamageTaken += Math.Abs(e.Damage);
+            _trackingData[hero.PlayerNo].TotalHeroDamageTaken += Math.Abs(e.Damage);
         }
     }
 
@@ -125,9 +124,9 @@ public class MatchStatisticsTracker
 
     void OnBattleHeroStateChanged(object sender, BattleHeroStateChangeEventArgs e)
     {
-        var heroDied = ClientBattleManager.Instance.ActiveHeroes.Find(h => h.UniqueID == e.UniqueId);
+        var hero = ClientBattleManager.Instance.ActiveHeroes.Find(h => h.UniqueID == e.UniqueId);
 
-        if (heroDied != null)
+        if (hero != null)
         {
             switch (e.CurrentState)
             {
@@ -139,7 +138,7 @@ public class MatchStatisticsTracker
                     break;
                 // Each transition into Dead adds one loss to the owner of the hero.
                 case HeroStatus.Dead:
-                    _trackingData[heroDied.PlayerNo].HeroesLost++;
+                    _trackingData[hero.PlayerNo].HeroesLost++;
                     break;
                 case HeroStatus.Casting:
                     break;
