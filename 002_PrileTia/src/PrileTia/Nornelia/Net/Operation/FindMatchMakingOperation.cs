@@ -42,8 +42,8 @@ namespace PrileTia.Nornelia.Net.Operation
         /// </summary>
         private void FindMatchResponseResult(ServerResult result, object param)
         {
-            var phtonResponse = param as PhotonResponse;
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.FindMatchMaking_Normal)
+            var photonResponse = param as PhotonResponse;
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.FindMatchMaking_Normal)
             {
                 Manager.PhotonClient.OnResponseCallback -= this.FindMatchResponseResult;
                 // On success the event handler stays attached, since the operation completes only
@@ -62,13 +62,13 @@ namespace PrileTia.Nornelia.Net.Operation
         /// </summary>
         private void FindMatchEventResult(ServerResult result, object param)
         {
-            var phtonEvent = param as PhotonEvent;
-            if (phtonEvent.EventCode == Photon.Enum.ClientEventCode.Event_FindMatchMaking_Normal)
+            var photonEvent = param as PhotonEvent;
+            if (photonEvent.EventCode == Photon.Enum.ClientEventCode.Event_FindMatchMaking_Normal)
             {
                 Manager.PhotonClient.OnEventCallback -= this.FindMatchEventResult;
                 if (result == ServerResult.SUCCESS)
                 {
-                    var evt = phtonEvent.Payload as FindMatchEvent;
+                    var evt = photonEvent.Payload as FindMatchEvent;
                     Logger.DebugFormat("FindMatchMakingOperation::FindMatchEventResult::Opponent={0}", evt.OpponentId);
                     Response(result, evt);
                 }

@@ -47,8 +47,8 @@ namespace PrileTia.Nornelia.Net.Operation
         /// </summary>
         private void FindTargetMatchResponseResult(ServerResult result, object param)
         {
-            var phtonResponse = param as PhotonResponse;
-            if (phtonResponse.ResponseCode == ClientResponseCode.FindMatchMaking_Normal)
+            var photonResponse = param as PhotonResponse;
+            if (photonResponse.ResponseCode == ClientResponseCode.FindMatchMaking_Normal)
             {
                 Manager.PhotonClient.OnResponseCallback -= this.FindTargetMatchResponseResult;
                 // A successful response keeps the event handler attached; the match event is what
@@ -67,13 +67,13 @@ namespace PrileTia.Nornelia.Net.Operation
         /// </summary>
         private void FindTargetMatchEventResult(ServerResult result, object param)
         {
-            var phtonEvent = param as PhotonEvent;
-            if (phtonEvent.EventCode == ClientEventCode.Event_FindMatchMaking_Normal)
+            var photonEvent = param as PhotonEvent;
+            if (photonEvent.EventCode == ClientEventCode.Event_FindMatchMaking_Normal)
             {
                 Manager.PhotonClient.OnEventCallback -= this.FindTargetMatchEventResult;
                 if (result == ServerResult.SUCCESS)
                 {
-                    var evt = phtonEvent.Payload as FindMatchEvent;
+                    var evt = photonEvent.Payload as FindMatchEvent;
                     Logger.DebugFormat("FindMatchMakingOperation::FindMatchEventResult::Opponent={0}", evt.OpponentId);
                     Response(result, evt);
                 }

@@ -103,9 +103,9 @@ namespace PrileTia.Nornelia.Net.Operation
 
         private void FindTargetMatchResponseResult(ServerResult result, object param)
         {
-            var phtonResponse = param as PhotonResponse;
+            var photonResponse = param as PhotonResponse;
             // Uses the normal matchmaking response code, the same one the accept side checks.
-            if (phtonResponse.ResponseCode == ClientResponseCode.FindMatchMaking_Normal)
+            if (photonResponse.ResponseCode == ClientResponseCode.FindMatchMaking_Normal)
             {
                 Manager.PhotonClient.OnResponseCallback -= this.FindTargetMatchResponseResult;
                 // On success the event handler stays attached until the match-found event
@@ -123,13 +123,13 @@ namespace PrileTia.Nornelia.Net.Operation
         /// </summary>
         private void FindTargetMatchEventResult(ServerResult result, object param)
         {
-            var phtonEvent = param as PhotonEvent;
-            if (phtonEvent.EventCode == ClientEventCode.Event_FindMatchMaking_Normal)
+            var photonEvent = param as PhotonEvent;
+            if (photonEvent.EventCode == ClientEventCode.Event_FindMatchMaking_Normal)
             {
                 Manager.PhotonClient.OnEventCallback -= this.FindTargetMatchEventResult;
                 if (result == ServerResult.SUCCESS)
                 {
-                    var evt = phtonEvent.Payload as FindMatchEvent;
+                    var evt = photonEvent.Payload as FindMatchEvent;
                     Logger.DebugFormat("FriendInvitePVPOperation::FindTargetMatchEventResult::Opponent={0}", evt.OpponentId);
                     Response(result, evt);
                 }

@@ -34,15 +34,15 @@ namespace PrileTia.Nornelia.Net.Operation
         {
             Logger.Debug("GetGameInfoByUIdOperation::GetGameInfoByUIdResponseResult " + result);
 
-            var phtonResponse = param as PhotonResponse;
+            var photonResponse = param as PhotonResponse;
             // Filtering on the GameInfo code keeps this handler attached through unrelated
             // responses.
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GameInfo)
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GameInfo)
             {
                 Manager.PhotonClient.OnResponseCallback -= this.GetGameInfoResponseResult;
                 // The payload is cast before the result is checked, but it is only read on
                 // success.
-                var response = phtonResponse.Payload as GameInfoResponse;
+                var response = photonResponse.Payload as GameInfoResponse;
                 if (result == ServerResult.SUCCESS)
                 {
                     // Success unwraps GameInfo; failure returns the whole PhotonResponse instead.

@@ -31,13 +31,13 @@ namespace PrileTia.Nornelia.Net.Operation
 
         private void GetGameInfoResponseResult(ServerResult result, object param)
         {
-            var phtonResponse = param as PhotonResponse;
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GameInfo)
+            var photonResponse = param as PhotonResponse;
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GameInfo)
             {
                 Manager.PhotonClient.OnResponseCallback -= this.GetGameInfoResponseResult;
                 // Unlike the by-UId variant, this passes the raw payload through on both success
                 // and failure.
-                Response(result, phtonResponse.Payload);
+                Response(result, photonResponse.Payload);
             }
         }
 

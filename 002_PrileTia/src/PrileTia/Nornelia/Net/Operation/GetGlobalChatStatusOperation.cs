@@ -27,10 +27,10 @@ namespace PrileTia.Nornelia.Net.Operation
             // Detaches before checking the code, so a response with any other code is dropped and
             // this operation never reports.
             Manager.PhotonClient.OnResponseCallback -= GetGlobalChatStatusResult;
-            var phtonResponse = param as PhotonResponse;
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GlobalChatGetStatus)
+            var photonResponse = param as PhotonResponse;
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GlobalChatGetStatus)
             {
-                Response(result, phtonResponse.Payload);
+                Response(result, photonResponse.Payload);
             }
         }
     }

@@ -34,15 +34,15 @@ namespace PrileTia.Nornelia.Net.Operation
         {
             Logger.Debug("GetHistoryRecordByUIdOperation::GetHistoryRecordByUIdResponseResult " + result);
 
-            var phtonResponse = param as PhotonResponse;
+            var photonResponse = param as PhotonResponse;
             // Only the HistoryRecord code ends the operation; other responses leave the handler
             // attached.
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.HistoryRecord)
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.HistoryRecord)
             {
                 Manager.PhotonClient.OnResponseCallback -= this.GetHistoryRecordResponseResult;
                 // The cast runs for every matching response, but its HistoryRecord is read only on
                 // success.
-                var response = phtonResponse.Payload as HistoryRecordResponse;
+                var response = photonResponse.Payload as HistoryRecordResponse;
                 if (result == ServerResult.SUCCESS)
                 {
                     // Success returns the unwrapped record; failure returns the whole

@@ -31,12 +31,12 @@ namespace PrileTia.Nornelia.Net.Operation
 
         private void GetHistoryRecordResponseResult(ServerResult result, object param)
         {
-            var phtonResponse = param as PhotonResponse;
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.HistoryRecord)
+            var photonResponse = param as PhotonResponse;
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.HistoryRecord)
             {
                 Manager.PhotonClient.OnResponseCallback -= this.GetHistoryRecordResponseResult;
                 // Passes the raw payload through regardless of result, unlike the by-UId variant.
-                Response(result, phtonResponse.Payload);
+                Response(result, photonResponse.Payload);
             }
         }
 

@@ -25,12 +25,12 @@ namespace PrileTia.Nornelia.Net.Operation
 
         private void GetLatestPriceHeroResult(ServerResult result, object param)
         {
-            var phtonResponse = param as PhotonResponse;
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GetLatestPriceHero)
+            var photonResponse = param as PhotonResponse;
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GetLatestPriceHero)
             {
                 Manager.PhotonClient.OnResponseCallback -= GetLatestPriceHeroResult;
                 // The price list is unwrapped only when a payload is present.
-                var payload = phtonResponse.Payload as GetLatestPriceHeroResponse;
+                var payload = photonResponse.Payload as GetLatestPriceHeroResponse;
                 Response(result, payload != null ? payload.LatestHeroPriceInfos : null);
             }
         }

@@ -29,16 +29,16 @@ namespace PrileTia.Nornelia.Net.Operation
 
         private void GetLatestPriceItemsResult(ServerResult result, object param)
         {
-            var phtonResponse = param as PhotonResponse;
-            if (phtonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GetLatestPriceItem)
+            var photonResponse = param as PhotonResponse;
+            if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GetLatestPriceItem)
             {
-                var phtonResponsePayload = phtonResponse.Payload as GetLatestPriceItemResponse;
+                var photonResponsePayload = photonResponse.Payload as GetLatestPriceItemResponse;
                 // Responses share one code, so the echoed item type picks the operation that owns
                 // it; others keep waiting. A failed reply has no payload and ends every waiting one.
-                if (phtonResponsePayload == null || phtonResponsePayload.itemType == itemType)
+                if (photonResponsePayload == null || photonResponsePayload.itemType == itemType)
                 {
                     Manager.PhotonClient.OnResponseCallback -= GetLatestPriceItemsResult;
-                    Response(result, phtonResponsePayload != null ? phtonResponsePayload.LatestItemPriceInfos : null);
+                    Response(result, photonResponsePayload != null ? photonResponsePayload.LatestItemPriceInfos : null);
                 }
             }
         }
