@@ -479,7 +479,7 @@ public class ClientHero : MonoBehaviour {
 		// The animator speed is only recalculated when some multiplier is active, so Moving
 		// animations play at the current multiplier's speed.
 		if (_speedMultiplier != 1f) {
-			ApplyAnimtorSpeed(CurrentState);
+			ApplyAnimatorSpeed(CurrentState);
 		}
 		
 		// Black means the effect does not tint the hero.
@@ -568,7 +568,7 @@ public class ClientHero : MonoBehaviour {
 
 			if (_speedMultiplier != args.SpeedMultiplier) {
 				_speedMultiplier = args.SpeedMultiplier;
-				ApplyAnimtorSpeed(CurrentState);
+				ApplyAnimatorSpeed(CurrentState);
 			}
 		}
 	}
@@ -587,11 +587,11 @@ public class ClientHero : MonoBehaviour {
 					break;
 				case HeroStatus.Moving:
 					animTrigger = _stats.MoveAnim;
-					ApplyAnimtorSpeed(args.CurrentState);
+					ApplyAnimatorSpeed(args.CurrentState);
 					break;
 				case HeroStatus.Launching:
 					animTrigger = _stats.Skills[(int)args.AttackIndex].AnimName;
-					ApplyAnimtorSpeed(args.CurrentState);
+					ApplyAnimatorSpeed(args.CurrentState);
 					
 					break;
 				case HeroStatus.Dying:
@@ -983,7 +983,7 @@ public class ClientHero : MonoBehaviour {
 		}
 	}
 
-	private void ApplyAnimtorSpeed (HeroStatus _currentState) {
+	private void ApplyAnimatorSpeed (HeroStatus _currentState) {
 		switch (_currentState) {
 			case HeroStatus.Launching:
 				if (_appliedAttackSpeed) {

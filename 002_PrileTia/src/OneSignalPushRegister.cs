@@ -5,14 +5,14 @@ public class OneSignalPushRegister : MonoBehaviour {
 
 	const string OneSignalApiKey = "YOUR_ONESIGNAL_APP_ID";
 
-	const string AndrodProjectNumber = "YOUR_GOOGLE_PROJECT_NUMBER";
+	const string AndroidProjectNumber = "YOUR_GOOGLE_PROJECT_NUMBER";
 
 	// Use this for initialization
 	void Start () {
 		
 		// Registration happens when this component starts. Notifications are only logged, at error
 		// level.
-		OneSignal.Init (OneSignalApiKey, AndrodProjectNumber, HandleNotification);
+		OneSignal.Init (OneSignalApiKey, AndroidProjectNumber, HandleNotification);
 	
 	}
 	
