@@ -208,9 +208,9 @@ public class AIManager : MonoBehaviour
                 // A boss is recorded in DeployedBoss and then also in DeployedHeros. Lookups and
                 // removals by UniqueId must therefore touch both dictionaries.
                 if (Convert.ToBoolean(args.IsBoss)
-                    && !_players[args.PlayerIndex].DeployedBoss.ContainsKey((int)args.UniqueId))
+                    && !_players[args.PlayerIndex].DeployedBoss.ContainsKey(args.UniqueId))
                 {
-                    _players[args.PlayerIndex].DeployedBoss.Add((int)args.UniqueId, new AI_HeroInfo
+                    _players[args.PlayerIndex].DeployedBoss.Add(args.UniqueId, new AI_HeroInfo
                     {
                         ID = args.UniqueId,
                         LaneId = args.LaneIndex
@@ -219,9 +219,9 @@ public class AIManager : MonoBehaviour
 					UIRaiseEvent.RaiseEventByID(EventID_BossSpawned, null);
                 }
 
-                if (!_players[args.PlayerIndex].DeployedHeros.ContainsKey((int)args.UniqueId))
+                if (!_players[args.PlayerIndex].DeployedHeros.ContainsKey(args.UniqueId))
                 {
-                    _players[args.PlayerIndex].DeployedHeros.Add((int)args.UniqueId, new AI_HeroInfo
+                    _players[args.PlayerIndex].DeployedHeros.Add(args.UniqueId, new AI_HeroInfo
                     {
                         ID = args.UniqueId,
                         LaneId = args.LaneIndex
@@ -233,7 +233,7 @@ public class AIManager : MonoBehaviour
                 {
                     // Only the AI's own spawns are timed. The key is the hero type id, not the
                     // unit's UniqueId, so the entry holds the last spawn of any unit of that type.
-                    _heroLastSpawnTime[(int)args.HeroId] = Time.time;
+                    _heroLastSpawnTime[args.HeroId] = Time.time;
                 }
             }
 		}
@@ -252,15 +252,15 @@ public class AIManager : MonoBehaviour
 			{
                 // The boss-removed event is raised only when the unit was actually in the boss
                 // table.
-                if (_players[args.PlayerIndex].DeployedBoss.ContainsKey((int)args.UniqueId))
+                if (_players[args.PlayerIndex].DeployedBoss.ContainsKey(args.UniqueId))
                 {
-                    _players[args.PlayerIndex].DeployedBoss.Remove((int)args.UniqueId);
+                    _players[args.PlayerIndex].DeployedBoss.Remove(args.UniqueId);
 		    		UIRaiseEvent.RaiseEventByID(EventID_BossRemoved, null);
                 }
 
-                if (_players[args.PlayerIndex].DeployedHeros.ContainsKey((int)args.UniqueId))
+                if (_players[args.PlayerIndex].DeployedHeros.ContainsKey(args.UniqueId))
                 {
-                    _players[args.PlayerIndex].DeployedHeros.Remove((int)args.UniqueId);
+                    _players[args.PlayerIndex].DeployedHeros.Remove(args.UniqueId);
                 }
             }
         }
@@ -275,14 +275,14 @@ public class AIManager : MonoBehaviour
 
 		if (args.PlayerIndex < _players.Count)
 		{
-			if (_players[args.PlayerIndex].DeployedBoss.ContainsKey((int)args.UniqueId))
+			if (_players[args.PlayerIndex].DeployedBoss.ContainsKey(args.UniqueId))
 			{
-                _players[args.PlayerIndex].DeployedBoss[(int)args.UniqueId].Pos = args.Position;
+                _players[args.PlayerIndex].DeployedBoss[args.UniqueId].Pos = args.Position;
 			}
 
-			if (_players[args.PlayerIndex].DeployedHeros.ContainsKey((int)args.UniqueId))
+			if (_players[args.PlayerIndex].DeployedHeros.ContainsKey(args.UniqueId))
 			{
-				_players[args.PlayerIndex].DeployedHeros[(int)args.UniqueId].Pos = args.Position;
+				_players[args.PlayerIndex].DeployedHeros[args.UniqueId].Pos = args.Position;
 			}
 		}
     }

@@ -825,7 +825,7 @@ public partial class APIManager : MonoBehaviour
             donationInfoDataset["currentAmount"] = StoredActiveDonation.CurrentAmount;
             // This is a 0 to 1 fraction, not a percent. Example: 250 of 1000 gives 0.25. If
             // ExpectedAmount is 0, float division yields Infinity or NaN instead of throwing.
-            donationInfoDataset["percentage"] = (float)StoredActiveDonation.CurrentAmount / (float)StoredActiveDonation.ExpectedAmount;
+            donationInfoDataset["percentage"] = (float)StoredActiveDonation.CurrentAmount / StoredActiveDonation.ExpectedAmount;
             donationInfoDataset["status"] = (int)StoredActiveDonation.Status;
             donationInfoDataset["currency"] = StoredActiveDonation.Currency;
             donationInfoDataset["rewardType"] = StoredActiveDonation.RewardType;

@@ -209,7 +209,7 @@ public partial class APIManager : MonoBehaviour
 
                             _ConvertClanMemberInfoToDATASET(ref info, ref data);
 
-                            compare.Add((DATASET)data);
+                            compare.Add(data);
                         }
                     }
 
@@ -590,7 +590,7 @@ public partial class APIManager : MonoBehaviour
 
                         _ConvertClanInfoToDATASET(ref info, ref data);
 
-                        compare.Add((DATASET)data);
+                        compare.Add(data);
                     }
 
                     output.Add("list", compare);
@@ -651,7 +651,7 @@ public partial class APIManager : MonoBehaviour
 
                             _ConvertClanInfoToDATASET(ref info, ref data);
 
-                            compare.Add((DATASET)data);
+                            compare.Add(data);
                         }
                     }
 
@@ -904,7 +904,7 @@ public partial class APIManager : MonoBehaviour
             }
             else
             {
-                UIActionManager.ShowPopup(Instance.TeamEventPopupID, data, (Action<DATASET>)_onIncomingCLanEventPopupDismissed);   
+                UIActionManager.ShowPopup(Instance.TeamEventPopupID, data, _onIncomingCLanEventPopupDismissed);   
             }
 
             // This reads data["event"] directly rather than using the eventId checked above, so a

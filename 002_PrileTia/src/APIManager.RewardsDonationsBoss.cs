@@ -310,7 +310,7 @@ public partial class APIManager : MonoBehaviour {
 		
 		DATASET callbackInfo = new DATASET();
 		
-		switch((ServerResult) result) {
+		switch(result) {
 		case ServerResult.DISCONNECTED:
 		case ServerResult.DISCONNECTEDFROMCHAT:			
 		case ServerResult.UNABLE_TO_CONNECTGAMESERVERPEER:

@@ -417,7 +417,7 @@ public class AppLoader_Bundle : AppLoader
                 downloadedSize += size;
                 // The bar uses bytes over TotalBundleSize. The text uses downloadPercent, which
                 // only the progress callback updates.
-                _setProgress((float)downloadedSize / (float)ResourceManager.TotalBundleSize, _getLoadingText(downloadPercent, LOADING_TEXT_TYPE.asset, true));
+                _setProgress((float)downloadedSize / ResourceManager.TotalBundleSize, _getLoadingText(downloadPercent, LOADING_TEXT_TYPE.asset, true));
                 // When every bundle is already cached, completion is detected here. Otherwise
                 // _doneWWWLoadBundle detects it.
                 if (bundleDownloadedCount >= ResourceManager.BundleVersionList.Count)
@@ -470,7 +470,7 @@ public class AppLoader_Bundle : AppLoader
 
             downloadedSize = 0;
             // A TotalBundleSize of zero makes this 0f/0f, which is NaN.
-            downloadPercent = (float)downloadedSize / (float)ResourceManager.TotalBundleSize;
+            downloadPercent = (float)downloadedSize / ResourceManager.TotalBundleSize;
             _setProgress(1, ContactServerText);
             _doStartDownload();
         }
@@ -518,7 +518,7 @@ public class AppLoader_Bundle : AppLoader
         // The callback receives an increment, not a running total, so it is added to
         // downloadedSize.
         downloadedSize += cur_downloadedSize;
-        downloadPercent = (float)downloadedSize / (float)ResourceManager.TotalBundleSize;
+        downloadPercent = (float)downloadedSize / ResourceManager.TotalBundleSize;
         _setProgress(downloadPercent, _getLoadingText(downloadPercent, LOADING_TEXT_TYPE.asset, true));
     }
 
@@ -620,7 +620,7 @@ public class AppLoader_Bundle : AppLoader
         float totalCount = ResourceManager.GetVidInfo().Count;
         while (!vidAssetWWW.isDone)
         {
-            videoPercent = (float)videoDownloadedCount / totalCount;
+            videoPercent = videoDownloadedCount / totalCount;
             _setProgress(videoPercent, _getLoadingText(videoPercent, LOADING_TEXT_TYPE.video, true));
             yield return null;
         }
@@ -735,7 +735,7 @@ public class AppLoader_Bundle : AppLoader
         int totalCount = repoList.Count;
         for (int i = 0; i < repoList.Count; i++)
         {
-            var percent = (float)count / (float)totalCount;
+            var percent = (float)count / totalCount;
             _setProgress(percent, _getLoadingText(percent, LOADING_TEXT_TYPE.db, true));
             ResourceManager.Load(repoList[i].Path, "DB", false, _doneLoadDB, repoList[i], false);
         }

@@ -22,7 +22,7 @@ public class AppLoader_Static : AppLoader
         int totalCount = repoList.Count;
         for (int i = 0; i < repoList.Count; i++)
         {
-            _setProgress((float)count / (float)totalCount, "loading db " + count + "/" + totalCount);
+            _setProgress((float)count / totalCount, "loading db " + count + "/" + totalCount);
             ResourceManager.Load(repoList[i].Path, string.Empty, false, _doneLoadDB, repoList[i], false);
         }
     }

@@ -918,7 +918,7 @@ public class ClientBattleManager : MonoBehaviour
             BattleUpdated(this, e);
         }
 
-        UIRaiseEventByUID.RaiseEventByUID(InGameManager.Instance.MatchPeriodicalUpdateEventID, (int)e.PlayerIndex, GetPlayerDataset(e.PlayerIndex));
+        UIRaiseEventByUID.RaiseEventByUID(InGameManager.Instance.MatchPeriodicalUpdateEventID, e.PlayerIndex, GetPlayerDataset(e.PlayerIndex));
     }
 
     private void OnBattlePaused(object sender, BattlePausedEventArgs e)

@@ -38,7 +38,7 @@ public class ClientGuanyu2 : ClientHero {
 	/// shapes, so both values are set before any state change arrives.
 	/// </summary>
 	public override void Spawn(BattleHeroSpawnSucceedEventArgs arg) {
-		HeroStats stats = ClientBattleManager.HeroesDict[(int)arg.HeroId];
+		HeroStats stats = ClientBattleManager.HeroesDict[arg.HeroId];
 		if (stats != null) {
 			if (stats.Skills[this.OmniSlashSkillIndex].Extra != null) {
 				var extra = JsonConvert.DeserializeObject<OmniSlashExtra>(JsonConvert.SerializeObject(stats.Skills[this.OmniSlashSkillIndex].Extra));
@@ -84,7 +84,7 @@ public class ClientGuanyu2 : ClientHero {
 	public override void ChangeState (BattleHeroStateChangeEventArgs args) {
 		// Energy is tracked only once both values came from skill data; -1 means not loaded.
 		if (args.CurrentState == HeroStatus.Fighting && this.SpinSlashChargeAmount != -1 && this.OmniSlashActivateCost != -1) {
-			HeroSkillStats skillStat = this._stats.Skills[(int)args.AttackIndex];
+			HeroSkillStats skillStat = this._stats.Skills[args.AttackIndex];
 			if (skillStat.ClassName == this.OmniSlashClassName) {
 				this.Energy = 0;
 			} else if (skillStat.ClassName == this.SpinSlashClassName) {

@@ -226,7 +226,7 @@ public class ClientHero : MonoBehaviour {
 		// Kept so that a dying hero can be moved back to the lane of the side it spawned for.
 		_originalPlayerIndex = PlayerNo;
 
-		_stats = ClientBattleManager.HeroesDict[(int)arg.HeroId];
+		_stats = ClientBattleManager.HeroesDict[arg.HeroId];
 
 		Ring = GetComponentInChildren<HeroRing>();
 		if (Ring != null) {
@@ -590,7 +590,7 @@ public class ClientHero : MonoBehaviour {
 					ApplyAnimatorSpeed(args.CurrentState);
 					break;
 				case HeroStatus.Launching:
-					animTrigger = _stats.Skills[(int)args.AttackIndex].AnimName;
+					animTrigger = _stats.Skills[args.AttackIndex].AnimName;
 					ApplyAnimatorSpeed(args.CurrentState);
 					
 					break;
@@ -655,7 +655,7 @@ public class ClientHero : MonoBehaviour {
 
 					// For an attack-class death this also indexes Skills by AttackIndex, so the
 					// server must send a valid index with Dying.
-					var atkInfo = _stats.Skills[(int)args.AttackIndex];
+					var atkInfo = _stats.Skills[args.AttackIndex];
 					if (atkInfo.ClassName.Equals("Charge") || atkInfo.ClassName.Equals("Jump") || atkInfo.ClassName.Equals("ChargeOnDeath") || atkInfo.ClassName.Equals("EstelleCharge") || atkInfo.ClassName.Equals("SpawnCharge") || atkInfo.ClassName.Equals("Perseus_Pegasus_2Charge") || atkInfo.ClassName.Equals("LokiCharge") ) {
 						// Charge-type skills move along the lane at the charge speed, converted to
 						// a fraction per second of this path.
@@ -719,7 +719,7 @@ public class ClientHero : MonoBehaviour {
 		}
 
 		if (GameDataRepo.Repo_HeroStats.ContainsKey(args.AttackerHeroId)) {
-			var attackSkillSetting = GameDataRepo.Repo_HeroStats[args.AttackerHeroId].Skills[(int)args.AttackIndex];
+			var attackSkillSetting = GameDataRepo.Repo_HeroStats[args.AttackerHeroId].Skills[args.AttackIndex];
 			if (!string.IsNullOrEmpty(attackSkillSetting.OnHitSound)) {
 				UIActionSoundCommand.PlaySoundByAudioIDWithTrans(attackSkillSetting.OnHitSound, CachedTransform);
 			}

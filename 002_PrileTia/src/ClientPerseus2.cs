@@ -14,7 +14,7 @@ public class ClientPerseus2 : ClientHero
 		{
 			// AttackIndex is used directly as an index into Skills, so it must be within that
 			// list's range.
-			PrileTia.Nornelia.Domain.HeroInfo.HeroSkillStats skill = GameDataRepo.Repo_HeroStats[args.AttackerHeroId].Skills[(int)args.AttackIndex];
+			PrileTia.Nornelia.Domain.HeroInfo.HeroSkillStats skill = GameDataRepo.Repo_HeroStats[args.AttackerHeroId].Skills[args.AttackIndex];
 			PrileTia.Nornelia.Domain.Enum.BattleAttackType type = skill.Type;
 			// HealthDamage must match exactly, while AttackerSelfHeal is tested as a flag and may
 			// be combined with other bits.

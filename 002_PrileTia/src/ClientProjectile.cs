@@ -103,7 +103,7 @@ public class ClientProjectile : MonoBehaviour
     public virtual void Spawn(BattleProjectileSpawnedEventArgs arg, List<ClientHero> activeHeroes)
     {
         UniqueId = arg.UniqueId;
-        _stats = GameDataRepo.Repo_ProjectileStats[(int)arg.ProjectileTypeId];
+        _stats = GameDataRepo.Repo_ProjectileStats[arg.ProjectileTypeId];
 
         {
             // The owner also sets the start position; if no active hero matches OwnerId the

@@ -27,7 +27,7 @@ public class ClientTrap : MonoBehaviour
         LaneIndex = arg.LaneIndex;
         _playerIndex = arg.PlayerIndex;
         // TrapId must exist in TrapsDict or this lookup throws.
-        _stats = ClientBattleManager.TrapsDict[(int)arg.TrapId];
+        _stats = ClientBattleManager.TrapsDict[arg.TrapId];
 
         for (int i = 0; i < activeHeroes.Count; i++)
         {

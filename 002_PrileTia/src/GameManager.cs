@@ -1421,7 +1421,7 @@ public class GameManager:MonoBehaviour{
 		if (!ClientBattleManager.IsReplayingMatch) {
 			AnalyticsManager.Instance.SendEvent("BATTLE:ACTIVEUNITS:MAX", ActiveUnits_Max);
 			if (ActiveUnits_Counter > 0) {
-				AnalyticsManager.Instance.SendEvent("BATTLE:ACTIVEUNITS:AVERAGE",(float)ActiveUnits_Cumulative / (float)ActiveUnits_Counter);
+				AnalyticsManager.Instance.SendEvent("BATTLE:ACTIVEUNITS:AVERAGE",(float)ActiveUnits_Cumulative / ActiveUnits_Counter);
 			}
 			AnalyticsManager.Instance.SendEvent("BATTLE:COMBO:ATTEMPT", ComboSpawn_Attempt);
 			AnalyticsManager.Instance.SendEvent("BATTLE:COMBO:ACTUAL", ComboSpawn_Actual);
@@ -1569,12 +1569,12 @@ public class GameManager:MonoBehaviour{
 		resultInfo.Add("level", currentLv);
 		resultInfo.Add("expbefore", currentExp);
 		resultInfo.Add("exptonextlevel", nextExp);
-		resultInfo.Add("startval", nextExp == 0 ? 0 : (float)currentExp / (float)nextExp);
+		resultInfo.Add("startval", nextExp == 0 ? 0 : (float)currentExp / nextExp);
 		
 		if (totalExpEarn < nextExp){
 			
 			resultInfo.Add("expafter", totalExpEarn);
-			resultInfo.Add("finalval", nextExp == 0 ? 0 : ((float)totalExpEarn / (float)nextExp));
+			resultInfo.Add("finalval", nextExp == 0 ? 0 : ((float)totalExpEarn / nextExp));
 			
 		}else{
 			// count level up
@@ -1597,7 +1597,7 @@ public class GameManager:MonoBehaviour{
 			
 			// final
 			resultInfo.Add("expafter", left);
-			resultInfo.Add("finalval", (float)left/(float)levelformula(newLv));
+			resultInfo.Add("finalval", (float)left/levelformula(newLv));
 		}
 		
 

@@ -17,7 +17,7 @@ public class Helsing2ComboProjectile : ClientProjectile
         // Listeners hear of it only when the target hero is found.
         if(ChangeWeaponDirection != null && hero != null)
         {
-            ChangeWeaponDirection((ushort)arg.OwnerId, hero.CachedTransform.position);
+            ChangeWeaponDirection(arg.OwnerId, hero.CachedTransform.position);
 		}
     }
 }

@@ -11,7 +11,7 @@ public class HouyiProjectile : ClientProjectile
         // base.Spawn is not called. Id, stats and target are set here instead.
         this.UniqueId = arg.UniqueId;
         // Load Data
-        this._stats = GameDataRepo.Repo_ProjectileStats[(int)arg.ProjectileTypeId];
+        this._stats = GameDataRepo.Repo_ProjectileStats[arg.ProjectileTypeId];
         this.qm = activeHeroes.Find(h => h.UniqueID == arg.TargetIds[0]);
         if (qm != null)
         {

@@ -842,7 +842,7 @@ public class InGameManager : MonoBehaviour
                     
                     // Throws if the hero id is not in HeroesDict; shows the hero's mana cost as a
                     // negative amount.
-                    HeroStats heroStats = ClientBattleManager.HeroesDict[(int)args.HeroId];
+                    HeroStats heroStats = ClientBattleManager.HeroesDict[args.HeroId];
                     ManaUiFloatingText.SetText(-heroStats.Mana, floatingMarkerPos);
                 }
             }
@@ -904,7 +904,7 @@ public class InGameManager : MonoBehaviour
             {
                 // Mana bar updates only on a real change, so the fade does not restart every tick
                 // while mana holds steady.
-                bool _debugManaCheck = P1Mana.value != (float)args.Mana / (float)ClientBattleManager.Instance.PlayerMaxMana;
+                bool _debugManaCheck = P1Mana.value != (float)args.Mana / ClientBattleManager.Instance.PlayerMaxMana;
                 if (_debugManaCheck)
                 {
                     // Fade is given the old bar value before the bar moves, so it shows the lost
@@ -913,7 +913,7 @@ public class InGameManager : MonoBehaviour
                     // The label never shows a negative number, but the bar value itself is not
                     // clamped.
                     P1ManaValue.text = Mathf.Max(0, args.Mana).ToString();
-                    P1Mana.value = (float)args.Mana / (float)ClientBattleManager.Instance.PlayerMaxMana;
+                    P1Mana.value = (float)args.Mana / ClientBattleManager.Instance.PlayerMaxMana;
                     if (PlayerManaChangeEvent != null)
                     {
                         PlayerManaChangeEvent(args.Mana);
@@ -936,17 +936,17 @@ public class InGameManager : MonoBehaviour
             _updateHealthUI(P2Health, P2HealthValue, args.Health, ClientBattleManager.Instance.OpponentMaxHealth, 1, OpponentHealthChangeEventID);
             if (P2Mana != null)
             {
-                P2Mana.value = (float)args.Mana / (float)ClientBattleManager.Instance.OpponentMaxMana;
+                P2Mana.value = (float)args.Mana / ClientBattleManager.Instance.OpponentMaxMana;
                 // Compares against PlayerMaxMana, while the value above was set with
                 // OpponentMaxMana; the two match only when both sides have the same max mana.
-                bool _debugManaCheck = P2Mana.value != (float)args.Mana / (float)ClientBattleManager.Instance.PlayerMaxMana;
+                bool _debugManaCheck = P2Mana.value != (float)args.Mana / ClientBattleManager.Instance.PlayerMaxMana;
                 if (_debugManaCheck)
                 {
                     if (P2ManaValue != null)
                     {
                         P2ManaValue.text = args.Mana.ToString();
                     }
-                    P2Mana.value = (float)args.Mana / (float)ClientBattleManager.Instance.OpponentMaxMana;
+                    P2Mana.value = (float)args.Mana / ClientBattleManager.Instance.OpponentMaxMana;
                 }
             }
         }
@@ -1001,7 +1001,7 @@ public class InGameManager : MonoBehaviour
         {
             // Health fraction, e.g. 300 of 1200 gives 0.25; a max of zero makes this a float
             // division by zero, not an exception.
-            float newHealth = (float)currentHealth / (float)maxHealth;
+            float newHealth = (float)currentHealth / maxHealth;
             // Exact float compare: the fade, colour step and health event run only when the
             // fraction differs from the bar.
             bool _debugHealthCheck = healthSlider.value != newHealth;

@@ -113,7 +113,7 @@ public class ReplayMatch : IMatch
                 // Events is cast to List<object> and read at the same index as ReplayEntries, so
                 // both lists must be the same length and in the same order; ReplayEntries supplies
                 // the time, Events supplies the payload.
-                var evt = ((List<object>)this._replay.Events)[this._nextEventIndex];
+                var evt = this._replay.Events[this._nextEventIndex];
 
                 // Each type check is a separate if rather than an else chain, so any event
                 // matching several checks fires each matching handler. Apart from the paused and

@@ -307,7 +307,7 @@ public class ResourceManager : MonoBehaviour {
 						if (_loadedBundle[bundleName].Bundle.Contains(finalName)) {
 							if (isAsync) {
 								
-								AssetBundleRequest request = _loadedBundle[bundleName].Bundle.LoadAssetAsync(finalName, typeof(GameObject)) as AssetBundleRequest;
+								AssetBundleRequest request = _loadedBundle[bundleName].Bundle.LoadAssetAsync(finalName, typeof(GameObject));
 								yield return request;
 								obj = request.asset;
 								
@@ -585,7 +585,7 @@ public class ResourceManager : MonoBehaviour {
 	
 	private static AssetBundle createUncompressBundle(byte[] data) {
 		//uncompressed decompressed data containing asset bundle into assetbundle object
-		return AssetBundle.LoadFromMemory(data) as AssetBundle;
+		return AssetBundle.LoadFromMemory(data);
 		
 	}
 	

@@ -299,7 +299,7 @@ public class UIActionCompareInt : UIActionConditional
             {
                 if (CastIntAndFloat)
                 {
-                    fVal = (float)Convert.ToInt32(val);
+                    fVal = Convert.ToInt32(val);
                     return true;
                 }
             }
@@ -307,7 +307,7 @@ public class UIActionCompareInt : UIActionConditional
             {
                 if (CastIntAndFloat)
                 {
-                    fVal = (float)Convert.ToInt64(val);
+                    fVal = Convert.ToInt64(val);
                     return true;
                 }
             }

@@ -126,7 +126,7 @@ public class UIActionCopyTransform : UIAction
 			// and the width follows the screen aspect, so 720 at 16:9 gives 1280.
 			if(!IsFixedWidth)
 			{
-				float ratio = (float) Screen.width / (float) Screen.height;
+				float ratio = (float) Screen.width / Screen.height;
 				width = fixedSize * ratio;
 				height = fixedSize;
 			}

@@ -152,7 +152,7 @@ public class UIActionGPGSCommand : UIActionThirdPartyCommand
     {
         if (parm != null && parm is DATASET)
         {
-            DATASET parmDict = (DATASET)parm;
+            DATASET parmDict = parm;
             if (parmDict.ContainsKey("comparebool"))
             {
                 // A false status logs a failure; a missing "comparebool" key is ignored silently.

@@ -75,8 +75,8 @@ public static class UIActionManager
 		opponentInfo.Add("sprite", replay.ReplayPlayers[1].AvatarSprite);
 		if (replay.IsSinglePlayer)
 		{
-			opponentInfo.Add("path", (replay.ReplayPlayers[1].Extra as Dictionary<string, object>)["path"]);
-			opponentInfo.Add("bundle", (replay.ReplayPlayers[1].Extra as Dictionary<string, object>)["bundle"]);
+			opponentInfo.Add("path", replay.ReplayPlayers[1].Extra["path"]);
+			opponentInfo.Add("bundle", replay.ReplayPlayers[1].Extra["bundle"]);
 		}
 		
 		// Default to Heaven
@@ -2577,7 +2577,7 @@ public static class UIActionManager
 	public static DATASET GetScreenRatio()
 	{
 		DATASET returnVal = new DATASET();
-		returnVal["ratio"] = (float) Screen.width / (float) Screen.height;
+		returnVal["ratio"] = (float) Screen.width / Screen.height;
 		return returnVal;
 	}
 	#endregion

@@ -424,7 +424,7 @@ public class UIActionShopCommands : UICommands
             // above 0 here so there is no divide by zero, but the ratio can go above 1.
             float _fill = 0;
             _fill = (float)_conditionTaken.ReqPlayerLevelInfo.ReqPlayerLevel /
-                    (float)_conditionNeeded.ReqPlayerLevelInfo.ReqPlayerLevel;
+                    _conditionNeeded.ReqPlayerLevelInfo.ReqPlayerLevel;
 
             _returnData["requirement"] = _fill;
             _returnData["currentlvl"] = _conditionTaken.ReqPlayerLevelInfo.ReqPlayerLevel;

@@ -41,7 +41,7 @@ public class UIActionStringOperation : UIAction {
 		if (parm != null && parm is DATASET) {
 			DATASET input = (DATASET)(parm);
 			if (!string.IsNullOrEmpty(GetTextKey) && input.ContainsKey(GetTextKey)) {
-				string textId = (string)input[GetTextKey].ToString();
+				string textId = input[GetTextKey].ToString();
                 if (!string.IsNullOrEmpty(textId))
                 {
                     // TryParse writes into the TextID field itself, so an id from data persists

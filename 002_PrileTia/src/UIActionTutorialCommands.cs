@@ -68,7 +68,7 @@ public class UIActionTutorialCommands : UICommands
     public static bool GetTutorialFlag(int bitIndex)
     {
         int pow = TutorialBitFlags >> bitIndex;
-        int ret = (int)(pow) & 0x01;
+        int ret = pow & 0x01;
         return ret >= 1 ? true : false;
     }
 

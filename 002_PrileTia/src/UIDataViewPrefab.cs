@@ -58,7 +58,7 @@ public class UIDataViewPrefab : UIDataView
 		
 		if(dict is DATASET)
 		{	
-			DATASET d = (DATASET)dict;
+			DATASET d = dict;
 			
 			if(d.ContainsKey(PathKey))
 			{

@@ -92,7 +92,7 @@ public class UIDataViewString : UIDataView
 				{
 					// The row index comes from the game language, not the caller's index, clamped
 					// to the table. For example, language 3 with 2 rows uses row 1.
-					index = (int)Mathf.Clamp(ConfigManager.GAME_LANGUAGE, 0, table.Count-1);
+					index = Mathf.Clamp(ConfigManager.GAME_LANGUAGE, 0, table.Count-1);
 				    
 				    // An empty table gives Count-1 = -1 and clamps to -1, so this skips the
 				    // lookup.

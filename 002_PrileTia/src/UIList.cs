@@ -233,7 +233,7 @@ public class UIList : UIBase
 		_cleanUp();
 		if ( MaxEntriesPerPage > 0 )
 		{
-			_curPageIndex = Mathf.Min( _curPageIndex, Mathf.Max( 0, Mathf.CeilToInt( (float)itemlist.Count / (float)MaxEntriesPerPage ) - 1 ) );
+			_curPageIndex = Mathf.Min( _curPageIndex, Mathf.Max( 0, Mathf.CeilToInt( (float)itemlist.Count / MaxEntriesPerPage ) - 1 ) );
 		}
 
 		// End index is exclusive and capped at the record count, e.g. page 2 at 10 per page with
@@ -241,7 +241,7 @@ public class UIList : UIBase
 		int count = ( MaxEntriesPerPage > 0 ) ? Mathf.Min( MaxEntriesPerPage * ( _curPageIndex + 1 ), itemlist.Count ) : itemlist.Count;
 		// Rounds up, so 25 items at 10 per page gives 3 pages. With MaxEntriesPerPage at 0 this
 		// divides by zero in floats and is not a usable page count.
-		_maxPageNum = Mathf.CeilToInt( (float)itemlist.Count / (float)MaxEntriesPerPage );
+		_maxPageNum = Mathf.CeilToInt( (float)itemlist.Count / MaxEntriesPerPage );
 		int numItemsToLoad = count - ( _curPageIndex * MaxEntriesPerPage );
 
 		DATASET populateProgress = new DATASET();
@@ -255,7 +255,7 @@ public class UIList : UIBase
 			
 			// Progress runs from just above 0 to 1 over this page only, since the page start is
 			// subtracted from i; on every page it reaches exactly 1.
-			populateProgress[ PopulateProgressKey ] = (float)(i + 1 - _curPageIndex * MaxEntriesPerPage)/ (float)numItemsToLoad;
+			populateProgress[ PopulateProgressKey ] = (float)(i + 1 - _curPageIndex * MaxEntriesPerPage)/ numItemsToLoad;
 			
 			OutputParameter = populateProgress;
 			UIEventDelegate.Execute( OnPopulaProgressDelegateList );

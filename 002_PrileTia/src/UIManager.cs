@@ -142,7 +142,7 @@ public class UIManager : MonoBehaviour
 	{
 		// The reference width stays 1280 and the height follows the device aspect, e.g. a
 		// 1920x1080 screen gives 1280 * 0.5625 = 720.
-		float r = (float)Screen.height / (float)Screen.width;
+		float r = (float)Screen.height / Screen.width;
 		
 		ScreenSize[1] = 1280 * r;
 		

@@ -136,7 +136,7 @@ public class UITeletext : UIBase
 				proxy = _labelProxy[i];
 			}
 			
-			labelSize = ( ( ScrollType == TELETEXT_SCROLLDIR.HORIZONTAL ) ? (float)targetLabel.width : (float)targetLabel.height );
+			labelSize = ( ( ScrollType == TELETEXT_SCROLLDIR.HORIZONTAL ) ? targetLabel.width : targetLabel.height );
 			
 			// The tween length is distance divided by ScrollingTime, so ScrollingTime is a speed
 			// in units per second, not a duration. Every message moves at the same rate.
@@ -207,7 +207,7 @@ public class UITeletext : UIBase
 		// spaces successive lines apart.
 		label.text = message + ( ( ScrollType == TELETEXT_SCROLLDIR.HORIZONTAL ) ? SeparatorText : "\n" );
 		// The size is read right after the text is set and is stored for placing the next label.
-		float labelSize = ( ScrollType == TELETEXT_SCROLLDIR.HORIZONTAL ) ? (float)label.width : (float)label.height;
+		float labelSize = ( ScrollType == TELETEXT_SCROLLDIR.HORIZONTAL ) ? label.width : label.height;
 		
 		label.name = "label_" + _labels.Count;
 		go.name = "proxy_" + _labels.Count;

@@ -250,7 +250,7 @@ namespace GameServer
 			{
 				r.itemType = q.itemType;
 				r.LatestItemPriceInfos = new List<ItemPriceInfo>();
-				IEnumerable<int> ids = q.itemType == ItemType.SKIN ? Server.Catalog.SkinHero.Keys : q.itemType == ItemType.PORTRAIT ? Server.Catalog.Portraits : (IEnumerable<int>)new int[0];
+				IEnumerable<int> ids = q.itemType == ItemType.SKIN ? Server.Catalog.SkinHero.Keys : q.itemType == ItemType.PORTRAIT ? Server.Catalog.Portraits : new int[0];
 				foreach (int id in ids)
 					r.LatestItemPriceInfos.Add(Price(q.itemType, id));
 				return ServerResult.SUCCESS;

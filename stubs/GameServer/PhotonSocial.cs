@@ -233,7 +233,7 @@ namespace GameServer
 
 		void RegisterSocialHandlers()
 		{
-			On<CreateTeamRequest, CreateTeamResponse>((ClientRequestCode)ClientOpCode.CreateTeam, (c, q, r) =>
+			On<CreateTeamRequest, CreateTeamResponse>(ClientOpCode.CreateTeam, (c, q, r) =>
 			{
 				if (TeamEntry(c.Me.UId, TeamMemberStatus.Active) != null) return ServerResult.ALREADY_IN_A_TEAM;
 				if (string.IsNullOrWhiteSpace(q.Name)) return ServerResult.INVALID_USERDATA;
@@ -246,7 +246,7 @@ namespace GameServer
 				c.Invalidate(c.Me, UpdateDataType.TEAMMEMBERINFO);
 				return ServerResult.SUCCESS;
 			});
-			On<DisbandTeamRequest, DisbandTeamResponse>((ClientRequestCode)ClientOpCode.DisbandTeam, (c, q, r) =>
+			On<DisbandTeamRequest, DisbandTeamResponse>(ClientOpCode.DisbandTeam, (c, q, r) =>
 			{
 				TeamInfo t;
 				if (!Teams.TryGetValue(q.TeamID, out t)) return ServerResult.TEAM_DOEST_NOT_EXIST;
@@ -265,22 +265,22 @@ namespace GameServer
 				c.Invalidate(c.Me, UpdateDataType.TEAMMEMBERINFO);
 				return ServerResult.SUCCESS;
 			});
-			On<TeamMemberRequest, TeamMemberResponse>((ClientRequestCode)ClientOpCode.TeamMember, (c, q, r) => TeamAct(c, q));
-			On<GetTeamInfoRequest, GetTeamInfoResponse>((ClientRequestCode)ClientOpCode.GetTeamInfo, (c, q, r) =>
+			On<TeamMemberRequest, TeamMemberResponse>(ClientOpCode.TeamMember, (c, q, r) => TeamAct(c, q));
+			On<GetTeamInfoRequest, GetTeamInfoResponse>(ClientOpCode.GetTeamInfo, (c, q, r) =>
 			{
 				TeamInfo t;
 				if (!Teams.TryGetValue(q.TeamID, out t)) return ServerResult.TEAM_DOEST_NOT_EXIST;
 				r.TeamInfo = TeamView(t);
 				return ServerResult.SUCCESS;
 			});
-			On<GetTeamMemberInfoRequest, GetTeamMemberInfoResponse>((ClientRequestCode)ClientOpCode.GetTeamMemberInfo, (c, q, r) =>
+			On<GetTeamMemberInfoRequest, GetTeamMemberInfoResponse>(ClientOpCode.GetTeamMemberInfo, (c, q, r) =>
 			{
 				long uid = q.TeamMemberID <= 0 ? c.Me.UId : q.TeamMemberID;
 				r.TeamMemberInfo = TeamEntry(uid, TeamMemberStatus.Active, q.TeamID);
 				if (r.TeamMemberInfo != null) r.TeamMemberInfo.TeamInfoBase = TeamBase(Teams[r.TeamMemberInfo.TeamID]);
 				return r.TeamMemberInfo != null || uid == c.Me.UId ? ServerResult.SUCCESS : ServerResult.TEAM_MEMBER_DOEST_NOT_EXIST;
 			});
-			On<GetTeamPendingListRequest, GetTeamPendingListResponse>((ClientRequestCode)ClientOpCode.GetTeamPendingList, (c, q, r) =>
+			On<GetTeamPendingListRequest, GetTeamPendingListResponse>(ClientOpCode.GetTeamPendingList, (c, q, r) =>
 			{
 				long uid = q.TeamMemberID <= 0 ? c.Me.UId : q.TeamMemberID;
 				r.TeamPendingList = new List<TeamMemberInfo>();
@@ -293,14 +293,14 @@ namespace GameServer
 						}
 				return ServerResult.SUCCESS;
 			});
-			On<SearchTeamRequest, SearchTeamResponse>((ClientRequestCode)ClientOpCode.SearchTeam, (c, q, r) =>
+			On<SearchTeamRequest, SearchTeamResponse>(ClientOpCode.SearchTeam, (c, q, r) =>
 			{
 				r.TeamList = new List<TeamInfo>();
 				foreach (TeamInfo t in Teams.Values)
 					if (t.Name.IndexOf(q.TeamName ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0) r.TeamList.Add(TeamView(t));
 				return ServerResult.SUCCESS;
 			});
-			On<GetRecommendedTeamListRequest, GetRecommendedTeamListResponse>((ClientRequestCode)ClientOpCode.GetRecommendedTeamList, (c, q, r) =>
+			On<GetRecommendedTeamListRequest, GetRecommendedTeamListResponse>(ClientOpCode.GetRecommendedTeamList, (c, q, r) =>
 			{
 				r.TeamList = new List<TeamInfo>();
 				foreach (TeamInfo t in Teams.Values)
@@ -310,7 +310,7 @@ namespace GameServer
 				}
 				return ServerResult.SUCCESS;
 			});
-			On<GetTeamListRequest, GetTeamListResponse>((ClientRequestCode)ClientOpCode.GetTeamList, (c, q, r) =>
+			On<GetTeamListRequest, GetTeamListResponse>(ClientOpCode.GetTeamList, (c, q, r) =>
 			{
 				r.TeamList = new List<TeamInfo>();
 				foreach (TeamInfo t in Teams.Values) r.TeamList.Add(TeamView(t));

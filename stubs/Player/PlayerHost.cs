@@ -141,7 +141,7 @@ namespace PrileTia.Player
 				else if (value.EndsWith("I") && int.TryParse(value.TrimEnd('I'), out integer))
 					input[word.Substring(0, eq)] = integer;
 				else
-					input[word.Substring(0, eq)] = value.EndsWith("L") && long.TryParse(value.TrimEnd('L'), out number) ? (object)number : value;
+					input[word.Substring(0, eq)] = value.EndsWith("L") && long.TryParse(value.TrimEnd('L'), out number) ? number : value;
 			}
 			UIPopup popup = className == "popup" ? UnityEngine.Object.FindObjectsOfType<UIPopup>().OrderByDescending(p => p.Depth).FirstOrDefault() : null;
 			if (className == "popup" && popup == null) throw new ArgumentException("no popup is shown");
@@ -149,7 +149,7 @@ namespace PrileTia.Player
 			if (type == null) throw new ArgumentException("no class " + className);
 			MethodInfo method = type.GetMethods().FirstOrDefault(m => m.Name == methodName);
 			if (method == null) throw new ArgumentException("no method " + line);
-			object parm = rows.Count > 1 ? (object)rows : input;
+			object parm = rows.Count > 1 ? rows : input;
 			OutputPrinter printer = _commands.AddComponent<OutputPrinter>();
 			printer.Label = words[0];
 			UIEventDelegate print = new UIEventDelegate { target = printer, methodName = "Print" };
@@ -163,7 +163,7 @@ namespace PrileTia.Player
 				GameClientMgrCallback answer = (code, obj, parm) => printer.Print(code + " " + Describe(obj));
 				result = method.Invoke(null, method.GetParameters().Select(p => p.ParameterType == typeof(DATASET) ? input : p.ParameterType == typeof(Action<DATASET>) ? callback
 					: p.ParameterType == typeof(GameClientMgrCallback) ? answer : typed.Count == 0 && p.HasDefaultValue ? p.DefaultValue
-					: p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, typed.Dequeue()) : (object)Convert.ChangeType(typed.Dequeue(), p.ParameterType)).ToArray());
+					: p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, typed.Dequeue()) : Convert.ChangeType(typed.Dequeue(), p.ParameterType)).ToArray());
 			}
 			else if (method.IsStatic)
 			{
@@ -205,7 +205,7 @@ namespace PrileTia.Player
 				else if (list != null)
 					((OutputPrinter)list.CmdDelegateList.First(d => d.target is OutputPrinter).target).Label = words[0];
 				UINode sender = _commands.GetComponent<UINode>() ?? _commands.AddComponent<UINode>();
-				sender.OutputParameter = values.Count > 0 && input.Count == 0 ? (object)values[0] : parm;
+				sender.OutputParameter = values.Count > 0 && input.Count == 0 ? values[0] : parm;
 				UIEventDelegate call = new UIEventDelegate { target = target, methodName = methodName, Sender = sender };
 				UIEventDelegate.Execute(new List<UIEventDelegate> { call });
 				result = (target as UINode)?.OutputParameter;

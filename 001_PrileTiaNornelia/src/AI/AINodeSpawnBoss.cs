@@ -47,7 +47,7 @@ namespace PrileTia.Nornelia.AI
         {
             if (args.IsBoss && args.PlayerIndex == Controller.AiPlayerIndex)
             {
-                _bossUniqueIds.Add((int)args.UniqueId);
+                _bossUniqueIds.Add(args.UniqueId);
             }
         }
 

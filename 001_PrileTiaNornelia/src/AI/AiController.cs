@@ -180,7 +180,7 @@ namespace PrileTia.Nornelia.AI
     {
       // Keyed by hero type rather than instance, so it records the last spawn of any copy of that
       // hero.
-      HeroLastSpawnTime[(int)args.HeroId] = Match.GetTimeSinceBattleStart();
+      HeroLastSpawnTime[args.HeroId] = Match.GetTimeSinceBattleStart();
       _heroCount[args.PlayerIndex]++;
       var info = new AiHeroInfo()
       {

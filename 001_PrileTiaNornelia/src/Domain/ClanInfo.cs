@@ -17,7 +17,7 @@ namespace PrileTia.Nornelia.Domain
         /// ClanInfoBase. It is a separate list from ClanInfo.OfficerRoles, and the two must be kept
         /// in step by hand.
         /// </summary>
-        public static List<Byte> OfficerRoles = new List<Byte>() { (Byte)8 };
+        public static List<Byte> OfficerRoles = new List<Byte>() { 8 };
 
         public Int32 ID { get; set; }
 
@@ -68,7 +68,7 @@ namespace PrileTia.Nornelia.Domain
         /// Same content as ClanInfoBase.OfficerRoles but a distinct list instance; editing one does
         /// not change the other.
         /// </summary>
-        public static List<Byte> OfficerRoles = new List<Byte>() { (Byte)8 };
+        public static List<Byte> OfficerRoles = new List<Byte>() { 8 };
 
         public Int32 ID { get; set; }
 

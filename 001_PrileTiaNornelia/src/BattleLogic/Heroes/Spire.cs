@@ -506,7 +506,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
             // Damage is added, so healing and hurting share one path with the sign of the value.
             // The result is clamped to between 0 and max Health. For example, 50 + (-80 × 1.5) =
             // -70, which clamps to 0.
-            Health = (int) Utilities.Clamp((int) (Health + damage * attacker.DamageMultiplier), 0, Stats.Health);
+            Health = Utilities.Clamp((int) (Health + damage * attacker.DamageMultiplier), 0, Stats.Health);
             Match.RaiseHeroHitEvent(UniqueId, damage, attacker, 0, false);
             CheckAndSpawn(attacker);
 
@@ -526,7 +526,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                 return false;
             }
 
-            Health = (int) Utilities.Clamp(
+            Health = Utilities.Clamp(
                 (int) (Health + stats.Damage * attacker.DamageMultiplier), 0, Stats.Health);
             Match.RaiseHeroHitEvent(UniqueId, (int) (stats.Damage * attacker.DamageMultiplier), attacker, attackIndex, false);
 

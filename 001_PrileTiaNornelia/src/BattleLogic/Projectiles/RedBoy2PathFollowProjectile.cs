@@ -108,7 +108,7 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
       this._ignoreList = new List<IHero>();
       // Lane positions are fractions of the path, 0 to 1; the end point is clamped so a start of
       // 0.8 with a travel distance of 0.5 stops at 1, not 1.3.
-      this._maxLanePos = (float)this._lanePosition + this.Stats.MaxTravelDist;
+      this._maxLanePos = this._lanePosition + this.Stats.MaxTravelDist;
       this._maxLanePos = Utilities.Clamp(this._maxLanePos, 0f, 1f);
       // A MaxHits of zero means unlimited hits, so the counter starts at int.MaxValue and never
       // reaches zero in practice.

@@ -44,7 +44,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
             // Negated before the call, so OnHit here receives a negative amount; 0 health gives 0.
             hero.OnHit(_owner, -Mathf.CeilToInt(hero.Health / 2.0f));
             _owner.Match.RaiseEffectAppliedEvent(hero.UniqueId, (ushort) _owner.Stats.HeroId,
-                _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                _attackIndex, _effectIndex, _owner.UniqueId);
         }
 
         public void Simulate(float deltaTime)

@@ -51,7 +51,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
             {
                 _switched = true;
                 _owner.Match.RaiseEffectAppliedEvent(_target.UniqueId, (ushort) _owner.Stats.HeroId,
-                    _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                    _attackIndex, _effectIndex, _owner.UniqueId);
             }
 
             if (_currentDuration > Stats.Duration + Stats.Delay)

@@ -89,7 +89,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
                 _target.RaisePlayerIndexChanged();
 
                 _owner.Match.RaiseEffectAppliedEvent(_target.UniqueId, (ushort) _owner.Stats.HeroId,
-                    _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                    _attackIndex, _effectIndex, _owner.UniqueId);
             }
 
             if (_timePassed >= Stats.Duration + Stats.Delay)

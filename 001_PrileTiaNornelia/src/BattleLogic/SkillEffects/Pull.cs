@@ -81,7 +81,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
             _target.ChangeState(HeroStatus.Stun);
 
             _owner.Match.RaiseEffectAppliedEvent(_target.UniqueId, (ushort) _owner.Stats.HeroId,
-                _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                _attackIndex, _effectIndex, _owner.UniqueId);
         }
 
         public void Simulate(float deltaTime)

@@ -64,7 +64,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
                 _switched = true;
                 _target.ChangeState(HeroStatus.Stun);
                 _owner.Match.RaiseEffectAppliedEvent(_target.UniqueId, (ushort) _owner.Stats.HeroId,
-                    _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                    _attackIndex, _effectIndex, _owner.UniqueId);
                 // Reset at the stun moment, so the stun lasts Duration + Delay measured from when
                 // it started, not Duration.
                 _timePassed = 0;

@@ -110,7 +110,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
                 _switched = true;
                 _target.ChangeState(HeroStatus.Stun);
                 _owner.Match.RaiseEffectAppliedEvent(_target.UniqueId, (ushort) _owner.Stats.HeroId,
-                    _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                    _attackIndex, _effectIndex, _owner.UniqueId);
                 _timePassed = 0;
             }
 

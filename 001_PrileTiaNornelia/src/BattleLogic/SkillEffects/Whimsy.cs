@@ -63,7 +63,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
                 _target.CanAttack = false;
 
                 _owner.Match.RaiseEffectAppliedEvent(_target.UniqueId, (ushort) _owner.Stats.HeroId,
-                    _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                    _attackIndex, _effectIndex, _owner.UniqueId);
                 // Records the multipliers after scaling so Remove divides back only if nothing
                 // else changed them meanwhile.
                 _expectedSpeedMul = _target.SpeedMultiplier;

@@ -80,7 +80,7 @@ namespace PrileTia.Nornelia.BattleLogic.SkillEffects
             _currentInterval = 0.0f;
             _timePassed = 0.0f;
             _owner.Match.RaiseEffectAppliedEvent(_target.UniqueId, (ushort) _owner.Stats.HeroId,
-                _attackIndex, _effectIndex, (ushort) _owner.UniqueId);
+                _attackIndex, _effectIndex, _owner.UniqueId);
             _target.OnStateChange += OnSpawnHeroOnDeath;
         }
 

@@ -34,7 +34,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             _index = index;
             _stats = stats;
             _owner = owner;
-            _rangeSquared = (float)(_stats.Range * _stats.Range);
+            _rangeSquared = _stats.Range * _stats.Range;
 
             _owner.OnStateChange += _ownerOnOnStateChange;
             _owner.OnPlayerIndexChanged += _ownerOnPlayerIndexChange;

@@ -57,7 +57,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills {
                 // 0b011 against type 0b001 blocks, against 0b100 does not.
                 bool isImmune = other.CurrentImmunity != BattleAttackType.None && (other.CurrentImmunity & _stats.Type) == _stats.Type;
                 // A CosArc of -1 means any direction is accepted and the dot product is skipped.
-                bool inMyArc = (double)_stats.CosArc == -1.0 || Vector3D.Dot(_owner.Direction.Unit(), (other.WorldPosition - _owner.WorldPosition).Unit()) >= (double)_stats.CosArc;
+                bool inMyArc = _stats.CosArc == -1.0 || Vector3D.Dot(_owner.Direction.Unit(), (other.WorldPosition - _owner.WorldPosition).Unit()) >= (double)_stats.CosArc;
                 bool inRange = false;
                 float rangeSq;
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle) {
@@ -105,7 +105,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills {
             _currentCycleTime += deltaTime;
             // At the end of a cycle the skill either restarts on a fresh target or hands control
             // back to the owner's state machine.
-            if ((double)_currentCycleTime >= (double)_stats.CycleLength) {
+            if (_currentCycleTime >= _stats.CycleLength) {
                 if (CanExecute()) {
                     WantsExecute();
                     if (_curTarget != null)

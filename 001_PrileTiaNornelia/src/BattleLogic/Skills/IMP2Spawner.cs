@@ -74,7 +74,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         public void Simulate(float deltaTime) {
             _currentCycleTime += deltaTime;
             _currentInterval += deltaTime;
-            if ((double)_currentCycleTime >= (double)_stats.CycleLength) {
+            if (_currentCycleTime >= _stats.CycleLength) {
                 if (CanExecute()) {
                     _owner.GotoNextState();
                 } else

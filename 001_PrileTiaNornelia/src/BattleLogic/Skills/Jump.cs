@@ -169,7 +169,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             _currentCycleTime += deltaTime;
             // The owner moves forward every frame while the skill runs, even between hit points.
             _owner.SetPosition(_owner.LanePosition + _chargeSpeed * deltaTime);
-            if ((double)_currentCycleTime >= (double)_stats.CycleLength)
+            if (_currentCycleTime >= _stats.CycleLength)
             {
                 if (CanExecute() && WantsExecute())
                 {

@@ -73,7 +73,7 @@ namespace PrileTia.Nornelia.BattleLogic.States
             // Damage is taken from the skill's stats times the attacker's multiplier and
             // truncated, e.g. 25 * 1.5 = 37. A direct hit on the object comes with no stats.
             if (arg3 != null)
-                _owner.OnHit(attacker, (int)((float)arg3.Damage * attacker.DamageMultiplier));
+                _owner.OnHit(attacker, (int)(arg3.Damage * attacker.DamageMultiplier));
         }
 
         public void Enter()

@@ -500,7 +500,7 @@ namespace PrileTia.Nornelia.Net{
             // The opponent id is set before the request is stored, so later invites from other
             // users are rejected by the check above.
             _tempFriendPvpOpponentId = req.UId;
-            FriendPvpRequest[(long)req.UId] = req;
+            FriendPvpRequest[req.UId] = req;
             ChatClient.SendSpecialMessage_Online(req.UId, "FriendPvp_Receive", string.Empty);
 
             DoQueueCallback(OnIncomingFriendPvpInviteCallback, result, obj);

@@ -394,7 +394,7 @@ namespace PrileTia.Nornelia.Net.External.FacebookExternal
 				{
 					for(int i = 0; i < data.Count; i++)
 					{
-						JToken d = (JToken)data[i];
+						JToken d = data[i];
 						if(d != null && !string.IsNullOrEmpty(d.Value<string>("id")))
 						{
 							facebookFriendsIds.Add(d.Value<string>("id"));
@@ -430,7 +430,7 @@ namespace PrileTia.Nornelia.Net.External.FacebookExternal
 				var page = fbFriendsData["paging"] as JToken;
 				if(!string.IsNullOrEmpty(page.Value<string>("next")))
 				{
-					string queryNext = (string)page.Value<string>("next");
+					string queryNext = page.Value<string>("next");
 					// Keeps the path from "/<segment>/friends" onward so FB.API receives a
 					// relative path. For example, a next URL ending in /12345/friends?after=abc
 					// yields "/12345/friends?after=abc".
@@ -519,7 +519,7 @@ namespace PrileTia.Nornelia.Net.External.FacebookExternal
 				{
 					for(int i = 0; i < data.Count; i++)
 					{
-						JToken d = (JToken)data[i];
+						JToken d = data[i];
 						if(d != null && !string.IsNullOrEmpty(d.Value<string>("id")))
 						{
 							facebookFriendsIds.Add(d.Value<string>("id"));
@@ -570,13 +570,13 @@ namespace PrileTia.Nornelia.Net.External.FacebookExternal
 				 var tdata = target["data"] as JArray;
 				for(int i = 0; i < data.Count; i++)
 				{
-					JToken d1 = (JToken)data[i];
+					JToken d1 = data[i];
 					string d1ID = d1.Value<string>("id");
 
 					bool isSame = false;
 					for(int j = 0; j < tdata.Count; j++)
 					{
-						JToken d2 = (JToken)tdata[j];
+						JToken d2 = tdata[j];
 						string d2ID = d2.Value<string>("id");
 						if(d2ID == d1ID)
 						{
@@ -615,7 +615,7 @@ namespace PrileTia.Nornelia.Net.External.FacebookExternal
 							/* 用來對應 */
 							for(int i = 0; i < d1.Count; i++)
 							{
-								JToken d2 = (JToken)d1[i];
+								JToken d2 = d1[i];
 								if(d2 != null)
 								{
 									DATASET p = new DATASET();

@@ -94,7 +94,7 @@ namespace PrileTia.Nornelia.Net.External.GPGSExternal
 
 			if (parm != null && parm is DATASET)
 			{
-				DATASET data = parm as DATASET;
+				DATASET data = parm;
 
 				bool iscompare = false;
 				if (data.ContainsKey("comparebool"))
