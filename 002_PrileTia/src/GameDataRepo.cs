@@ -121,26 +121,19 @@ public static class GameDataRepo {
 	/// </summary>
 	public static void LoadGameData() {
 		// Load data from local storage
-		TextAsset temp = Resources.Load("JSON/TrapInfo") as TextAsset;
-		Repo_TrapInfo = JsonConvert.DeserializeObject<List<TrapInfo>>(temp.text).Distinct().ToDictionary(x => x.TrapId, x => x);
+		Repo_TrapInfo = JsonConvert.DeserializeObject<List<TrapInfo>>((Resources.Load("JSON/TrapInfo") as TextAsset).text).Distinct().ToDictionary(x => x.TrapId, x => x);
 
-        TextAsset temp3 = Resources.Load("JSON/ComboInfo") as TextAsset;
-        Repo_ComboInfo = JsonConvert.DeserializeObject<List<ComboInfo>>(temp3.text).Distinct().ToDictionary(x => x.ComboId, x => x);
+        Repo_ComboInfo = JsonConvert.DeserializeObject<List<ComboInfo>>((Resources.Load("JSON/ComboInfo") as TextAsset).text).Distinct().ToDictionary(x => x.ComboId, x => x);
 
-		TextAsset temp4 = Resources.Load("JSON/ProjectileStats") as TextAsset;
-		Repo_ProjectileStats = JsonConvert.DeserializeObject<List<ProjectileStats>>(temp4.text).Distinct().ToDictionary(x => x.ProjectileId, x => x);
+		Repo_ProjectileStats = JsonConvert.DeserializeObject<List<ProjectileStats>>((Resources.Load("JSON/ProjectileStats") as TextAsset).text).Distinct().ToDictionary(x => x.ProjectileId, x => x);
 
-		TextAsset temp5 = Resources.Load("JSON/HeroStats") as TextAsset;
-		Repo_HeroStats = JsonConvert.DeserializeObject<List<HeroInfo.HeroStats>>(temp5.text).Distinct().ToDictionary(x => x.HeroId, x => x);
+		Repo_HeroStats = JsonConvert.DeserializeObject<List<HeroInfo.HeroStats>>((Resources.Load("JSON/HeroStats") as TextAsset).text).Distinct().ToDictionary(x => x.HeroId, x => x);
 
-		TextAsset temp6 = Resources.Load("JSON/IAPShopInfo") as TextAsset;
-		Repo_IAPShopInfo = JsonConvert.DeserializeObject<List<IAPShopInfo>>(temp6.text).Distinct().ToDictionary(x => x.ItemId, x => x);
+		Repo_IAPShopInfo = JsonConvert.DeserializeObject<List<IAPShopInfo>>((Resources.Load("JSON/IAPShopInfo") as TextAsset).text).Distinct().ToDictionary(x => x.ItemId, x => x);
 
-		TextAsset temp7 = Resources.Load("JSON/HeroUnlockConditions") as TextAsset;
-		Repo_HeroUnlockConditions = JsonConvert.DeserializeObject<List<HeroInfo.HeroUnlockConditions>>(temp7.text).Distinct().ToDictionary(x => x.HeroId, x => x);
+		Repo_HeroUnlockConditions = JsonConvert.DeserializeObject<List<HeroInfo.HeroUnlockConditions>>((Resources.Load("JSON/HeroUnlockConditions") as TextAsset).text).Distinct().ToDictionary(x => x.HeroId, x => x);
 
-        TextAsset temp9 = Resources.Load("JSON/LevelInfo") as TextAsset;
-        Repo_LevelInfo = JsonConvert.DeserializeObject<List<LevelInfo>>(temp9.text).Distinct().ToDictionary(x => x.LevelId, x => x);
+        Repo_LevelInfo = JsonConvert.DeserializeObject<List<LevelInfo>>((Resources.Load("JSON/LevelInfo") as TextAsset).text).Distinct().ToDictionary(x => x.LevelId, x => x);
 
         MapCombos();
 	}

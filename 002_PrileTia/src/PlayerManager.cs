@@ -310,15 +310,12 @@ public class PlayerManager : MonoBehaviour {
     public static List<int> GetCollectedPortraits()
     {
         // Throws if GetMyGameInfo returns null, for example when the player is not logged in.
-        List<int> portraitList = GameClientMgr.GetMyGameInfo().PortraitsCollected;
-        return portraitList;
+        return GameClientMgr.GetMyGameInfo().PortraitsCollected;
     }
 
     public static List<int> GetCollectedHeroes(GAMEFACTION faction)
     {
-        List<int> heroList = new List<int>();
-
-        return heroList;
+        return new List<int>();
     }
 
     public static bool HeroInCollection(int id)

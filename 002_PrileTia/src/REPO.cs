@@ -68,8 +68,7 @@ public class DATASET: Dictionary<string, System.Object>
 				// dataset.
 				if (type == jArrayType) {
 					JArray json = (JArray)this [key];
-					List<DATATABLE> objs = json.ToObject<List<DATATABLE>> ();
-					return objs;
+					return json.ToObject<List<DATATABLE>> ();
 				} else if (type == dataTableListType) {
 					return (List<DATATABLE>)this [key];
 				}

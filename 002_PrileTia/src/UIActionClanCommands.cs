@@ -600,8 +600,7 @@ public class UIActionClanCommands : UICommands
     /// </summary>
     private string _clanIDToClanChatRoomName(int clanID)
     {
-        string name = "clanchat" + clanID;
-        return name;
+        return "clanchat" + clanID;
     }
 
     private string _getMyClanChatRoomName()

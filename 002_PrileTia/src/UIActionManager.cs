@@ -2390,8 +2390,7 @@ public static class UIActionManager
 			{
 				itemType = (ITEM_TYPE)Convert.ToInt32(table["type"]);
 			}
-            bool canBuy = ShopManager.CanBuyItem(itemID, itemType, ref msg);
-            return canBuy;
+            return ShopManager.CanBuyItem(itemID, itemType, ref msg);
 		}
 
 		return false;

@@ -114,9 +114,7 @@ public class UIActionWWWDownload : UICommands
 		// JSON and a matched DATASET return the object itself, not wrapped under OutputKey.
 		case DOWNLOAD_TYPE.JSON:
 			{
-				List<DATASET> lst = DataRepo.LoadToDatasetList(www.text);
-
-				return lst;
+				return DataRepo.LoadToDatasetList(www.text);
 			}
 
 		case DOWNLOAD_TYPE.DATASET:

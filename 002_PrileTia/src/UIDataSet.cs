@@ -165,7 +165,6 @@ public class UIDataSet : UINode
 		int convertedVal = 0;
 		// A value that fails to parse becomes id 0.
 		int.TryParse(val, out convertedVal);
-		string outputString = LanguageManager.GetString(convertedVal);
-		return outputString;
+		return LanguageManager.GetString(convertedVal);
 	}
 }

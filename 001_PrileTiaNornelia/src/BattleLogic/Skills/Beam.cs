@@ -138,9 +138,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             // Height is ignored, so only horizontal distance from the beam line counts.
             diff.Y = 0.0f;
 
-            var result = diff.LengthSquare < totalRadius * totalRadius;
-
-            return result;
+            return diff.LengthSquare < totalRadius * totalRadius;
         }
 
         private bool CanAttack(IHero other, float cosArc)
@@ -167,8 +165,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             // both vector lengths, so only alignment counts.
             bool checkArc = cosArc == -1.0f || Vector3D.Dot(this._owner.Direction, offset) >= cosArc * (float)Math.Sqrt(offset.LengthSquare * this._owner.Direction.LengthSquare);
 
-            var result = checkTargetType && checkLaneType && checkInvisibility && checkRange && checkArc && other.CurrentState != HeroStatus.Dead;
-            return result;
+            return checkTargetType && checkLaneType && checkInvisibility && checkRange && checkArc && other.CurrentState != HeroStatus.Dead;
         }
     }
 }

@@ -102,8 +102,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             // Heroes carrying the InstantKill effect flag are never chomped.
             bool hasInstantKill = (other.CurrentEffectInvisibility & BattleSkillEffectType.InstantKill) != 0;
 
-            var result = checkRange && checkLaneType && checkInvisibility && checkTargetType && checkArc && !hasInstantKill;
-            return result;
+            return checkRange && checkLaneType && checkInvisibility && checkTargetType && checkArc && !hasInstantKill;
         }
 
         public List<IHero> FindTargets()

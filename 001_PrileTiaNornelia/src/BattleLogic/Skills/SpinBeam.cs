@@ -148,9 +148,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
 
             var sqrMag = differential.LengthSquare;
                 
-            var inFirstRange = sqrMag < threshold * threshold;
-
-            return inFirstRange;
+            return sqrMag < threshold * threshold;
         }
 
         /// <inheritdoc />
