@@ -359,7 +359,7 @@ public partial class APIManager : MonoBehaviour {
 	/// kick=true uses the full Logout.
 	/// </summary>
 	public static void NotifyAndKick(DATASET dataset, bool kick = false) {
-		UIRaiseEvent.RaiseEventByID(59);
+		UIRaiseEvent.RaiseEventByID(ServerManager.Instance.EventID_CloseDCDialog);
 		
 		// All cleanup waits until the player dismisses the notification. It cancels pending match
 		// requests, resets battle state if in game, logs out and only then loads the Main scene.

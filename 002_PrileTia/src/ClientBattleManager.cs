@@ -944,11 +944,11 @@ public class ClientBattleManager : MonoBehaviour
                 {
                     case BattleResult.PLAYER_ONE_WIN:
                         e.Result = BattleResult.PLAYER_TWO_WIN;
-                        UISetFlag.SetFlag(3, _match.GetPlayer(1 - _myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
+                        UISetFlag.SetFlag(GameManager.Instance.BattleOpponentFactionFlagID, _match.GetPlayer(1 - _myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
                         break;
                     case BattleResult.PLAYER_TWO_WIN:
                         e.Result = BattleResult.PLAYER_ONE_WIN;
-                        UISetFlag.SetFlag(1, _match.GetPlayer(_myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
+                        UISetFlag.SetFlag(GameManager.PlayerFactionFlagID, _match.GetPlayer(_myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
                         break;
                     default:
                         break;
@@ -959,10 +959,10 @@ public class ClientBattleManager : MonoBehaviour
                 switch (e.Result)
                 {
                     case BattleResult.PLAYER_ONE_WIN:
-                        UISetFlag.SetFlag(1, _match.GetPlayer(_myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
+                        UISetFlag.SetFlag(GameManager.PlayerFactionFlagID, _match.GetPlayer(_myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
                         break;
                     case BattleResult.PLAYER_TWO_WIN:
-                        UISetFlag.SetFlag(3, _match.GetPlayer(1 - _myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
+                        UISetFlag.SetFlag(GameManager.Instance.BattleOpponentFactionFlagID, _match.GetPlayer(1 - _myIndex).ChosenHeroes[0].Faction == Faction.LightSeeker);
                         break;
                     default:
                         break;

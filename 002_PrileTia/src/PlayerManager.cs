@@ -57,7 +57,7 @@ public class PlayerManager : MonoBehaviour {
             if (_gameFaction != value)
             {
                 _gameFaction = value;
-                UISetFlag.SetFlag(1, _gameFaction == GAMEFACTION.HEAVEN, "Player Faction");
+                UISetFlag.SetFlag(GameManager.PlayerFactionFlagID, _gameFaction == GAMEFACTION.HEAVEN, "Player Faction");
                 // The first avatar in the repository with a matching faction is picked, and
                 // _avatarID is written without going through the AvatarID setter.
                 _setAvatarByFaction(_gameFaction);
@@ -109,7 +109,7 @@ public class PlayerManager : MonoBehaviour {
         if (avatarList.Count > 0 && avatarList[0].ContainsKey("faction"))
         {
             _gameFaction = (GAMEFACTION)Convert.ToInt32(avatarList[0]["faction"]);
-            UISetFlag.SetFlag(1, _gameFaction == GAMEFACTION.HEAVEN, "Player Faction");
+            UISetFlag.SetFlag(GameManager.PlayerFactionFlagID, _gameFaction == GAMEFACTION.HEAVEN, "Player Faction");
             return true;
         }
 
