@@ -21,6 +21,7 @@ namespace PrileTia.Tests.Battle
         public readonly Dictionary<int, HeroStats> Heroes = new Dictionary<int, HeroStats>();
         public readonly Dictionary<int, ComboInfo> Combos = new Dictionary<int, ComboInfo>();
         public readonly Dictionary<int, TrapInfo> Traps = new Dictionary<int, TrapInfo>();
+        public readonly Dictionary<int, ProjectileStats> Projectiles = new Dictionary<int, ProjectileStats>();
         public readonly List<EventArgs> Events = new List<EventArgs>();
         public readonly MapInfo Map;
         public readonly Match Match;
@@ -50,7 +51,7 @@ namespace PrileTia.Tests.Battle
                 Map.Artifacts.Add(new ArtifactInfo { PlayerIndex = 1, LaneIndex = lane, Position = far });
             }
 
-            Match = new Match(Heroes, Combos, new Dictionary<int, ProjectileStats>(), Traps);
+            Match = new Match(Heroes, Combos, Projectiles, Traps);
             Match.Init(singleplayer, Map);
             RecordAll(Match, Events);
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PrileTia.Nornelia.BattleLogic;
 using PrileTia.Nornelia.BattleLogic.Heroes;
+using PrileTia.Nornelia.BattleLogic.Projectiles;
 using PrileTia.Nornelia.Domain;
 using PrileTia.Nornelia.Domain.Battle;
 using PrileTia.Nornelia.Domain.Enum;
@@ -295,6 +296,67 @@ namespace PrileTia.Tests.Battle
             Assert.True(f.Run(8, () => f.Of<BattleHeroHitEventArgs>().Any(h => h.UniqueId == target.UniqueId && h.IsImmunity)));
             Assert.True(f.Run(1, () => wraith.CurrentState == HeroStatus.Move));
             Assert.NotEqual(BattleAttackType.Undetectable, wraith.CurrentInvisibility);
+        }
+
+        [Fact]
+        public void ChompCountsEachCastOnceAgainstMaxUses()
+        {
+            var f = new BattleFixture();
+            var chomp = new HeroSkillStats { ClassName = "Chomp", TargetType = BattleTargetFilter.Enemy, LaneFilterType = BattleTargetLaneFilter.Same, Type = BattleAttackType.Melee, Damage = -100, Range = 1, CosArc = -1, CycleLength = 1, Hits = { 0.5f }, MaxUses = 2 };
+            f.Heroes[5] = Unit(5, 100, chomp);
+            f.Heroes[5].Speed = 0;
+            IHero oni = f.Match.SpawnHeroById(0, 5, 0);
+            oni.SetPosition(0.5f);
+            f.Match.SpawnHeroById(1, Soldier, 0);
+            f.Match.SpawnHeroById(1, Soldier, 0);
+
+            Assert.True(f.Run(10, () => f.Of<BattleHeroHitEventArgs>().Count(h => h.AttackerUniqueId == oni.UniqueId) == 2));
+        }
+
+        [Fact]
+        public void ExplodeOnTouchReadsItsRadiusAsSquared()
+        {
+            var f = new BattleFixture();
+            var explode = new HeroSkillStats { ClassName = "ExplodeOnTouch", TargetType = BattleTargetFilter.Enemy, LaneFilterType = BattleTargetLaneFilter.Same, Type = BattleAttackType.Melee, Damage = -5, Range = 1, CosArc = -1, CycleLength = 0.5f, Hits = { 0.5f }, MaxUses = 1, Extra = new { RadiusSq = 4 } };
+            f.Heroes[5] = Unit(5, 100, explode);
+            f.Heroes[5].Speed = 0;
+            f.Heroes[6] = Unit(6, 100);
+            f.Heroes[6].Speed = 0;
+            IHero bomb = f.Match.SpawnHeroById(0, 5, 0);
+            bomb.SetPosition(0.5f);
+            IHero near = f.Match.SpawnHeroById(1, Soldier, 0);
+            IHero far = f.Match.SpawnHeroById(1, 6, 0);
+            far.SetPosition(0.325f);
+
+            Assert.True(f.Run(5, () => f.Of<BattleHeroHitEventArgs>().Any(h => h.AttackerUniqueId == bomb.UniqueId)));
+            f.Run(1);
+            Assert.Contains(f.Of<BattleHeroHitEventArgs>(), h => h.AttackerUniqueId == bomb.UniqueId && h.UniqueId == near.UniqueId);
+            Assert.DoesNotContain(f.Of<BattleHeroHitEventArgs>(), h => h.AttackerUniqueId == bomb.UniqueId && h.UniqueId == far.UniqueId);
+        }
+
+        [Fact]
+        public void LaneProjectilesTravelFromWhereTheyStartAndHitByTheSkillsLaneFilter()
+        {
+            var f = new BattleFixture();
+            f.Projectiles[1] = new ProjectileStats { ProjectileId = 1, Class = "RedBoy2PathFollowProjectile", Speed = 2, MaxTravelDist = 0.3f, MaxHits = 2 };
+            f.Projectiles[2] = new ProjectileStats { ProjectileId = 2, Class = "HadesLaneProjectile", Speed = 10, MaxTravelDist = 1, CollisionRadius = 1, SpawnType = BattleSpawnType.Trap };
+            var anyLane = Melee(-7);
+            anyLane.LaneFilterType = BattleTargetLaneFilter.All;
+            f.Heroes[5] = Unit(5, 30, anyLane);
+            f.Heroes[5].Speed = 0;
+            f.Heroes[6] = Unit(6, 100);
+            f.Heroes[6].Speed = 0;
+            IHero owner = f.Match.SpawnHeroById(0, 5, 0);
+
+            var spear = (IProjectile)f.Match.SpawnById(owner, 0, BattleSpawnType.Projectile, 1, 0, null, new Vector3D(0, 0, 10));
+            f.Run(1);
+            Assert.Contains(spear, f.Match.ActiveProjectiles);
+            Assert.True(f.Run(4, () => !f.Match.ActiveProjectiles.Contains(spear)));
+
+            IHero enemy = f.Match.SpawnHeroById(1, 6, 0);
+            enemy.SetPosition(0.5f);
+            f.Match.SpawnById(owner, 0, BattleSpawnType.Projectile, 2);
+            Assert.True(f.Run(3, () => f.Of<BattleHeroHitEventArgs>().Any(h => h.UniqueId == enemy.UniqueId && h.Damage == -7)));
         }
 
         [Fact]

@@ -81,9 +81,9 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
                     ((other.TeamIndex == _owner.TeamIndex && other.UniqueId != _owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Team)) ||
                     (other.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == BattleTargetFilter.Enemy);
 
-            // Heroes are accepted only when the skill's lane filter is Same and they are on this
-            // lane; any other filter matches nothing.
-            bool laneFilter = other.LaneIndex == _laneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Same;
+            bool laneFilter = _skillStats.LaneFilterType == BattleTargetLaneFilter.All ||
+                    (other.LaneIndex == _laneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Same) ||
+                    (other.LaneIndex != _laneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Different);
 
             bool res = other.CurrentInvisibility == 0 || ((other.CurrentInvisibility & _skillStats.Type) == 0);
 

@@ -106,10 +106,6 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
       this.SpawnTargetOnDeath = false;
       this._targets = new List<IHero>();
       this._ignoreList = new List<IHero>();
-      // Lane positions are fractions of the path, 0 to 1; the end point is clamped so a start of
-      // 0.8 with a travel distance of 0.5 stops at 1, not 1.3.
-      this._maxLanePos = this._lanePosition + this.Stats.MaxTravelDist;
-      this._maxLanePos = Utilities.Clamp(this._maxLanePos, 0f, 1f);
       // A MaxHits of zero means unlimited hits, so the counter starts at int.MaxValue and never
       // reaches zero in practice.
       this._remainingHits = this.Stats.MaxHits == 0 ? int.MaxValue : this.Stats.MaxHits;
@@ -148,6 +144,11 @@ namespace PrileTia.Nornelia.BattleLogic.Projectiles
         this._lanePosition = this._path.GetPercentageWithPosition(worldPos);
         this.WorldPos = worldPos;
       }
+
+      // Lane positions are fractions of the path, 0 to 1; the end point is clamped so a start of
+      // 0.8 with a travel distance of 0.5 stops at 1, not 1.3.
+      this._maxLanePos = this._lanePosition + this.Stats.MaxTravelDist;
+      this._maxLanePos = Utilities.Clamp(this._maxLanePos, 0f, 1f);
 
       // The owner's extra stats are round-tripped through JSON so that only the Damage field is
       // read; when present it replaces the skill damage on normal hits.

@@ -115,7 +115,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
             _currentCycleTime = 0.0f;
             _nextHitIndex = 0;
 
-            // Each cast increments _useCount here, and again in Simulate when a captive is found.
+            // Each cast counts one use, whether or not a captive is found at hit time.
             _useCount++;
             _cooldownStartTime = _owner.Match.GetTimeSinceBattleStart();
             float distance = float.MaxValue;
@@ -186,8 +186,6 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                             LoggerManager.GetCurrentLogger().WarnFormat("*** Chomp can't attack {0} ***", _captive.CurrentEffectInvisibility);
                         }
                     }
-                    
-                    _useCount++;
 
                     if (_stats.SpawnId != 0)
                     {

@@ -44,9 +44,8 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 // Round-tripping through JSON turns whatever object Extra holds into the typed
                 // extra info.
                 _extra = JsonConvert.DeserializeObject<ExplodeOnTouchExtraInfo>(JsonConvert.SerializeObject(stats.Extra));
-                // The configured value is squared here, so RadiusSq holds a plain radius; a value
-                // of 3 gives 9.
-                _radiusSq = _extra.RadiusSq * _extra.RadiusSq;
+                // RadiusSq already holds the squared radius; a value of 9 gives a radius of 3.
+                _radiusSq = _extra.RadiusSq;
             }
         }
 
