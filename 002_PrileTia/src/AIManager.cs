@@ -127,7 +127,7 @@ public class AIManager : MonoBehaviour
 	/// </summary>
 	public static Dictionary<int, float> GetPlayerHeroCooldown(int playerIndex)
 	{
-		if (playerIndex > 0 && playerIndex < Instance._heroCooldown.Count)
+		if (playerIndex >= 0 && playerIndex < Instance._heroCooldown.Count)
 		{
 			return Instance._heroCooldown[playerIndex];
 		}
@@ -137,7 +137,7 @@ public class AIManager : MonoBehaviour
 
 	public static float GetPlayerHeroCooldown(int playerIndex, int heroId)
 	{
-		if (playerIndex > 0 
+		if (playerIndex >= 0 
 			&& playerIndex < Instance._heroCooldown.Count
 			&& Instance._heroCooldown[playerIndex].ContainsKey(heroId))
 		{
@@ -364,11 +364,14 @@ public class AIManager : MonoBehaviour
 		// arguments.
 		Deactivate();
 
-		foreach (AiController control in _controllers)
+		if (_controllers != null)
 		{
-			control.Destroy();
+			foreach (AiController control in _controllers)
+			{
+				control.Destroy();
+			}
+			_controllers.Clear();
 		}
-		_controllers.Clear();
 		Init(_aiID, _match, _data);
 	}
 

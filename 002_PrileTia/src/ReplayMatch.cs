@@ -25,6 +25,7 @@ public class ReplayMatch : IMatch
 
     public void Init(bool isSingleplayer, MapInfo map)
     {
+        this.Map = map;
         map.Initialize();
     }
 
@@ -116,24 +117,23 @@ public class ReplayMatch : IMatch
                 var evt = this._replay.Events[this._nextEventIndex];
 
                 // Each type check is a separate if rather than an else chain, so any event
-                // matching several checks fires each matching handler. Apart from the paused and
-                // reset checks, these handlers are invoked without a null check, so a missing subscriber
-                // for a recorded event type throws and leaves the index unadvanced.
+                // matching several checks fires each matching handler. A recorded event type with
+                // no subscriber is skipped.
                 if (evt is BattleHeroSpawnSucceedEventArgs)
                 {
-                    this.BattleHeroSpawnSucceed(this, evt as BattleHeroSpawnSucceedEventArgs);
+                    this.BattleHeroSpawnSucceed?.Invoke(this, evt as BattleHeroSpawnSucceedEventArgs);
                 }
                 if (evt is BattleHeroSpawnFailedEventArgs)
                 {
-                    this.BattleHeroSpawnFailed(this, evt as BattleHeroSpawnFailedEventArgs);
+                    this.BattleHeroSpawnFailed?.Invoke(this, evt as BattleHeroSpawnFailedEventArgs);
                 }
                 if (evt is BattleHeroUpdateEventArgs)
                 {
-                    this.BattleHeroUpdated(this, evt as BattleHeroUpdateEventArgs);
+                    this.BattleHeroUpdated?.Invoke(this, evt as BattleHeroUpdateEventArgs);
                 }
                 if (evt is BattleHeroStateChangeEventArgs)
                 {
-                    this.BattleHeroStateChanged(this, evt as BattleHeroStateChangeEventArgs);
+                    this.BattleHeroStateChanged?.Invoke(this, evt as BattleHeroStateChangeEventArgs);
                 }
                 if (evt is BattlePausedEventArgs)
                 {
@@ -144,7 +144,7 @@ public class ReplayMatch : IMatch
                 }
                 if (evt is BattleEndedEventArgs)
                 {
-                    this.BattleEnded.Invoke(this, evt as BattleEndedEventArgs);
+                    this.BattleEnded?.Invoke(this, evt as BattleEndedEventArgs);
                 }
                 if (evt is BattleResetEventArgs)
                 {
@@ -164,51 +164,51 @@ public class ReplayMatch : IMatch
                     player.Cooldown = c.CooldownValues;
                     player.ComboCooldown = c.ComboCooldownValues;
 
-                    this.BattleUpdated(this, evt as BattleMatchUpdateEventArgs);
+                    this.BattleUpdated?.Invoke(this, evt as BattleMatchUpdateEventArgs);
                 }
                 if (evt is BattleObjectRemovedEventArgs)
                 {
-                    this.BattleObjectRemoved(this, evt as BattleObjectRemovedEventArgs);
+                    this.BattleObjectRemoved?.Invoke(this, evt as BattleObjectRemovedEventArgs);
                 }
                 if (evt is BattleProjectileSpawnedEventArgs)
                 {
-                    this.BattleProjectileSpawned(this, evt as BattleProjectileSpawnedEventArgs);
+                    this.BattleProjectileSpawned?.Invoke(this, evt as BattleProjectileSpawnedEventArgs);
                 }
                 if (evt is BattleProjectileUpdateEventArgs)
                 {
-                    this.BattleProjectileUpdated(this, evt as BattleProjectileUpdateEventArgs);
+                    this.BattleProjectileUpdated?.Invoke(this, evt as BattleProjectileUpdateEventArgs);
                 }
                 if (evt is BattleProjectileHitEventArgs)
                 {
-                    this.BattleProjectileHit(this, evt as BattleProjectileHitEventArgs);
+                    this.BattleProjectileHit?.Invoke(this, evt as BattleProjectileHitEventArgs);
                 }
                 if (evt is BattleTrapSpawnedEventArgs)
                 {
-                    this.BattleTrapSpawned(this, evt as BattleTrapSpawnedEventArgs);
+                    this.BattleTrapSpawned?.Invoke(this, evt as BattleTrapSpawnedEventArgs);
                 }
                 if (evt is BattleTrapUpdateEventArgs)
                 {
-                    this.BattleTrapUpdated(this, evt as BattleTrapUpdateEventArgs);
+                    this.BattleTrapUpdated?.Invoke(this, evt as BattleTrapUpdateEventArgs);
                 }
                 if (evt is BattleEffectAppliedEventArgs)
                 {
-                    this.BattleEffectApplied(this, evt as BattleEffectAppliedEventArgs);
+                    this.BattleEffectApplied?.Invoke(this, evt as BattleEffectAppliedEventArgs);
                 }
                 if (evt is BattleEffectRemovedEventArgs)
                 {
-                    this.BattleEffectRemoved(this, evt as BattleEffectRemovedEventArgs);
+                    this.BattleEffectRemoved?.Invoke(this, evt as BattleEffectRemovedEventArgs);
                 }
                 if (evt is BattleArtifactHitEventArgs)
                 {
-                    this.BattleArtifactHit(this, evt as BattleArtifactHitEventArgs);
+                    this.BattleArtifactHit?.Invoke(this, evt as BattleArtifactHitEventArgs);
                 }
                 if (evt is BattleHeroHitEventArgs)
                 {
-                    this.BattleHeroHit(this, evt as BattleHeroHitEventArgs);
+                    this.BattleHeroHit?.Invoke(this, evt as BattleHeroHitEventArgs);
                 }
                 if (evt is BattleHeroPlayerIndexChangedArgs)
                 {
-                    this.BattleHeroPlayerIndexChanged(this, evt as BattleHeroPlayerIndexChangedArgs);
+                    this.BattleHeroPlayerIndexChanged?.Invoke(this, evt as BattleHeroPlayerIndexChangedArgs);
                 }
 
                 // The index only moves forward, so each event is dispatched once and Simulate

@@ -88,12 +88,11 @@ public class Timer
 
     public void Stop()
     {
-        // Complete jumps the tween to its end, which can run End and CompleteCallback as if it
-        // finished.
+        // Rewinding and pausing stops the countdown without running End or CompleteCallback.
         TimerVal = Length;
         if (_timerSeq != null)
         {
-            _timerSeq.Complete();
+            _timerSeq.Rewind();
         }
         _timerStarted = false;
     }

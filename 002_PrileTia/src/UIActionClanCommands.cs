@@ -256,7 +256,7 @@ public class UIActionClanCommands : UICommands
             DATASET result = new DATASET();
             result.Add("comparebool", false);
             result.Add("message", "fail");
-            if (inputResult.Count < 1)
+            if (inputResult.Count < 3)
             {
                 OutputParameter = result;
                 UIEventDelegate.Execute(CmdDelegateList);

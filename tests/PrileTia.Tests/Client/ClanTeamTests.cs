@@ -54,6 +54,7 @@ namespace PrileTia.Tests.Client
 				Ask(a, "APIManager.ClanExchange amount=10 currency=0", Done);
 				a.WaitFor("^event 146$");
 				Ask(a, c + "GetMyClanMemberInfo", ".*\"memberstatus\":5,\"memberpoint\":10,.*");
+				Ask(a, c + "ChangeJoinMethod input=[1]", No("fail"));
 				Ask(a, c + "ChangeJoinMethod input=[1,Fly,1] logobgid=1 logofgid=2", Done);
 				Ask(a, c + "GetMyClanMemberInfo", ".*\"mode\":1,.*\"minjoinlevel\":1,.*\"logobg\":\"logo_dragon\",\"logofg\":\"logo_star\"\\}");
 				Ask(b, c + "ClanSearch input=[Ra]", No("Search for at least 3"));

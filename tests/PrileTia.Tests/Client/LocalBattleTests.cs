@@ -1,4 +1,6 @@
 using System.Text.RegularExpressions;
+using PrileTia.Nornelia.BattleLogic;
+using PrileTia.Nornelia.Domain.Battle;
 using Xunit;
 
 namespace PrileTia.Tests.Client
@@ -82,6 +84,8 @@ namespace PrileTia.Tests.Client
 				string state = player.Ask("UIActionManager.GetPlayerInMatchByIndex 0", "^UIActionManager.GetPlayerInMatchByIndex = ");
 				Assert.Matches("\"curmana\":2[0-4],.*\"cooldownlist\":\\[{\"value\":[56],.*},{\"value\":[56],.*},{\"value\":0,", state);
 				Assert.DoesNotContain("event 30 uid 2", player.Output);
+				// The AI's cooldown table of player 0, the player's own, is there to read.
+				player.Ask("AIManager.GetPlayerHeroCooldown 0", "^AIManager.GetPlayerHeroCooldown = \\{\"root\":\\{");
 
 				player.Ask("UIActionManager.Pause", "^UIActionManager.Pause = ");
 				string paused = player.Ask("UIActionManager.GetPlayerInMatchByIndex 1", "^UIActionManager.GetPlayerInMatchByIndex = ");
@@ -91,6 +95,36 @@ namespace PrileTia.Tests.Client
 				player.Ask("UIActionManager.QuitGame", "^event 27$");
 				player.Ask("UIActionPVPCommands.GetResultInfo", "^UIActionPVPCommands.GetResultInfo -> {\"exp\":0,\"gold\":0,\"crystal\":0,");
 			}
+		}
+
+		[Fact]
+		public void CooldownTimerStoppedEarlyReportsNothing()
+		{
+			bool done = false;
+			Timer timer = new Timer(5, false, 0, false, t => done = true);
+			timer.Start();
+			timer.Stop();
+			Assert.False(done);
+			Assert.False(timer.IsActive);
+		}
+
+		[Fact]
+		public void ReplayPlaysOnPastAnEventNoOneHears()
+		{
+			Replay replay = new Replay();
+			replay.ReplayEntries.Add(new Replay.Entry { Time = 0.1f });
+			replay.ReplayEntries.Add(new Replay.Entry { Time = 0.2f });
+			replay.Events.Add(new BattleHeroHitEventArgs());
+			replay.Events.Add(new BattleObjectRemovedEventArgs());
+			ReplayMatch match = new ReplayMatch(replay);
+			MapInfo map = new MapInfo { Paths = new PathInfo[0] };
+			match.Init(false, map);
+			int removed = 0;
+			match.BattleObjectRemoved += (sender, e) => removed++;
+			match.Simulate(0.15f);
+			match.Simulate(0.1f);
+			Assert.Equal(1, removed);
+			Assert.Same(map, match.Map);
 		}
 	}
 }
