@@ -2691,7 +2691,7 @@ public static class GameClientMgr
     public static void ResetFriendPVPSeries(long userId, GameClientMgrCallback _callback, object _callbackParm = null)
     {
         AddToRemoveOnCallbackDictionary(CallbackType.CBT_FRIENDPVP_RESETSERIES, _callback, _callbackParm);
-        serverMgr.FriendPvpReject(userId);
+        serverMgr.ResetFriendPVPSeries(userId);
     }
 
     public static void AddBattleReward(GameClientMgrCallback _callback, object _callbackParm = null)

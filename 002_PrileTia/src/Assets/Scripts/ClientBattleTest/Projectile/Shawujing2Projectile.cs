@@ -266,9 +266,8 @@ namespace Assets.Scripts.ClientBattleTest.Projectile
         private void BattleProjectileHit(object sender, BattleProjectileHitEventArgs e)
         {
           
-            // This runs for any projectile hit event raised by the manager. It is not filtered by
-            // UniqueId.
-            if (_launchTransform == null || _owner == null || _spearHook == null)
+            // Only this spear's own hit starts the reel-back.
+            if (e.UniqueId != UniqueId || _launchTransform == null || _owner == null || _spearHook == null)
                 return;
 
             _moveBack = true;

@@ -29,13 +29,15 @@ namespace PrileTia.Nornelia.Net.Operation
         private void GetClanMemberInfoResult(ServerResult result, object param)
         {
             PhotonResponse response = (param as PhotonResponse);
-            // Shares the GetClanMemberInfo code with GetClanMemberInfoOperation, so while both are
-            // pending the first such reply can reach either one.
-            if (response.ResponseCode == ClientResponseCode.GetClanMemberInfo)
+            GetClanMemberInfoResponse r = response.Payload as GetClanMemberInfoResponse;
+            // Shares the GetClanMemberInfo code with GetClanMemberInfoOperation, so a reply that
+            // carries another member's info is left for that lookup; a reply with no member info
+            // can't be told apart and is taken.
+            if (response.ResponseCode == ClientResponseCode.GetClanMemberInfo
+                && (r == null || r.clanMemberInfo == null || r.clanMemberInfo.MemberID == UId))
             {
                 Manager.PhotonClient.OnResponseCallback -= GetClanMemberInfoResult;
                 // Unwraps the payload; callers get the member info, not the response object.
-                GetClanMemberInfoResponse r = response.Payload as GetClanMemberInfoResponse;
                 Response(result, r != null ? r.clanMemberInfo : null);
             }
         }

@@ -28,9 +28,11 @@ namespace PrileTia.Nornelia.Net.Operation
         private void GetClanMemberInfoResult(ServerResult result, object param)
         {
             PhotonResponse response = (param as PhotonResponse);
-            // Any GetClanMemberInfo reply matches, including one meant for a by-id lookup queued
-            // at the same time.
-            if (response.ResponseCode == ClientResponseCode.GetClanMemberInfo)
+            GetClanMemberInfoResponse r = response.Payload as GetClanMemberInfoResponse;
+            // A reply that carries another member's info belongs to a by-id lookup queued at the
+            // same time; a reply with no member info can't be told apart and is taken.
+            if (response.ResponseCode == ClientResponseCode.GetClanMemberInfo
+                && (r == null || r.clanMemberInfo == null || r.clanMemberInfo.MemberID == Manager.UId))
             {
                 Manager.PhotonClient.OnResponseCallback -= GetClanMemberInfoResult;
                 Response(result, response.Payload);

@@ -24,12 +24,11 @@ namespace PrileTia.Nornelia.Net.Operation
 
         private void GetGlobalChatStatusResult(ServerResult result, object param)
         {
-            // Detaches before checking the code, so a response with any other code is dropped and
-            // this operation never reports.
-            Manager.PhotonClient.OnResponseCallback -= GetGlobalChatStatusResult;
+            // Responses with any other code are left for their own operations.
             var photonResponse = param as PhotonResponse;
             if (photonResponse.ResponseCode == Photon.Enum.ClientResponseCode.GlobalChatGetStatus)
             {
+                Manager.PhotonClient.OnResponseCallback -= GetGlobalChatStatusResult;
                 Response(result, photonResponse.Payload);
             }
         }

@@ -94,8 +94,10 @@ namespace PrileTia.Nornelia.Net.Operation
 		{
 			Logger.Debug ("JoinGameOperation::GameRegisterResult" + result);
 			
-			Manager.PhotonClient.OnResponseCallback -= GameRegisterResult;
-			Response (result, param);
+			if ((param as PhotonResponse).ResponseCode == ClientResponseCode.BATTLE_REGISTER) {
+				Manager.PhotonClient.OnResponseCallback -= GameRegisterResult;
+				Response (result, param);
+			}
 		}
 						
 		private IEnumerator RetryServerConnect (float delay)

@@ -25,7 +25,7 @@ namespace PrileTia.Nornelia.Net.Operation
 
         /// <summary>
         /// First stage: the external provider unbinds locally, and only on UnBindSuccess is the
-        /// server told; any other result returns without calling Response.
+        /// server told; any other result ends with GenericClientError.
         /// </summary>
         private void HandleOnUnBindAccount(ISocialResult result)
         {
@@ -46,6 +46,10 @@ namespace PrileTia.Nornelia.Net.Operation
 
                 Manager.WebClient.QueueRequest<UnBindExternalAccountRequest, UnBindExternalAccountResponse>(
                     "UnBindExternalAccountRequest", request, UnBindSocialResult, ErrorCallback);
+            }
+            else
+            {
+                Response(ServerResult.GenericClientError, null);
             }
         }
 

@@ -80,6 +80,10 @@ namespace PrileTia.Nornelia.Net.Web
             catch (Exception e)
             {
                 Log("[WebClientJson] HandleResponse Exception: " + e.ToString());
+                if (request.OnError != null)
+                {
+                    request.OnError(new GenericWebErrorResponse() { Object = e });
+                }
             }
         }
     }

@@ -38,8 +38,8 @@ namespace Assets.Scripts.WebServer.Net.Operation
 
                 }
             }
-            // Answers with the server's own result code.
-            Response(resp.Result, null);
+            // Answers with the server's own result code; a missing response is a client error.
+            Response(resp != null ? resp.Result : PrileTia.Nornelia.Net.Result.ServerResult.GenericClientError, null);
         }
     }
 }
