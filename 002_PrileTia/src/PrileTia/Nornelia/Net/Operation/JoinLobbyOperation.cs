@@ -74,6 +74,8 @@ namespace PrileTia.Nornelia.Net.Operation
 				private void LobbyRegisterResult (ServerResult result, System.Object param)
 				{
 						Logger.Debug ("JoinLobbyOperation::LobbyRegisterResult" + result);
+						// Replies to other requests are left for their own operations.
+						if ((param as PhotonResponse).ResponseCode != ClientResponseCode.REGISTER) return;
 			
 						Manager.PhotonClient.OnResponseCallback -= LobbyRegisterResult;	
       					// For a banned player the operation's callback is never invoked. Loading
