@@ -170,7 +170,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
                 {
                     LoggerManager.GetCurrentLogger().InfoFormat("Oni Chomp has captive: {0}", _captive.Stats.HeroId);
                     // If the captive is immune to this attack type, no hit or capture is applied,
-                    // but the use count still rises.
+                    // but the cast still counts as a use.
                     if(((_captive.CurrentImmunity & _stats.Type) != _stats.Type))
                     {
                         var canAttack = _captive.OnHit(_owner, _index, _stats);
