@@ -329,7 +329,6 @@ namespace PrileTia.Tests.Battle
             far.SetPosition(0.325f);
 
             Assert.True(f.Run(5, () => f.Of<BattleHeroHitEventArgs>().Any(h => h.AttackerUniqueId == bomb.UniqueId)));
-            f.Run(1);
             Assert.Contains(f.Of<BattleHeroHitEventArgs>(), h => h.AttackerUniqueId == bomb.UniqueId && h.UniqueId == near.UniqueId);
             Assert.DoesNotContain(f.Of<BattleHeroHitEventArgs>(), h => h.AttackerUniqueId == bomb.UniqueId && h.UniqueId == far.UniqueId);
         }
