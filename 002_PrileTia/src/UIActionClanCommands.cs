@@ -714,8 +714,7 @@ public class UIActionClanCommands : UICommands
             List<ChatLogEntry> logEntries = log.ChatLog;
             if (logEntries != null)
             {
-                // These values carry over between entries, so a sender who is not a friend reuses
-                // the portrait of the previous entry.
+                // A sender who is not a friend is shown with portrait 0.
                 string nickname = string.Empty;
                 int imgRepoId = 0;
                 bool isFromMe = false;
@@ -740,6 +739,7 @@ public class UIActionClanCommands : UICommands
                     {
                         isFromMe = false;
                         nickname = shortName;
+                        imgRepoId = 0;
                         Dictionary<long, ProfileInfo> friendList = GameClientMgr.GetFriendList();
                         // Non-friends keep their battle tag as the nickname.
                         foreach (ProfileInfo friend in friendList.Values)

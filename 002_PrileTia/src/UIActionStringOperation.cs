@@ -111,9 +111,8 @@ public class UIActionStringOperation : UIAction {
                 for (int i = 0; i < this.Placeholders.Length; i++)
                 {
                     PlaceholderEntry entry = this.Placeholders[i];
-                    // In dictionary mode the indexer is used directly, so a missing ValueKey
-                    // throws.
-                    replacementData[entry.Placeholder] = input[entry.ValueKey];
+                    // A missing ValueKey gives an empty string, as in char mode.
+                    replacementData[entry.Placeholder] = input.ContainsKey(entry.ValueKey) ? input[entry.ValueKey] : String.Empty;
                 }
                 param = replacementData;
             }

@@ -587,8 +587,7 @@ public class UIActionTeamCommand : UICommands
                 {
 
                     string nickname = String.Empty;
-                    // portrait is declared outside the loop. A teammate missing from the friend
-                    // list keeps the previous message's portrait.
+                    // A teammate missing from the friend list is shown with portrait 0.
                     int portrait = 0;
                     bool isMyself = false;
 
@@ -617,6 +616,7 @@ public class UIActionTeamCommand : UICommands
                             // Falls back to the raw BattleTag when the sender is not in the friend
                             // list.
                             nickname = msgOwner;
+                            portrait = 0;
                             var d = GameClientMgr.GetFriendList();
 
                             foreach (ProfileInfo f in d.Values)

@@ -299,18 +299,34 @@ namespace PrileTia.Tests.Battle
         }
 
         [Fact]
-        public void ChompCountsEachCastOnceAgainstMaxUses()
+        public void ChompCountsEachCastOnceAgainstMaxUsesAndTakesNoOwnerAsAlly()
         {
-            var f = new BattleFixture();
-            var chomp = new HeroSkillStats { ClassName = "Chomp", TargetType = BattleTargetFilter.Enemy, LaneFilterType = BattleTargetLaneFilter.Same, Type = BattleAttackType.Melee, Damage = -100, Range = 1, CosArc = -1, CycleLength = 1, Hits = { 0.5f }, MaxUses = 2 };
-            f.Heroes[5] = Unit(5, 100, chomp);
-            f.Heroes[5].Speed = 0;
-            IHero oni = f.Match.SpawnHeroById(0, 5, 0);
-            oni.SetPosition(0.5f);
-            f.Match.SpawnHeroById(1, Soldier, 0);
-            f.Match.SpawnHeroById(1, Soldier, 0);
+            // A still Oni mid-lane for player 0, whose chomp takes the given targets.
+            IHero Oni(BattleFixture fixture, BattleTargetFilter targets, int maxUses)
+            {
+                var chomp = new HeroSkillStats { ClassName = "Chomp", TargetType = targets, LaneFilterType = BattleTargetLaneFilter.Same, Type = BattleAttackType.Melee, Damage = -100, Range = 1, CosArc = -1, CycleLength = 1, Hits = { 0.5f }, MaxUses = maxUses };
+                fixture.Heroes[5] = Unit(5, 100, chomp);
+                fixture.Heroes[5].Speed = 0;
+                IHero spawned = fixture.Match.SpawnHeroById(0, 5, 0);
+                spawned.SetPosition(0.5f);
+                return spawned;
+            }
 
+            var f = new BattleFixture();
+            IHero oni = Oni(f, BattleTargetFilter.Enemy, 2);
+            f.Match.SpawnHeroById(1, Soldier, 0);
+            f.Match.SpawnHeroById(1, Soldier, 0);
             Assert.True(f.Run(10, () => f.Of<BattleHeroHitEventArgs>().Count(h => h.AttackerUniqueId == oni.UniqueId) == 2));
+
+            // An Ally chomp takes the ally beside the Oni, not the Oni itself.
+            f = new BattleFixture();
+            oni = Oni(f, BattleTargetFilter.Ally, 1);
+            f.Heroes[6] = Unit(6, 100);
+            f.Heroes[6].Speed = 0;
+            IHero ally = f.Match.SpawnHeroById(0, 6, 0);
+            ally.SetPosition(0.49f);
+            Assert.True(f.Run(10, () => f.Of<BattleHeroHitEventArgs>().Any(h => h.AttackerUniqueId == oni.UniqueId)));
+            Assert.Equal(ally.UniqueId, f.Of<BattleHeroHitEventArgs>().Single(h => h.AttackerUniqueId == oni.UniqueId).UniqueId);
         }
 
         [Fact]

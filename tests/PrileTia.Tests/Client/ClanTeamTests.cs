@@ -81,12 +81,18 @@ namespace PrileTia.Tests.Client
 				Ask(a, c + "ChangeClanLogo id=2", Done);
 				a.WaitFor("^event 146$");
 				Ask(a, c + "GetMyClanMemberInfo", ".*\"slogan\":\"Burn\",.*\"logobg\":\"logo_star\",\"logofg\":\"logo_shield\"\\}");
-				// Clan chat: both in the room, one writes, the other reads the log.
+				// Clan chat: both in the room, one writes, the other reads the log. Arda is no friend of Bela's,
+				// so her line shows portrait 0, not the portrait of Bela's line before it.
+				Ask(b, "UIActionManager.BuyItem id=1 type=3", Done);
+				Ask(b, "APIManager.ChangePortrait id=1", Done);
+				b.WaitFor("^event 17$");
 				a.Ask(c + "JoinClanChat", "^" + c + "JoinClanChat = ");
 				b.Ask(c + "JoinClanChat", "^" + c + "JoinClanChat = ");
+				Ask(b, c + "SendClanChatMessage input=[hi]", "\\{\"comparebool\":true\\}");
+				b.WaitFor("^event 79$");
 				Ask(a, c + "SendClanChatMessage input=[hello]", "\\{\"comparebool\":true\\}");
 				b.WaitFor("^event 79$");
-				Ask(b, c + "GetClanChatRoomLog", ".*\"nickname\":\"Arda#\\d+\",\"chatmsg\":\"hello\",.*\"ismyself\":false\\}\\]\\}");
+				Ask(b, c + "GetClanChatRoomLog", ".*\"sprite\":\"portrait_demon\",.*\"chatmsg\":\"hi\",.*\\{\"sprite\":\"portrait_angel\",\"nickname\":\"Arda#\\d+\",\"chatmsg\":\"hello\",.*\"ismyself\":false\\}\\]\\}");
 				Ask(b, c + "ClanKick UID=" + ua, No("Only the clan leader or an officer can do this"));
 				Ask(a, c + "ClanPromoteLeader UID=" + ub, Done);
 				Notice(b, 153, "You are now the clan leader");
@@ -130,11 +136,17 @@ namespace PrileTia.Tests.Client
 				Ask(a, t + "AcceptJoinRequest UID=" + ub + " teamid=" + id, Done);
 				Notice(b, 135, "Your request to join the team was accepted");
 				Ask(a, t + "GetTeamInfo teamid=" + id, ".*\"membercount\":2,.*\"UID\":" + ub + ",.*");
+				// Team chat: Dora is no friend of Cato's, so her line shows portrait 0, not that of Cato's line before it.
+				Ask(a, "UIActionManager.BuyItem id=1 type=3", Done);
+				Ask(a, "APIManager.ChangePortrait id=1", Done);
+				a.WaitFor("^event 17$");
 				a.Ask(t + "JoinTeamChat", "^" + t + "JoinTeamChat = ");
 				b.Ask(t + "JoinTeamChat", "^" + t + "JoinTeamChat = ");
+				Ask(a, t + "SendTeamChatMessage input=[yo]", "\\{\"comparebool\":true\\}");
+				a.WaitFor("^event 79$");
 				Ask(b, t + "SendTeamChatMessage input=[hi]", "\\{\"comparebool\":true\\}");
 				a.WaitFor("^event 79$");
-				Ask(a, t + "GetTeamChatRoomLog", ".*\"nickname\":\"Dora#\\d+\",\"chatmsg\":\"hi\",.*");
+				Ask(a, t + "GetTeamChatRoomLog", ".*\"sprite\":\"portrait_demon\",.*\"chatmsg\":\"yo\",.*\\{\"sprite\":\"portrait_angel\",\"nickname\":\"Dora#\\d+\",\"chatmsg\":\"hi\",.*");
 				Ask(a, t + "GetTeamRank teamid=" + id, "\\{\"rank\":\\d+,\"comparebool\":true,.*");
 				Ask(b, t + "TeamKick UID=" + ua, No("Only the team leader can do this"));
 				Ask(a, t + "TeamPromoteLeader UID=" + ub, Done);

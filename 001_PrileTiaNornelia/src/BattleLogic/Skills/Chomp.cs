@@ -67,7 +67,7 @@ namespace PrileTia.Nornelia.BattleLogic.Skills
         {
             bool checkTargetType = _stats.TargetType == BattleTargetFilter.Both
                                     || other == _owner && _stats.TargetType == BattleTargetFilter.Self
-                                    || other.PlayerIndex == _owner.PlayerIndex && _stats.TargetType == BattleTargetFilter.Ally
+                                    || other.PlayerIndex == _owner.PlayerIndex && other.UniqueId != _owner.UniqueId && _stats.TargetType == BattleTargetFilter.Ally
                                     || other.TeamIndex == _owner.TeamIndex && other.UniqueId != _owner.UniqueId && _stats.TargetType == BattleTargetFilter.Team
                                     || other.TeamIndex != _owner.TeamIndex && _stats.TargetType == BattleTargetFilter.Enemy;
 
