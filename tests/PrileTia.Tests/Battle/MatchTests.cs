@@ -282,6 +282,18 @@ namespace PrileTia.Tests.Battle
         }
 
         [Fact]
+        public void ADestroyedHeroKeepsNoSpentEffectForATrapToRemoveAgain()
+        {
+            var f = new BattleFixture();
+            IHero soldier = f.Match.SpawnHeroById(1, Soldier, 0);
+            soldier.ApplySkillEffect(soldier, 0, 0, new SkillEffectStats { ClassName = "Stun", Type = BattleSkillEffectType.Stun }).WantsRemove = true;
+
+            soldier.Destroy();
+            soldier.RemoveSkillEffects(BattleSkillEffectType.Stun);
+            Assert.Equal(0, (int)soldier.AppliedSkillEffectTypes);
+        }
+
+        [Fact]
         public void PossessThatFailsOnAnImmuneTargetLeavesTheOwnerFree()
         {
             var f = new BattleFixture();

@@ -446,6 +446,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                 _appliedSkillEffectTypes &= ~effect.Stats.Type;
                 effect.Remove();
             }
+            _activeEffects.RemoveAll(effect => effect.WantsRemove);
 
             // Others may still hold the removed hero (a trap, a captor, an effect's owner) and
             // move it on; its destroyed skills must not hear of it.

@@ -297,6 +297,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                     _activeEffects[index].Remove();
                 }
             }
+            _activeEffects.RemoveAll(effect => effect.WantsRemove);
         }
 
         public void GotoNextState()

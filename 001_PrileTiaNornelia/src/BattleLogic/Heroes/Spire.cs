@@ -339,6 +339,7 @@ namespace PrileTia.Nornelia.BattleLogic.Heroes
                     _activeEffects[i].Remove();
                 }
             }
+            _activeEffects.RemoveAll(effect => effect.WantsRemove);
         }
 
         public void GotoNextState()
